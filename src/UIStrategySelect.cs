@@ -1,0 +1,255 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Formation picker: builds one grid button per strategy allowed for the given troop list and hands
+/// the picked name to the CohortsCtrl when the window closes.
+/// </summary>
+public class UIStrategySelect : UIBehaviour
+{
+    private const float BTN_WIDTH = 209f;
+    private const float BTN_HEIGHT = 210f;
+    private const int BTN_COLS = 4;
+    private static string STRATEGY_SELECT_BTN_PREFAB_PATH = "UI/Prefabs/SelectStrategyBtn";
+    private UnityEngine.Color mColor;
+    private string selectedName;
+    private MFList<StrategyInfos.PlayerStrategy> playerStrategyList;
+    private Transform mStrategyBtnRoot;
+    private UIScrollView mScrollView;
+    private UIStrategySelect.StrategySelectBtn[] selectBtns;
+    private GameObject strategyBtnPrefab;
+    private MFList<UIButton> mStrategyBtnsList;
+    private MFList<UIButton> mInfosBtnsList;
+    private bool needResetScrool;
+    private CohortsCtrl cohortsCtrl;
+
+    protected override void InitWnd()
+    {
+        base.InitWnd();
+        this.mWndTitle = "CHOOSE FORMATION";
+        this.mStrategyBtnsList = new MFList<UIButton>();
+        this.mInfosBtnsList = new MFList<UIButton>();
+        this.mStrategyBtnRoot = this.mTransRef.GetChild(0);
+        this.mScrollView = this.mStrategyBtnRoot.GetComponent<UIScrollView>();
+        this.strategyBtnPrefab = Resources.Load<GameObject>(STRATEGY_SELECT_BTN_PREFAB_PATH);
+    }
+
+    protected override void ClearWnd()
+    {
+        base.ClearWnd();
+        this.ClearBtnsEvents();
+        this.strategyBtnPrefab = null;
+    }
+
+    protected override void ResetWnd()
+    {
+        base.ResetWnd();
+    }
+
+    protected override void HideWnd()
+    {
+        base.HideWnd();
+    }
+
+    protected override void OnDisplay_Start()
+    {
+        base.OnDisplay_Start();
+        // The flag is cleared after one reset, so repeated shows without new data keep the scroll
+        // position.
+        if (this.needResetScrool)
+        {
+            this.mScrollView.ResetPosition();
+            this.needResetScrool = false;
+        }
+    }
+
+    protected override void OnDisplay_End()
+    {
+        // Runs on every close, so an empty selectedName still reaches SelectStrategy when the
+        // window is left without a pick.
+        this.cohortsCtrl.SelectStrategy(this.selectedName);
+        base.OnDisplay_End();
+    }
+
+    private void OnClickStrategyBtn()
+    {
+        int clickedStrategyBtnIndex = this.GetClickedStrategyBtnIndex(UICamera.currentTouch.current);
+        if (clickedStrategyBtnIndex < 0)
+        {
+            return;
+        }
+        this.selectedName = this.selectBtns[clickedStrategyBtnIndex].StrategyTypeName;
+        // Only pops the window; the pick is delivered from OnDisplay_End once the pop finishes.
+        this.cohortsCtrl.PopUIFromStack();
+    }
+
+    private void OnClickInfosBtn()
+    {
+        int clickedStrategyBtnIndex = this.GetClickedStrategyBtnIndex(UICamera.currentTouch.current);
+        if (clickedStrategyBtnIndex < 0)
+        {
+            return;
+        }
+        UIStrategyDetails uIStrategyDetails = UIManager.Instance.CreateWindow("UIStrategyDetails") as UIStrategyDetails;
+        uIStrategyDetails.ResetData(this.selectBtns[clickedStrategyBtnIndex].StrategyTypeName, this.mColor);
+        this.cohortsCtrl.PushAndShowUIInToStack(uIStrategyDetails);
+    }
+
+    /// <summary>
+    /// Each list is cleared after its handlers are removed, so a second call finds nothing left to
+    /// remove.
+    /// </summary>
+    private void ClearBtnsEvents()
+    {
+        UIButton uIButton = null;
+        if (this.mStrategyBtnsList != null)
+        {
+            for (int i = 0; i < this.mStrategyBtnsList.size; i++)
+            {
+                uIButton = this.mStrategyBtnsList[i];
+                if (uIButton != null)
+                {
+                    EventDelegate.Remove(uIButton.onClick, new EventDelegate.Callback(this.OnClickStrategyBtn));
+                }
+            }
+            this.mStrategyBtnsList.Clear();
+        }
+        if (this.mInfosBtnsList != null)
+        {
+            for (int j = 0; j < this.mInfosBtnsList.size; j++)
+            {
+                uIButton = this.mInfosBtnsList[j];
+                if (uIButton != null)
+                {
+                    EventDelegate.Remove(uIButton.onClick, new EventDelegate.Callback(this.OnClickInfosBtn));
+                }
+            }
+            this.mInfosBtnsList.Clear();
+        }
+    }
+
+    private void ClearBtns()
+    {
+        this.ClearBtnsEvents();
+        this.ClearChildren(this.mStrategyBtnRoot);
+    }
+
+    private void UpdateBtns()
+    {
+        // The strategy set depends on the troop list, so the old buttons and their click handlers
+        // are removed before the grid is rebuilt.
+        this.ClearBtns();
+        this.selectBtns = new UIStrategySelect.StrategySelectBtn[this.playerStrategyList.size];
+        int playerCurBattle = GameUser.GetPlayerCurBattle();
+        StrategyInfos.PlayerStrategy playerStrategy = null;
+        for (int i = 0; i < this.playerStrategyList.size; i++)
+        {
+            playerStrategy = this.playerStrategyList[i];
+            GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.strategyBtnPrefab);
+            gameObject.name = i.ToString();
+            Transform transform = gameObject.transform;
+            transform.parent = this.mStrategyBtnRoot;
+            // Grid cell from the index: column i % 4, row i / 4, rows going down. For example, i =
+            // 5 gives column 1, row 1, so (209, -210).
+            transform.localPosition = new Vector3((float)(i % 4) * 209f, (float)(-(float)(i / 4)) * 210f, 0f);
+            transform.localRotation = Quaternion.identity;
+            transform.localScale = Vector3.one;
+            UIStrategySelect.StrategySelectBtn strategySelectBtn = new UIStrategySelect.StrategySelectBtn();
+            strategySelectBtn.StrategyTypeName = playerStrategy.MType.ToString();
+            // Locked while the current battle count is below UnlockedWar; a locked button is
+            // disabled, its icon is drawn black and the tip shows when it opens.
+            bool flag = playerCurBattle < playerStrategy.UnlockedWar;
+            Transform transform2 = null;
+            for (int j = 0; j < transform.childCount; j++)
+            {
+                transform2 = transform.GetChild(j);
+                if (transform2.name == "Bg")
+                {
+                    UIButton component = transform2.GetComponent<UIButton>();
+                    component.hover = this.mColor;
+                    EventDelegate.Add(component.onClick, new EventDelegate.Callback(this.OnClickStrategyBtn));
+                    component.isEnabled = !flag;
+                }
+                else
+                {
+                    if (transform2.name == "Infos")
+                    {
+                        UIButton component2 = transform2.GetComponent<UIButton>();
+                        EventDelegate.Add(component2.onClick, new EventDelegate.Callback(this.OnClickInfosBtn));
+                    }
+                    else
+                    {
+                        if (transform2.name == "Icon")
+                        {
+                            UISprite component3 = transform2.GetComponent<UISprite>();
+                            component3.spriteName = strategySelectBtn.StrategyTypeName;
+                            component3.color = ((!flag) ? this.mColor : Color.black);
+                        }
+                        else
+                        {
+                            if (transform2.name == "Tips")
+                            {
+                                UILabel component4 = transform2.GetComponent<UILabel>();
+                                if (flag)
+                                {
+                                    // The tip shows UnlockedWar + 1 as a battle number, so
+                                    // UnlockedWar 2 reads "Unlocked after battle 3".
+                                    component4.text = string.Format("Unlocked after battle {0}", (playerStrategy.UnlockedWar + 1).ToString());
+                                }
+                                else
+                                {
+                                    component4.text = string.Empty;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            this.selectBtns[i] = strategySelectBtn;
+        }
+    }
+
+    private int GetClickedStrategyBtnIndex(GameObject sender)
+    {
+        Transform parent = sender.transform.parent;
+        if (parent == null)
+        {
+            return -1;
+        }
+        // Buttons are named by their index at creation, so the clicked child's parent name is read
+        // back as the array slot; Convert.ToInt32 throws if that object's name is not a number.
+        int num = Convert.ToInt32(parent.name);
+        if (num >= this.selectBtns.Length || num < 0)
+        {
+            return -1;
+        }
+        return num;
+    }
+
+    public bool ResetData(CohortsCtrl cohortsCtrl, MFList<string> troopTypeNameList, Color color)
+    {
+        MFList<StrategyInfos.PlayerStrategy> playerStrategyListByTroopTypeList = StrategyInfos.Instance.GetPlayerStrategyListByTroopTypeList(troopTypeNameList);
+        // Returns false without touching state when no strategy fits these troops, so the caller
+        // can skip opening the window.
+        if (playerStrategyListByTroopTypeList.size == 0)
+        {
+            return false;
+        }
+        this.playerStrategyList = playerStrategyListByTroopTypeList;
+        this.cohortsCtrl = cohortsCtrl;
+        this.selectedName = string.Empty;
+        this.mColor = color;
+        this.UpdateBtns();
+        // The grid was rebuilt, so the scroll position is reset the next time the window shows.
+        this.needResetScrool = true;
+        return true;
+    }
+
+    /// <summary>
+    /// Keeps only the type name; the widgets are found again by child name on every rebuild.
+    /// </summary>
+    private struct StrategySelectBtn
+    {
+        public string StrategyTypeName;
+    }
+}
