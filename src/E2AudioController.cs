@@ -131,7 +131,7 @@ public class E2AudioController : MonoBehaviour {
     /// </summary>
     /// <param name="e2AudioType">音效类型.</param>
     public void Play_EffectSound(E2AudioType e2AudioType) {
-        if (e2AudioType == E2AudioType.UNIT_NONE) {
+        if (e2AudioType == E2AudioType.NONE) {
             return;
         }
 
@@ -175,7 +175,7 @@ public class E2AudioController : MonoBehaviour {
     /// </summary>
     /// <param name="e2AudioType">音效类型.</param>
     public void RegisterWarEffectSounds(E2AudioType e2AudioType) {
-        if (e2AudioType == E2AudioType.UNIT_NONE) {
+        if (e2AudioType == E2AudioType.NONE) {
             return;
         }
         

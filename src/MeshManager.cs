@@ -371,7 +371,7 @@ public class MeshManager
         return meshDict;
     }
 
-    public Mesh GetMeshByType(WarMeshType warMeshType, bool isLeft)
+    public Mesh GetMeshByType(WarMeshType warMeshType, bool isLeft = true)
     {
         // This throws KeyNotFoundException for a type not added in InitMesh.
         return mMeshDict[warMeshType][isLeft];

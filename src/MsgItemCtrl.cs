@@ -39,8 +39,8 @@ public class MsgItemCtrl
     }
 
     /// <summary>
-    /// Each state lists only the event that leads to itself, so the machine controls which changes
-    /// are allowed. The shown code sends no event from Hide to FadeOut, or from FadeOut to Show.
+    /// Each state lists the event that leads to the next one: Show to FadeOut, FadeOut to Hide,
+    /// and Hide back to Show when the item is reused.
     /// </summary>
     private void InitFSMMachine()
     {
@@ -52,24 +52,24 @@ public class MsgItemCtrl
                     { FSMState.UI_MSG_FADE_OUT,
                         new Dictionary<FSMEvent,FSMState>()
                         {     
-                            // ui msg fade out Event
-                            {FSMEvent.UI_MSG_FADE_OUT,  FSMState.UI_MSG_FADE_OUT},
+                            // ui msg Hide Event
+                            {FSMEvent.UI_MSG_HIDE,  FSMState.UI_MSG_HIDE},
                         }                        
                     },
                     // ui msg hide state
                     { FSMState.UI_MSG_HIDE,
                         new Dictionary<FSMEvent,FSMState>()
                         {     
-                            // ui msg Hide Event
-                            {FSMEvent.UI_MSG_HIDE,  FSMState.UI_MSG_HIDE},
+                            // ui msg Show Event
+                            {FSMEvent.UI_MSG_SHOW,  FSMState.UI_MSG_SHOW},
                         }
                     },
                     // ui msg show state
                     { FSMState.UI_MSG_SHOW,
                         new Dictionary<FSMEvent,FSMState>()
                         {     
-                            // ui msg Show Event
-                            {FSMEvent.UI_MSG_SHOW,  FSMState.UI_MSG_SHOW},
+                            // ui msg fade out Event
+                            {FSMEvent.UI_MSG_FADE_OUT,  FSMState.UI_MSG_FADE_OUT},
                         }
                     },
                 };

@@ -370,7 +370,7 @@ public class PlayerItem_Strategy : PlayerItem
         this.pendingInfos = null;
         // This event is raised from inside a Start callback, so the machine moves on again right
         // away, before control returns to whoever raised CMD_PROCESS.
-        if (this.processError != ErrorType.NO_ERROR)
+        if (this.processError != ErrorType.NONE)
         {
             this.fsmMachine.OnEvent(FSMEvent.ITEM_FAILED);
         }
@@ -661,8 +661,8 @@ public class PlayerItem_Strategy : PlayerItem
             return;
         switch(actionType)
         {
-            case PlayerItemCtrlActionType.ACTION_TYPE_A:
-                // ACTION_TYPE_A dismisses the strategy. Any other action type does nothing.
+            case PlayerItemCtrlActionType.STRATEGY_DISMISS:
+                // STRATEGY_DISMISS dismisses the strategy. Any other action type does nothing.
                 this.strategyManager.GetStrategyById(this.handlingStrategyId).TryToDismiss();
                 break;
         }

@@ -3,8 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 
-using FSM_STATE = PlayerItem.FSMState;
-using FSM_EVENT = PlayerItem.FSMEvent;
+using FSM_STATE = FSMState;
+using FSM_EVENT = FSMEvent;
 
 /// <summary>
 /// Troop-sending item. The controlled side selects it, taps a lane and spends command points; the
@@ -309,7 +309,7 @@ public class PlayerItem_Troop : PlayerItem
         }
 
         // 创建失败
-        if (processError != ErrorType.UNKNOWN)
+        if (processError != ErrorType.NONE)
         { 
             fsmMachine.OnEvent(FSM_EVENT.ITEM_FAILED);
             return; 

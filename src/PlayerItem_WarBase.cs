@@ -2,8 +2,8 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using FSM_STATE = PlayerItem.FSMState;
-using FSM_EVENT = PlayerItem.FSMEvent;
+using FSM_STATE = FSMState;
+using FSM_EVENT = FSMEvent;
 
 /// <summary>
 /// Item that hands control of the player's war base. It only switches the base between controlled

@@ -261,7 +261,7 @@ public class TroopAnimController
 	/// </summary>
 	private void SetMat (WarMatType matType)
 	{
-		meshRenderer.sharedMaterial = warMatManager.GetMatByWarMatType (matType, colorId, out animTime);
+		meshRenderer.sharedMaterial = warMatManager.GetMatByWarMatType (matType, colorId, ref animTime);
 	}
 	
 	public void Reset (

@@ -181,7 +181,7 @@ public class UIWar : UIBehaviour {
         lhCohortsItemsCtrl = lhCohortZone.GetComponent<CohortsItemsCtrl>();
         lhCohortsItemsCtrl.InitDatas(false, ColorManager.Instance.GetColor(1));
         // For types other than these two, the left-hand controls keep the prefab's active state.
-        if (warManager.BType == BattleType.OTHERS)
+        if (warManager.BType == BattleType.CAMPAIGN)
         {
             lhCohortsItemsCtrl.SetActive(false);
         }
@@ -324,7 +324,7 @@ public class UIWar : UIBehaviour {
                         tempLabel_2 = temTrans.GetComponent<UILabel>();
                         // The second line of the video button's label depends on the battle type.
                         // Any other type keeps the prefab text.
-                        if (warManager.BType == BattleType.OTHERS)
+                        if (warManager.BType == BattleType.CAMPAIGN)
                         {
                             tempLabel_2.text = "on this battle";
                         }
@@ -507,7 +507,7 @@ public class UIWar : UIBehaviour {
             // After a draw or defeat, sandbox is offered only in LH_VS_RH mode, or in a campaign
             // battle the player has already progressed past. A victory always offers it.
             ToggleSandboxBtn(warManager.BType == BattleType.LH_VS_RH ||
-                    (warManager.BType == BattleType.OTHERS &&
+                    (warManager.BType == BattleType.CAMPAIGN &&
                      GameUser.GetPlayerCurBattle() > warManager.CurWarIndex));
         }
         else if ((warResultType == WarResultType.PLAYER_WIN && isPlayer) ||
@@ -521,7 +521,7 @@ public class UIWar : UIBehaviour {
         {
             mWarResultLabel.text = "DEFEATED";
             ToggleSandboxBtn(warManager.BType == BattleType.LH_VS_RH ||
-                    (warManager.BType == BattleType.OTHERS &&
+                    (warManager.BType == BattleType.CAMPAIGN &&
                      GameUser.GetPlayerCurBattle() > warManager.CurWarIndex));
         }
     }
@@ -537,7 +537,7 @@ public class UIWar : UIBehaviour {
     {
         // A battle video opens only for OTHERS battles whose scene has an entry in the table. For
         // any other scene nothing happens.
-        if (warManager.BType == BattleType.OTHERS &&
+        if (warManager.BType == BattleType.CAMPAIGN &&
                 UrlInfos.BATTLE_REFS_VIDEO_URL_DICT.ContainsKey(warManager.SceneName))
         {
             Application.OpenURL(UrlInfos.
@@ -846,7 +846,7 @@ public class UIWar : UIBehaviour {
         {
             // With no sponsor, the prompt is shown only for OTHERS battles. In other modes the
             // sponsor section stays empty.
-            if (warManager.BType == BattleType.OTHERS)
+            if (warManager.BType == BattleType.CAMPAIGN)
             {
                 sponsorInfos = "[535353]\n\nSpecial Thanks:[-]\nHow to sign your name here?";
                 UIEventListener.Get(mBeforeWarInfosLblObj).onClick = OnClickIndiegogoItem;

@@ -252,7 +252,7 @@ public enum PlayerItemCtrlActionType
 
 public enum PlayerItemType
 {
-    DISPATCH_TROOPS, //派出战士
+    USE_TROOP, //派出战士
     USE_STRATEGY, //战略
     WARBASE //基地
 }
@@ -416,7 +416,14 @@ public enum WarParticleType
     TROOPS_PARTICLE_BATTLE_WHOA,
     TROOPS_PARTICLE_SEND_INTO_WAR,
     TROOPS_PARTICLE_LEAVE_STRATEGY,
-    TROOPS_PARTICLE_HURTED
+    TROOPS_PARTICLE_HURTED,
+
+    PARTICLE_BAO_H,
+    PARTICLE_BAO_E_LZ,
+    PARTICLE_PENQIANG_H,
+    PARTICLE_PENQIANG_E,
+    TROOPS_RETREAT_E_CZ,
+    TROOPS_RETREAT_E_JK
 }
 #endregion
 

@@ -253,7 +253,7 @@ public class WarManager : FSMBehaviour
 	{
 		if (fsmMachine.CheckEvent(FSMEvent.WAR_END))
 		{
-			UIManager.Instance.ShowConfirmationWnd("Do you want to quit this battle?", "YES", "NO", WarEnd);
+			UIManager.Instance.ShowConfirmationWnd("Do you want to quit this battle?", "YES", "NO", WarEnd, null);
 		}
 
 		return true;
@@ -696,7 +696,7 @@ public class WarManager : FSMBehaviour
 		// Progress is saved on entering this state, before the result UI appears. The value is the
 		// next index: winning war 2 stores 3. Only player battles that the player wins are
 		// recorded.
-		if (battleType == BattleType.PLAYER_BATTLE 
+		if (battleType == BattleType.CAMPAIGN 
 			&& warResultType == WarResultType.PLAYER_WIN)
 		{
 			int battleScenario = curWarIndex + 1;
@@ -1393,7 +1393,7 @@ public class WarManager : FSMBehaviour
 			{
 				isDirectingToSandbox = false;
 
-				LHvsRHController.OpenSandbox(sceneName);
+				LHvsRHController.OpenSandbox(sceneName, null);
 			}
 			else
 			{

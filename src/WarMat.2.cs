@@ -1,23 +1,11 @@
 using System.Collections;
 using UnityEngine;
 
-public enum WarMatType
-{
-    /// <summary>
-    /// White reflective variant.
-    /// </summary>
-    kOrigin,//白色反光
-    /// <summary>
-    /// Black reflective variant.
-    /// </summary>
-    kBlack,//黑色反光
-}
-
 /// <summary>
 /// Base for effect materials; subclasses own the actual materials and override the per-frame update
 /// and the getter.
 /// </summary>
-public class WarMat
+public partial class WarMat
 {
 
     public WarMatType mWarMatType;
@@ -26,7 +14,6 @@ public class WarMat
     /// Shader property ids are looked up once and shared by every effect material, so setters avoid
     /// string lookups each frame.
     /// </summary>
-    public static int mColorPropertyId = Shader.PropertyToID("_MainColor");
     public static int mOffsetPropertyId = Shader.PropertyToID("_TexOffset");
     public static int mAlphaChannelPropertyId = Shader.PropertyToID("_AlphaChannel");
     public static int mPulsePropertyId = Shader.PropertyToID("_Pulse");
@@ -42,7 +29,6 @@ public class WarMat
 
     public static int mSrcTexScalePropertyId = Shader.PropertyToID("_Setting");
 
-    public static int mFlashWidthPropertyId = Shader.PropertyToID("_FlashWidth");
     public static int mScanLightingUVPropertyId = Shader.PropertyToID("_ScanLightingUV");
 
 
@@ -53,10 +39,6 @@ public class WarMat
 
     public static int mOutlineSetPropertyId = Shader.PropertyToID("_OutlineSet");
 
-    /// <summary>
-    /// Holds a frame's UV rect as (x, y, width, height) for sprite-sheet animation.
-    /// </summary>
-    public static int mRangePropertyId = Shader.PropertyToID("_Range");
 
     public static int mRimLightIntensityPropertyId = Shader.PropertyToID("_RimLightIntensity");
 
@@ -72,18 +54,6 @@ public class WarMat
 
 
 
-    public virtual void Update_PerFrame()
-    {
-
-    }
-
-    /// <summary>
-    /// The base has no material and returns null, so callers must handle null.
-    /// </summary>
-    public virtual Material GetMat()
-    {
-        return null;
-    }
 
 
 }

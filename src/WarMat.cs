@@ -1,7 +1,7 @@
 using UnityEngine;
 
 
-public class WarMat{
+public partial class WarMat{
     //添加与修改资源路径，请到这里
     protected static string MAT_SOURCE_PATH = "Materials/";
 

@@ -171,7 +171,7 @@ public class WarMatManager : WarItem
     public void RegisterCurWarMatType(WarMatType warMatType, MFList<int> colorIdList)
     {
         // NULL is ignored, which matches the getters returning null for it.
-        if (warMatType == WarMatType.NULL)
+        if (warMatType == WarMatType.NONE)
         {
             return;
         }
@@ -215,7 +215,7 @@ public class WarMatManager : WarItem
 
     public Material GetMatByWarMatType(WarMatType warMatType, int colorId)
     {
-        if (warMatType == WarMatType.NULL)
+        if (warMatType == WarMatType.NONE)
         {
             return null;
         }
@@ -229,7 +229,7 @@ public class WarMatManager : WarItem
 
     public Material GetMatByWarMatType(WarMatType warMatType, int colorId, ref float animTime)
     {
-        if (warMatType == WarMatType.NULL)
+        if (warMatType == WarMatType.NONE)
         {
             return null;
         }
@@ -242,7 +242,7 @@ public class WarMatManager : WarItem
     // UnitManager只能从WarMatManager拿材质
     public Material GetOrCreateMatByMatType(WarMatType warMatType, int colorId, ref float animTime)
     {
-        if (warMatType == WarMatType.NULL)
+        if (warMatType == WarMatType.NONE)
         {
             return null;
         }
