@@ -229,7 +229,8 @@ public class AIActions : BehaviourActions
         return BehaviourStatus.SUCCESS;
     }
 
-    // Succeeds when the side has at least count free troops (in no formation) of the type.
+    // Succeeds when the side has at least count troops of the type in the war, in formations or
+    // not.
     private BehaviourStatus TroopsCount(object context, object actionParams)
     {
         AIParams.Params_Troops_Count p = actionParams as AIParams.Params_Troops_Count;
@@ -238,7 +239,7 @@ public class AIActions : BehaviourActions
             return BehaviourStatus.FAILED;
         }
 
-        return troopsManager.GetFreeTroopsCountByTroopType(p.MTroopType, isPlayer) >= p.Count ? BehaviourStatus.SUCCESS : BehaviourStatus.FAILED;
+        return troopsManager.GetActiveTroopsCountByTroopType(p.MTroopType, isPlayer) >= p.Count ? BehaviourStatus.SUCCESS : BehaviourStatus.FAILED;
     }
 
     private BehaviourStatus EnoughTroopsInStrategies(object context, object actionParams)

@@ -167,7 +167,7 @@ public class CohortsCtrl : MonoBehaviour {
 		// The troop root always holds the add icon as one child, so the used count is childCount -
 		// 1. The number is shown plain while under the limit and wrapped in the red format once it
 		// reaches the limit, e.g. limit 3 with 4 children gives a red "3".
-		string titleNumStr = mTroopsItemRoot.childCount > totalTroopsCount ? 
+		string titleNumStr = mTroopsItemRoot.childCount <= totalTroopsCount ? 
 			(mTroopsItemRoot.childCount - 1).ToString() : 
 				string.Format(WHITE_FRONT_COLOR_STR_FORMAT, (mTroopsItemRoot.childCount - 1).ToString());
 		mTroopsTitleLbl.text = string.Format("[D38A09]TROOPS({0}/{1}):[-]", titleNumStr, totalTroopsCount.ToString());
@@ -230,7 +230,7 @@ public class CohortsCtrl : MonoBehaviour {
 	private void UpdateStrategyTitle() {
 		// As with troops, one child is the add icon; used count is childCount - 1, colored red
 		// once it reaches totalStrategyCount.
-		string titleNumStr = mStrategyItemRoot.childCount > totalStrategyCount ? 
+		string titleNumStr = mStrategyItemRoot.childCount <= totalStrategyCount ? 
 			(mStrategyItemRoot.childCount - 1).ToString() : 
 				string.Format(WHITE_FRONT_COLOR_STR_FORMAT, (mStrategyItemRoot.childCount - 1).ToString());
 		mStrategyTitleLbl.text = string.Format("[D38A09]FORMATIONS({0}/{1}):[-]", titleNumStr, totalStrategyCount.ToString());

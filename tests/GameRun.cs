@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// Runs the game in-process as the start program does, with a fixed time step, a fresh data folder and
+/// the game's singletons forgotten; what the game prints is kept in Output, and a script exception fails.
+/// </summary>
+public sealed class GameRun : IDisposable
+{
+	public readonly Driver Driver;
+	public readonly StringWriter Output = new StringWriter();
+	public readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+	private readonly List<Exception> errors = new List<Exception>();
+	private readonly TextWriter console = Console.Out;
+
+	public GameRun(string scene = "Boot", string playerPrefsJson = null)
+	{
+		ForgetSingletons();
+		Directory.CreateDirectory(DataDir);
+		if (playerPrefsJson != null) File.WriteAllText(Path.Combine(DataDir, "PlayerPrefs.json"), playerPrefsJson);
+		Console.SetOut(Output);
+		Engine.ExceptionHandler = e => errors.Add(e);
+		Driver = new Driver(scene, DataDir, false, Output);
+	}
+
+	// Runs commands of the start program; each must be known and find its object.
+	public GameRun Do(params string[] commands)
+	{
+		foreach (string command in commands)
+			if (!Driver.Execute(command)) throw new InvalidOperationException(command + " failed:\n" + Output);
+		if (errors.Count > 0) throw new InvalidOperationException("script exception", errors[0]);
+		return this;
+	}
+
+	public string Show()
+	{
+		return Driver.Show();
+	}
+
+	public void Dispose()
+	{
+		Console.SetOut(console);
+		Engine.ExceptionHandler = null;
+		Directory.Delete(DataDir, true);
+	}
+
+	// A new start of the program: every static field that holds an instance of its own class is cleared.
+	private static void ForgetSingletons()
+	{
+		foreach (Type t in typeof(UIManager).Assembly.GetTypes())
+		{
+			if (t.Namespace != null || t.IsGenericTypeDefinition) continue;
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				if (!f.IsInitOnly && !f.IsLiteral && f.FieldType == t) f.SetValue(null, null);
+		}
+	}
+}
