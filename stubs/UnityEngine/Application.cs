@@ -1,5 +1,6 @@
 // Stand-in for Unity's Application, Screen, PlayerPrefs (a JSON file in the data folder), Debug (standard
-// output), Handheld, LayerMask, GUI (OnGUI never runs headless) and the script attributes the game uses.
+// output), Handheld, LayerMask, GUI (Label keeps the texts of the frame's OnGUI for the host's show) and the
+// script attributes the game uses.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -149,8 +150,11 @@ namespace UnityEngine
 
     public static class GUI
     {
+        // The labels of the last OnGUI pass; Engine.Frame empties it before each pass.
+        internal static readonly List<string> Labels = new List<string>();
+
         public static bool Button(Rect position, string text) { return false; }
-        public static void Label(Rect position, string text) { }
+        public static void Label(Rect position, string text) { Labels.Add(text); }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop, Time and SceneManager: Engine.Frame runs one frame
-// (Start, Update, LateUpdate, then the end-of-frame destroys and scene loads) for the start program and the tests.
+// (Start, Update, LateUpdate, OnGUI, then the end-of-frame destroys and scene loads) for the start program and the tests.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,19 +18,27 @@ namespace UnityEngine
         private static string pendingScene;
         private static string root;
 
-        // The folder that holds Resources/ and Scenes/: the nearest one up from the working folder or the program.
+        // The folder that holds Resources/ and Scenes/: the nearest one up from the working folder or the program,
+        // else the project folder the game was built from.
         public static string RootPath
         {
             get
             {
                 if (root == null)
-                    foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+                    foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory, BuildFolder() })
                         for (DirectoryInfo d = new DirectoryInfo(start); d != null && root == null; d = d.Parent)
                             if (Directory.Exists(Path.Combine(d.FullName, "Resources")) && Directory.Exists(Path.Combine(d.FullName, "Scenes")))
                                 root = d.FullName;
                 return root;
             }
             set { root = value; }
+        }
+
+        private static string BuildFolder()
+        {
+            foreach (AssemblyMetadataAttribute a in typeof(Engine).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>())
+                if (a.Key == "ProjectRoot") return a.Value;
+            return "/";
         }
 
         public static string ActiveScene { get; private set; } = "";
@@ -62,6 +70,9 @@ namespace UnityEngine
                 if (IsRunning(mb) && mb.started) Call(mb, "Update");
             foreach (MonoBehaviour mb in Behaviours.ToArray())
                 if (IsRunning(mb) && mb.started) Call(mb, "LateUpdate");
+            GUI.Labels.Clear();
+            foreach (MonoBehaviour mb in Behaviours.ToArray())
+                if (IsRunning(mb) && mb.started) Call(mb, "OnGUI");
             EndOfFrame();
         }
 

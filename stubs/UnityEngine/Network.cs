@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's legacy networking: Network, NetworkView, [RPC], RPCMode, NetworkPlayer,
 // NetworkMessageInfo and their enums. A small replacement over TCP: one stream per peer carrying
 // length-prefixed frames (a handshake giving the client its index, then RPCs with the method name, the
-// sender's Network.time and the string arguments). Background threads queue what arrives; Network.Pump
+// sender's Network.time and the string arguments). A server listens on loopback only, so nothing leaves
+// the machine and its address is 127.0.0.1. Background threads queue what arrives; Network.Pump
 // delivers it on the main thread, once per frame before Update.
 using System;
 using System.Collections.Concurrent;
@@ -10,7 +11,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Net;
-using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
@@ -162,7 +162,7 @@ namespace UnityEngine
             TcpListener listener;
             try
             {
-                listener = new TcpListener(IPAddress.Any, listenPort);
+                listener = new TcpListener(IPAddress.Loopback, listenPort);
                 listener.Start();
             }
             catch (Exception e)
@@ -179,7 +179,7 @@ namespace UnityEngine
                 sAccepted = 0;
             }
             sPeerType = NetworkPeerType.Server;
-            sPlayer = new NetworkPlayer(0, LocalAddress(), listenPort);
+            sPlayer = new NetworkPlayer(0, IPAddress.Loopback.ToString(), listenPort);
             StartThread(() => AcceptLoop(listener, session));
             SendCallback("OnServerInitialized");
             return NetworkConnectionError.NoError;
@@ -425,20 +425,6 @@ namespace UnityEngine
                 }
                 sOpen.Clear();
             }
-        }
-
-        // The address this machine is known by on its network, as Unity reports for a server.
-        private static string LocalAddress()
-        {
-            try
-            {
-                foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
-                    if (ni.OperationalStatus == OperationalStatus.Up && ni.NetworkInterfaceType != NetworkInterfaceType.Loopback)
-                        foreach (UnicastIPAddressInformation u in ni.GetIPProperties().UnicastAddresses)
-                            if (u.Address.AddressFamily == AddressFamily.InterNetwork) return u.Address.ToString();
-            }
-            catch (Exception) { }
-            return "127.0.0.1";
         }
 
         // An RPC goes to the [RPC] method of that name on the components beside this peer's NetworkViews.
