@@ -256,7 +256,7 @@ namespace UnityEngine
                 bool engineType = t.Namespace != null && t.Namespace.StartsWith("UnityEngine");
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute))) continue;
                     if (!engineType && !f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
                     if (!CanCopy(f.FieldType, engineType)) continue;
                     f.SetValue(to, CopyValue(f.GetValue(from), map));
@@ -269,7 +269,7 @@ namespace UnityEngine
             if (engineType || type.IsValueType || type == typeof(string) || typeof(Object).IsAssignableFrom(type)) return true;
             if (type.IsArray) return CanCopy(type.GetElementType(), false);
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return CanCopy(type.GetGenericArguments()[0], false);
-            return type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && !typeof(IDictionary).IsAssignableFrom(type);
+            return type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type) && !typeof(IDictionary).IsAssignableFrom(type);
         }
 
         private static object CopyValue(object value, Dictionary<Object, Object> map)
