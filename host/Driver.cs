@@ -197,7 +197,7 @@ public class Driver
 		return path;
 	}
 
-	// The active UI: the scene, each displayed window, and the widgets' state.
+	// The active UI: the scene, each displayed window, the widgets' state and the texts of the frame's GUI.Label.
 	public static string Show()
 	{
 		StringBuilder sb = new StringBuilder();
@@ -217,6 +217,7 @@ public class Driver
 			UIToggle toggle = t.GetComponent<UIToggle>();
 			if (toggle != null) sb.AppendLine("  " + path + (toggle.value ? " [toggle on]" : " [toggle off]"));
 		}
+		foreach (string text in GUI.Labels) sb.AppendLine("  GUI.Label \"" + text.Replace("\n", "\\n") + "\"");
 		return sb.ToString();
 	}
 }

@@ -50,9 +50,7 @@ public class ColorManager {
 	public int GetColorIndex() {
 		int index = playerColorIndex;
 		playerColorIndex ++;
-		// Hands out indices 0..7 in a cycle, but only two player colours are defined, so GetColor
-		// fails for indices 2 and up.
-		playerColorIndex = playerColorIndex >= COLOR_COUNT ? 0 : playerColorIndex;
+		playerColorIndex = playerColorIndex >= playerColors.size ? 0 : playerColorIndex;
 		return index;
 	}
 

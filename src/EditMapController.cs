@@ -314,7 +314,6 @@ public class EditMapController : MonoBehaviour
         {
             inputCtrl.UnregisterClickHandler(ProcessClick);
             inputCtrl.UnregisterDragHandler(ProcessDrag);
-            inputCtrl.UnregisterBackHandler(ProcessBack);
         }
     }
 

@@ -67,7 +67,7 @@ public class ItemSelectController : UnityEngine.MonoBehaviour
 
 	private void GoToWar()
 	{
-		SceneManager.LoadScene("War");
+		WarManager.OpenWarScene();
 	}
 
 	private void OnPlayerConnectedToServer(object arg)

@@ -34,6 +34,10 @@ public class LobbyController : MonoBehaviour {
 	}
 
 	private void Start() {
+		// revert loading
+		if (LoadingController.IsActiving())
+			LoadingController.Revert(null);
+
 		UIManager.Instance.ClearAllUIWindows();
 		UIManager.Instance.CreateAndShowWindow("UILobby");
 		
@@ -207,6 +211,8 @@ public class LobbyController : MonoBehaviour {
 		WarInfos warInfos = WarInfos.Instance;
 		warInfos.WarSceneName = WarSceneName;
 		warInfos.NetEnabled = netEnabled;
+		// An online game is a duel with both sides' controls; a single war is played as a campaign battle.
+		warInfos.BType = netEnabled ? BattleType.LH_VS_RH : BattleType.CAMPAIGN;
 		warInfos.PlayerMgr = mPlayerManager;
 
 		// warClient

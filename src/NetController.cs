@@ -20,7 +20,7 @@ public class NetController : MonoBehaviour
     private bool mIsServer;
     private Dictionary<NetworkPlayer, int> mNetworkPlayerRefsIdDict;
     public string ipAddr = "127.0.0.1";
-    public int port = 66880;
+    public int port = 16688;
     public static NetController Instance;
 
     public NetInfos CurNetInfos {
@@ -301,7 +301,7 @@ public class NetController : MonoBehaviour
     //当与服务器断开连接时
     private void OnDisconnectedFromServer (NetworkDisconnection info)
     {
-        this.mNetInfos.Reset ();
+        this.Reset ();
     }
 
     //当成功连接服务器时

@@ -885,6 +885,7 @@ public class Troop : IAttackableItem
         }
         moveCtrl.UpdateMovement();
         animCtrl.UpdateAnims();
+        livebarCtrl.Update();
     }
     #endregion
 

@@ -25,7 +25,15 @@ public class UDPBroadcast : MonoBehaviour
     /// <summary>
     /// Must match the group in UDPListener, or clients never hear the announcement.
     /// </summary>
-    IPAddress groupAddress = IPAddress.Parse("228.8.8.8");
+    public string group = "228.8.8.8";
+
+    /// <summary>
+    /// The address of this machine the announcement goes out from; 127.0.0.1 keeps it on the
+    /// machine.
+    /// </summary>
+    public string localAddress = "0.0.0.0";
+
+    IPAddress groupAddress;
     UdpClient udpClient;
     float lastSendTime;
     byte[] secretBuff;
@@ -43,8 +51,9 @@ public class UDPBroadcast : MonoBehaviour
     void Start()
     {
         //开启一个udp客户端 ==》只能发送者发送消息，但不能接收消息
-        udpClient = new UdpClient();
-        udpClient.JoinMulticastGroup(groupAddress);
+        groupAddress = IPAddress.Parse(group);
+        udpClient = new UdpClient(new IPEndPoint(IPAddress.Parse(localAddress), 0));
+        udpClient.JoinMulticastGroup(groupAddress, IPAddress.Parse(localAddress));
         // This byte payload is what listeners receive, so secret must be set before Start runs.
         secretBuff = System.Text.Encoding.UTF8.GetBytes (secret);
 
@@ -58,7 +67,6 @@ public class UDPBroadcast : MonoBehaviour
     {
         if( udpClient != null)
         {
-            udpClient.DropMulticastGroup(groupAddress);
             udpClient.Close();
             udpClient = null;
         }
@@ -68,7 +76,6 @@ public class UDPBroadcast : MonoBehaviour
     {
         if (udpClient != null)
         {
-            udpClient.DropMulticastGroup(groupAddress);
             udpClient.Close();
             udpClient = null;
         }

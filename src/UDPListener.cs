@@ -19,12 +19,14 @@ public class UDPListener : MonoBehaviour
         public IPAddress remoteAddress;
 
         IPAddress groupAddress;
-        public MsgRev(int port, IPAddress groupAddress)
+        public MsgRev(int port, IPAddress groupAddress, IPAddress localAddress)
         {
             // Binds to every local interface on the shared port so multicast sent to that port
-            // arrives.
-            localUdpClient = new UdpClient(new IPEndPoint(IPAddress.Any, port));
-            localUdpClient.JoinMulticastGroup(groupAddress);
+            // arrives; the port is shared, so two listeners on one machine both hear it.
+            localUdpClient = new UdpClient();
+            localUdpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            localUdpClient.Client.Bind(new IPEndPoint(IPAddress.Any, port));
+            localUdpClient.JoinMulticastGroup(groupAddress, localAddress);
             msg = string.Empty;
             this.groupAddress = groupAddress;
         }
@@ -32,14 +34,18 @@ public class UDPListener : MonoBehaviour
         {
             if (localUdpClient != null)
             {
-                localUdpClient.DropMulticastGroup(groupAddress);
                 localUdpClient.Close();
                 localUdpClient = null;
             }
         }
     }
 
-    IPAddress groupAddress = IPAddress.Parse("228.8.8.8");
+    /// <summary>
+    /// The group the broadcaster sends to, heard on the interface of localAddress (127.0.0.1 keeps
+    /// it on the machine).
+    /// </summary>
+    public string group = "228.8.8.8";
+    public string localAddress = "0.0.0.0";
 
     /// <summary>
     /// The port of the sending message. This should be the same as the
@@ -59,7 +65,7 @@ public class UDPListener : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        msgRev = new MsgRev(port, groupAddress);
+        msgRev = new MsgRev(port, IPAddress.Parse(group), IPAddress.Parse(localAddress));
         lastRecieveTime = Time.time;
     }
 
@@ -117,7 +123,10 @@ public class UDPListener : MonoBehaviour
         IPEndPoint remoteEnd = new IPEndPoint(IPAddress.Any, 0);
         // EndReceive fills remoteEnd with the sender, which gives the host address a client
         // connects to.
-        byte[] data = getUdpClient.EndReceive(iar, ref remoteEnd);
+        byte[] data;
+        // Closing the client ends a pending receive here with an error; there is nothing to read.
+        try { data = getUdpClient.EndReceive(iar, ref remoteEnd); }
+        catch (Exception) { return; }
         param.remoteAddress = remoteEnd.Address;
         param.remotePort = remoteEnd.Port;
         param.msg = System.Text.Encoding.UTF8.GetString(data);

@@ -155,7 +155,7 @@ public class WarSceneManager  {
 				return GetDefaultSceneInfos();
 			
 			string scenesInfos=PlayerPrefs.GetString(PLAYER_SCENE_KEY_PREFIX+sceneName);	
-			if(scenesInfos==null)
+			if(string.IsNullOrEmpty(scenesInfos))
 				return GetDefaultSceneInfos();
 			
 			return MiniJSON.JsonDecode(scenesInfos) as Hashtable;	
