@@ -152,8 +152,16 @@ public class Driver
 	}
 
 	// An active object by name or by a path whose last parts name it; "(Clone)" may be left out.
+	// PATH#N is the N-th such object (from 1), for rows that share a name.
 	public static GameObject Find(string path)
 	{
+		int skip = 0;
+		int hash = path.LastIndexOf('#');
+		if (hash > 0 && int.TryParse(path.Substring(hash + 1), out skip))
+		{
+			path = path.Substring(0, hash);
+			skip--;
+		}
 		string[] parts = path.Split('/');
 		foreach (Transform t in ActiveObjects())
 		{
@@ -164,7 +172,7 @@ public class Driver
 				cur = cur.parent;
 				i--;
 			}
-			if (i < 0) return t.gameObject;
+			if (i < 0 && skip-- == 0) return t.gameObject;
 		}
 		return null;
 	}

@@ -71,8 +71,17 @@ public class AITests
 			}
 			for (int i = 0; i < secs / 3; i++)
 			{
+				if (Environment.GetEnvironmentVariable("PUSH") != null && TroopsManager.Instance.CurAIOpponentWaves == 3 && i % 10 == 0)
+				{
+					WarPlayer me = WarManager.Instance.PlayerMgr.GetPlayerWarPlayer(0);
+					TroopsManager.Instance.CreateTroop(me.MyInfos.PlayerId, true, TroopType.SWORDSMAN, 4, 9, true);
+					WarBaseManager.Instance.GetWarBaseByPlayerId(me.MyInfos.PlayerId).SetupMoveTarget(new WarUtils.WarPos(4, int.Parse(Environment.GetEnvironmentVariable("PUSH"))));
+				}
 				run.Do("wait 3");
-				o.WriteLine(State());
+				string st;
+				try { st = State(); } catch (Exception) { st = "state gone\n" + run.Show(); }
+				o.WriteLine(st);
+				if (st.StartsWith("state gone")) break;
 			}
 			o.WriteLine(run.Show());
 		}

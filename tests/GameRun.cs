@@ -18,6 +18,7 @@ public sealed class GameRun : IDisposable
 
 	public GameRun(string scene = "Boot", string playerPrefsJson = null)
 	{
+		Engine.Shutdown();
 		ForgetSingletons();
 		Directory.CreateDirectory(DataDir);
 		if (playerPrefsJson != null) File.WriteAllText(Path.Combine(DataDir, "PlayerPrefs.json"), playerPrefsJson);

@@ -4,16 +4,8 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-public class MapTests : System.IDisposable
+public class MapTests
 {
-	// A run left in a scene with a WarScene rebuilds InputController.Instance while the next run's
-	// start tears it down, after GameRun has forgotten the singletons; tearing it down here first
-	// keeps the next run's input alive.
-	public void Dispose()
-	{
-		Engine.Boot("None");
-	}
-
 	// The map collection entered from the menu as a player does.
 	private static GameRun OpenCollection(string prefs = "{\"CurBattle\":1}")
 	{
@@ -100,6 +92,7 @@ public class MapTests : System.IDisposable
 		{
 			Assert.Equal(new List<string> { "Player_Hills", "Player_Lakes", "Battle 1", "Battle 2" }, ListedNames());
 			Assert.Equal("Player_Hills", MapCollectionController.Instance.CurMapName);
+			Assert.Equal(0, CountDrawnTiles());
 			Assert.Contains("EditBtn [button]", run.Show());
 
 			UICamera.Click(ListedItems()[3].gameObject);

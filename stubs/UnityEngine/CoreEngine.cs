@@ -46,13 +46,21 @@ namespace UnityEngine
         // Forgets every object and loads the scene, as a new start of the player does.
         public static void Boot(string scene)
         {
-            foreach (GameObject go in Objects.ToArray())
-                if (go.transform.parent == null) DestroyNow(go);
+            Shutdown();
+            LoadSceneNow(scene);
+        }
+
+        // Destroys every object, also those that scripts make while being destroyed.
+        internal static void Shutdown()
+        {
+            for (int pass = 0; pass < 3 && Objects.Count > 0; pass++)
+                foreach (GameObject go in Objects.ToArray())
+                    if (go.transform.parent == null) DestroyNow(go);
             Objects.Clear();
             Behaviours.Clear();
             destroyQueue.Clear();
+            pendingScene = null;
             Time.Reset();
-            LoadSceneNow(scene);
         }
 
         public static void Frame(float deltaTime)

@@ -163,6 +163,8 @@ namespace UnityEngine
             try
             {
                 listener = new TcpListener(IPAddress.Loopback, listenPort);
+                // A port closed a moment ago (its connections still in TIME_WAIT) can be listened on again.
+                listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 listener.Start();
             }
             catch (Exception e)
