@@ -35,8 +35,6 @@ public class LobbyController : MonoBehaviour {
 
 	private void Start() {
 		// revert loading
-		if (LoadingController.IsActiving())
-			LoadingController.Revert(null);
 
 		UIManager.Instance.ClearAllUIWindows();
 		UIManager.Instance.CreateAndShowWindow("UILobby");

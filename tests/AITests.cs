@@ -1,89 +1,229 @@
-using System;
+using System.Collections;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 public class AITests
 {
-	private readonly ITestOutputHelper o;
-	public AITests(ITestOutputHelper o) { this.o = o; }
+	private const string TUTORIALS_PLAYED = "\"PLAYED_TUTORIAL_LIST\":\"Basics Tutorial,Map Collection & Sandbox\"";
 
-	private static GameRun Enter(int battle)
+	// Campaign battle N entered as a player does: battle selection, its marker, the cohort, Play.
+	private static GameRun EnterBattle(int battle)
 	{
-		int cb = battle == 1 ? 1 : battle - 1;
-		GameRun run = new GameRun("Boot", "{\"CurBattle\":" + cb + ",\"PLAYED_TUTORIAL_LIST\":\"Basics Tutorial,Map Collection & Sandbox\"}");
+		GameRun run = new GameRun("Boot", "{\"CurBattle\":" + (battle == 1 ? 1 : battle - 1) + "," + TUTORIALS_PLAYED + "}");
 		run.Do("wait 3", "click CampaignBtn", "wait 3");
 		WarSceneSelectController ctrl = WarSceneSelectController.Instance;
 		Vector3 p = ctrl.CamCtrl.GetComponent<Camera>().WorldToScreenPoint(ctrl.SceneItemRoot.GetChild(battle - 1).position);
 		run.Do("tap " + (int)p.x + " " + (int)p.y);
-		if (battle % 2 == 1 && battle > 1) run.Do("click AddTroopIcon", "click UITroopsSelect/TroopsRoot/0/Bg", "click AddWBIcon", "click UIWBSelect/WBRoot/0/Bg");
+		if (battle == 3)
+		{
+			run.Do("click AddTroopIcon", "click UITroopsSelect/TroopsRoot/0/Bg", "click AddWBIcon", "click UIWBSelect/WBRoot/0/Bg");
+		}
 		run.Do("click PlayBtn");
-		System.IO.File.WriteAllText("/tmp/aidata/enter.txt", run.Show() + run.Output);
+		// The seeds Play drew are replaced by fixed ones, so every run of a test plays the same war.
+		MFList<int> seeds = new MFList<int>();
+		for (int i = 0; i < 100; i++)
+		{
+			seeds.Add(i * 379 % 1000);
+		}
+		MyRandom.UpdateRandomSeeds(seeds);
+		run.Do("wait 1");
 		return run;
 	}
 
-	private static void TapCell(GameRun run, int row, int col)
+	private static WarPlayer_AI Opponent()
 	{
-		Vector3 w = WarManager.Instance.CurWarScene.ConvertScenePosToWorldPos(row, col, 0, false);
-		Vector3 p = Camera.main.WorldToScreenPoint(w);
-		run.Do("tap " + (int)p.x + " " + (int)p.y);
+		return WarManager.Instance.PlayerMgr.GetOpponentWarPlayer(0) as WarPlayer_AI;
 	}
 
-	private string State()
+	// The opponent's tree is replaced by the given one (a PARALLEL of these children), so only the test's
+	// own calls and tree act for it; the tree runs on the ticks, before the units move.
+	private static AIActions OpponentActions(string childrenJson = "")
 	{
-		TroopsManager tm = TroopsManager.Instance;
-		string s = "tick " + TickManager.Instance.CurTick + " opp:";
-		foreach (TroopType t in new[] { TroopType.SWORDSMAN, TroopType.ARCHER, TroopType.PIKEMAN, TroopType.CAVALRY, TroopType.PAVISER })
-		{
-			try { int n = tm.GetActiveTroopsCountByTroopType(t, false); if (n > 0) s += " " + t + "=" + n; } catch (Exception) { }
-		}
-		s += " space=" + tm.OpponentTotalSpace + " waves=" + tm.CurAIOpponentWaves + "/" + tm.TotalAIOpponentWaves + " | pl:";
-		foreach (TroopType t in new[] { TroopType.SWORDSMAN, TroopType.ARCHER, TroopType.PIKEMAN, TroopType.CAVALRY, TroopType.PAVISER })
-		{
-			try { int n = tm.GetActiveTroopsCountByTroopType(t, true); if (n > 0) s += " " + t + "=" + n; } catch (Exception) { }
-		}
-		WarPlayer ai = WarManager.Instance.PlayerMgr.GetOpponentWarPlayer(0);
-		WarBase wb = WarBaseManager.Instance.GetWarBaseByPlayerId(ai.MyInfos.PlayerId);
-		s += " | aiWB " + (wb == null ? "none" : wb.CurPos.Row + "," + wb.CurPos.Col);
-		WarBase pwb = WarBaseManager.Instance.GetActiveWarBaseByCamp(true);
-		s += " plWB " + (pwb == null ? "none" : pwb.CurPos.Row + "," + pwb.CurPos.Col);
-		for (int i = 0; i < 30; i++)
-		{
-			Strategy st = StrategyManager.Instance.GetStrategyById(20000000 + i);
-			if (st != null && !st.IsPlayer && !st.IsEnd) s += " | S" + i + " " + st.Data.MType + " @" + st.CurRow + "," + st.CurCol + " n=" + st.HandlingTroopsCount + (st.IsMassing ? " massing" : st.IsStanding ? " standing" : " moving");
-		}
-		return s;
+		Opponent().PrepareAI(MiniJSON.JsonDecode("{\"node\":\"PARALLEL\",\"children\":[" + childrenJson + "]}") as Hashtable);
+		return new AIActions(Opponent());
 	}
 
-	[Theory]
-	[InlineData(1)]
-	public void Scratch(int battle)
+	private static BehaviourStatus Act(AIActions actions, string name, object context, string paramsJson)
 	{
-		int secs = int.Parse(Environment.GetEnvironmentVariable("SECS") ?? "60");
-		battle = int.Parse(Environment.GetEnvironmentVariable("BATTLE") ?? battle.ToString());
-		using (GameRun run = Enter(battle))
+		Hashtable options = MiniJSON.JsonDecode(paramsJson) as Hashtable;
+		options["pType"] = name;
+		return actions.GetActionHandler(name)(context, new AIParams().GetParams(options));
+	}
+
+	private static void WaitTicks(GameRun run, long ticks)
+	{
+		long endTick = TickManager.Instance.CurTick + ticks;
+		while (TickManager.Instance.CurTick < endTick)
 		{
-			string mv = Environment.GetEnvironmentVariable("MOVEWB");
-			if (mv != null)
+			run.Do("frames 1");
+		}
+	}
+
+	[Fact]
+	public void TheOpponentSendsTroopsMovesAFormationAgainstThePlayerAndMovesItsCommander()
+	{
+		using (GameRun run = EnterBattle(1))
+		{
+			WarBase commander = WarBaseManager.Instance.GetWarBaseByPlayerId(Opponent().MyInfos.PlayerId);
+			WarUtils.WarPos commanderStart = commander.CurPos;
+			int firstFormationId = 20000000;
+			int farthestCol = 0;
+			for (int i = 0; i < 40 && farthestCol <= 6; i++)
 			{
-				run.Do("wait 2", "click StrategyBtnsRoot/0");
-				TapCell(run, 4, int.Parse(mv));
-			}
-			for (int i = 0; i < secs / 3; i++)
-			{
-				if (Environment.GetEnvironmentVariable("PUSH") != null && TroopsManager.Instance.CurAIOpponentWaves == 3 && i % 10 == 0)
+				run.Do("wait 1");
+				Strategy formation = StrategyManager.Instance.GetStrategyById(firstFormationId);
+				if (formation != null && !formation.IsEnd)
 				{
-					WarPlayer me = WarManager.Instance.PlayerMgr.GetPlayerWarPlayer(0);
-					TroopsManager.Instance.CreateTroop(me.MyInfos.PlayerId, true, TroopType.SWORDSMAN, 4, 9, true);
-					WarBaseManager.Instance.GetWarBaseByPlayerId(me.MyInfos.PlayerId).SetupMoveTarget(new WarUtils.WarPos(4, int.Parse(Environment.GetEnvironmentVariable("PUSH"))));
+					Assert.False(formation.IsPlayer);
+					farthestCol = Mathf.Max(farthestCol, formation.CurCol);
 				}
-				run.Do("wait 3");
-				string st;
-				try { st = State(); } catch (Exception) { st = "state gone\n" + run.Show(); }
-				o.WriteLine(st);
-				if (st.StartsWith("state gone")) break;
 			}
-			o.WriteLine(run.Show());
+
+			Assert.True(TroopsManager.Instance.GetActiveTroopsCountByTroopType(TroopType.SWORDSMAN, false) >= 4);
+			Assert.True(farthestCol > 6);
+			Assert.True(commander.CurPos.Col > commanderStart.Col);
+		}
+	}
+
+	[Fact]
+	public void TicksRunsUntilItsTicksPassAndMarksThePhaseThatCheckTicksMeasures()
+	{
+		using (GameRun run = EnterBattle(1))
+		{
+			AIActions actions = OpponentActions();
+			AIContexts.AIContext_TickRecord record = new AIContexts().GetContext("TICK_RECORD") as AIContexts.AIContext_TickRecord;
+			BehaviourActions.BehaviourActionHandler ticks = actions.GetActionHandler("TICKS");
+			Hashtable wait = new Hashtable();
+			wait["pType"] = "TICKS";
+			wait["ticks"] = 3;
+			object waitParams = new AIParams().GetParams(wait);
+
+			Assert.Equal(BehaviourStatus.RUNNING, ticks(record, waitParams));
+			WaitTicks(run, 2);
+			Assert.Equal(BehaviourStatus.RUNNING, ticks(record, waitParams));
+			WaitTicks(run, 1);
+			Assert.Equal(BehaviourStatus.SUCCESS, ticks(record, waitParams));
+			Assert.Equal(TickManager.Instance.CurTick, record.Tick);
+
+			Assert.Equal(BehaviourStatus.FAILED, Act(actions, "CHECK_TICKS", record, "{\"ticks\":2,\"greaterThan\":1}"));
+			Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "CHECK_TICKS", record, "{\"ticks\":2,\"greaterThan\":0}"));
+			WaitTicks(run, 2);
+			Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "CHECK_TICKS", record, "{\"ticks\":2,\"greaterThan\":1}"));
+			Assert.Equal(BehaviourStatus.FAILED, Act(actions, "CHECK_TICKS", record, "{\"ticks\":2,\"greaterThan\":0}"));
+			Assert.Null(actions.GetActionHandler("NO_SUCH_ACTION"));
+		}
+	}
+
+	[Fact]
+	public void SendingTroopsNeedsATypeFromTheItemsAndBattleSpaceUnlessSpaceIsIgnored()
+	{
+		using (GameRun run = EnterBattle(1))
+		{
+			AIActions actions = OpponentActions();
+			TroopsManager troops = TroopsManager.Instance;
+
+			Assert.Equal(BehaviourStatus.FAILED, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"ARCHER\",\"units\":2}"));
+			Assert.Equal(BehaviourStatus.FAILED, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"SWORDSMAN\",\"units\":60,\"startRow\":4}"));
+			Assert.Equal(0, troops.OpponentTotalSpace);
+			Assert.Equal(BehaviourStatus.FAILED, Act(actions, "TROOPS_COUNT", null, "{\"type\":\"SWORDSMAN\",\"count\":1}"));
+
+			Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"SWORDSMAN\",\"units\":60,\"startRow\":2,\"endRow\":6,\"ignoreSpace\":1}"));
+			Assert.Equal(60, troops.GetActiveTroopsCountByTroopType(TroopType.SWORDSMAN, false));
+			Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "TROOPS_COUNT", null, "{\"type\":\"SWORDSMAN\",\"count\":60}"));
+			Assert.Equal(BehaviourStatus.FAILED, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"SWORDSMAN\",\"units\":1}"));
+		}
+	}
+
+	[Fact]
+	public void AFormationIsKeptWhileItLivesMovesUntilItStandsAndLeadsTheCommander()
+	{
+		using (GameRun run = EnterBattle(1))
+		{
+			AIActions actions = OpponentActions("{\"node\":\"SEQUENCE\",\"counter\":1,\"children\":["
+				+ "{\"node\":\"NORMAL\",\"action\":\"CHECK_TICKS\",\"params\":{\"pType\":\"CHECK_TICKS\",\"ticks\":1,\"greaterThan\":1}},"
+				+ "{\"node\":\"NORMAL\",\"action\":\"SEND_TROOPS_INTO_WAR\",\"params\":{\"pType\":\"SEND_TROOPS_INTO_WAR\",\"troopType\":\"SWORDSMAN\",\"units\":4,\"startRow\":4}}]}");
+			AIContexts.AIContext_StrategyId slot = new AIContexts().GetContext("STRATEGY_ID") as AIContexts.AIContext_StrategyId;
+			Assert.Equal(BehaviourStatus.FAILED, Act(actions, "STRATEGY_MOVE", slot, "{\"index\":0,\"colOffset\":4}"));
+
+			WaitTicks(run, 2);
+			Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "CREATE_STRATEGY", slot, "{\"type\":\"ONE_LINE_CLOSE_SWORDSMAN\",\"row\":4,\"col\":3}"));
+			int formationId = slot.StrategyId;
+			Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "CREATE_STRATEGY", slot, "{\"type\":\"ONE_LINE_CLOSE_SWORDSMAN\",\"row\":2,\"col\":8}"));
+			Assert.Equal(formationId, slot.StrategyId);
+
+			Hashtable move = new Hashtable();
+			move["pType"] = "STRATEGY_MOVE";
+			move["index"] = 0;
+			move["colOffset"] = 4;
+			object moveParams = new AIParams().GetParams(move);
+			BehaviourActions.BehaviourActionHandler strategyMove = actions.GetActionHandler("STRATEGY_MOVE");
+			Assert.Equal(BehaviourStatus.RUNNING, strategyMove(slot, moveParams));
+			BehaviourStatus status = BehaviourStatus.RUNNING;
+			for (int i = 0; i < 900 && status == BehaviourStatus.RUNNING; i++)
+			{
+				run.Do("frames 1");
+				status = strategyMove(slot, moveParams);
+			}
+			Strategy formation = StrategyManager.Instance.GetStrategyById(formationId);
+			Assert.Equal(BehaviourStatus.SUCCESS, status);
+			Assert.True(formation.IsStanding);
+			Assert.Equal(7, formation.CurCol);
+
+			Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "WB_FOLLOW_TARGET", slot, "{\"strategyIndex\":0,\"colOffset\":-3}"));
+			WarBase commander = WarBaseManager.Instance.GetWarBaseByPlayerId(Opponent().MyInfos.PlayerId);
+			run.Do("wait 3");
+			Assert.Equal(4, commander.CurPos.Col);
+
+			formation.Dismiss();
+			Assert.Equal(BehaviourStatus.FAILED, strategyMove(slot, moveParams));
+			Assert.Equal(BehaviourStatus.FAILED, Act(actions, "WB_FOLLOW_TARGET", slot, "{\"strategyIndex\":0,\"colOffset\":-3}"));
+		}
+	}
+
+	[Fact]
+	public void TroopsSentOnOneTickMakeOneWaveAndSendingStopsWhenTheWavesAreOut()
+	{
+		using (GameRun run = EnterBattle(3))
+		{
+			AIActions actions = OpponentActions();
+			TroopsManager troops = TroopsManager.Instance;
+
+			for (int wave = 1; wave <= 3; wave++)
+			{
+				Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"SWORDSMAN\",\"units\":1,\"startRow\":4}"));
+				Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"PIKEMAN\",\"units\":1,\"startRow\":4}"));
+				Assert.Equal(wave, troops.CurAIOpponentWaves);
+				WaitTicks(run, 1);
+				Assert.Contains("WavesLbl \"Wave " + wave + " / 3\"", run.Show());
+			}
+			Assert.Equal(BehaviourStatus.FAILED, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"SWORDSMAN\",\"units\":1}"));
+			Assert.Equal(6, troops.OpponentTotalSpace);
+		}
+	}
+
+	[Fact]
+	public void ADefenceWavesBattleIsWonWhenTheLastWaveIsBeaten()
+	{
+		using (GameRun run = EnterBattle(3))
+		{
+			OpponentActions("{\"node\":\"SEQUENCE\",\"context\":\"TICK_RECORD\",\"children\":["
+				+ "{\"node\":\"NORMAL\",\"action\":\"CHECK_TICKS\",\"params\":{\"pType\":\"CHECK_TICKS\",\"ticks\":2,\"greaterThan\":1}},"
+				+ "{\"node\":\"NORMAL\",\"action\":\"SEND_TROOPS_INTO_WAR\",\"params\":{\"pType\":\"SEND_TROOPS_INTO_WAR\",\"troopType\":\"SWORDSMAN\",\"units\":1,\"startRow\":4}},"
+				+ "{\"node\":\"NORMAL\",\"action\":\"TICKS\",\"params\":{\"pType\":\"TICKS\",\"ticks\":0}}]}");
+			WarPlayer me = WarManager.Instance.PlayerMgr.GetPlayerWarPlayer(0);
+			WaitTicks(run, 10);
+			Assert.Equal(3, TroopsManager.Instance.CurAIOpponentWaves);
+			// The player's army follows its commander to the enemy camp.
+			WarBase opponentCommander = WarBaseManager.Instance.GetWarBaseByPlayerId(Opponent().MyInfos.PlayerId);
+			WarBaseManager.Instance.GetWarBaseByPlayerId(me.MyInfos.PlayerId).SetupMoveTarget(new WarUtils.WarPos(4, 3));
+			for (int i = 0; i < 60 && TroopsManager.Instance.OpponentTotalSpace > 0; i++)
+			{
+				Assert.DoesNotContain("WarResultLabel", run.Show());
+				run.Do("frames 5");
+			}
+			Assert.False(opponentCommander.IsDying);
+			run.Do("wait 7");
+			Assert.Contains("WarResultLabel \"VICTORY\"", run.Show());
 		}
 	}
 }

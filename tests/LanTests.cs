@@ -160,20 +160,20 @@ public class LanTests
 	}
 
 	[Fact]
-	public void HostingAgainAfterADisconnectWorks()
+	public void AfterAnOnlineBattleTheLobbyWorksAndCanHostAgain()
 	{
-		using (GameRun run = new GameRun("Lobby"))
+		using (GameRun run = HostWithTheAI())
 		try
 		{
-			run.Do("wait 0.5", "click ServerBtn");
-			int firstId = PlayerManager.MyId;
-			Network.Disconnect();
+			run.Do("click ConfirmBtn", "wait 6", "click PauseBtn", "click QuitBtn", "wait 3");
+			Assert.Contains("scene Lobby", run.Show());
+			Assert.Null(WarServer.Instance);
 			Assert.False(NetController.Instance.IsServer);
 
 			run.Do("click ServerBtn");
 			Assert.True(NetController.Instance.IsServer);
-			Assert.NotEqual(firstId, PlayerManager.MyId);
 			Assert.Equal(NetworkPeerType.Server, Network.peerType);
+			Assert.Contains("StartMultiWarBtn [button]", run.Show());
 		}
 		finally
 		{
