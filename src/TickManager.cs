@@ -189,9 +189,6 @@ public class TickManager : WarItem
     {
         WarManager warManager = WarManager.Instance;
         PlayerItemManager playerItemManager = PlayerItemManager.Instance;
-        StrategyManager strategyManager = StrategyManager.Instance;
-        TroopsManager troopsManager = TroopsManager.Instance;
-        WarBaseManager warBaseManager = WarBaseManager.Instance;
 
         ScoreManager.Instance.UpdateCommandPoints_OnTick(tick);
 
@@ -202,17 +199,7 @@ public class TickManager : WarItem
 
         warManager.PlayerMgr.ProcessAIActionsPerTick(tick);
 
-        strategyManager.UpdateStrategyFSMMachine_PerTick(tick);
-        strategyManager.RemoveExpiredStrategy(tick);
-
-        troopsManager.ShuffleInWarTroops();
-        troopsManager.UpdateTroops_OnTick(tick);
-        troopsManager.ClearDyingTroops();
-
-        warBaseManager.UpdateWarBasePerTick(tick);
-        warBaseManager.CheckDyingWarBase();
-
-        BulletsManager.Instance.UpdateBullets_PerTick(tick);
+        UpdateUnits_OnTick(tick);
 
         WarJudge warJudge = warManager.CurWarJudge;
         if (warJudge != null)
@@ -238,6 +225,14 @@ public class TickManager : WarItem
     /// </summary>
     private void ProcessTick_GoingToEnd(long tick)
     {
+        UpdateUnits_OnTick(tick);
+
+        ClientEventManager.Instance.FireEvent(ClientEvent.CE_POST_TICK, null);
+    }
+
+    // Formations, troops, war bases and bullets, in that order.
+    private void UpdateUnits_OnTick(long tick)
+    {
         StrategyManager strategyManager = StrategyManager.Instance;
         TroopsManager troopsManager = TroopsManager.Instance;
         WarBaseManager warBaseManager = WarBaseManager.Instance;
@@ -253,8 +248,6 @@ public class TickManager : WarItem
         warBaseManager.CheckDyingWarBase();
 
         BulletsManager.Instance.UpdateBullets_PerTick(tick);
-
-        ClientEventManager.Instance.FireEvent(ClientEvent.CE_POST_TICK, null);
     }
 
     /// <summary>
