@@ -215,7 +215,8 @@ public class Driver
 			string path = PathOf(t);
 			if (t.GetComponent<UIBehaviour>() != null) sb.AppendLine("window " + path);
 			UILabel label = t.GetComponent<UILabel>();
-			if (label != null && !string.IsNullOrEmpty(label.text)) sb.AppendLine("  " + path + " \"" + label.text.Replace("\n", "\\n") + "\"");
+			if (label != null && !string.IsNullOrEmpty(label.text))
+				sb.AppendLine("  " + path + " \"" + label.text.Replace("\n", "\\n") + "\"" + (label.alpha < 1f ? " (alpha " + label.alpha.ToString("0.00", CultureInfo.InvariantCulture) + ")" : ""));
 			UIButton button = t.GetComponent<UIButton>();
 			if (button != null) sb.AppendLine("  " + path + (button.isEnabled ? " [button]" : " [button disabled]"));
 			UISlider slider = t.GetComponent<UISlider>();

@@ -35,6 +35,8 @@ public class LobbyController : MonoBehaviour {
 
 	private void Start() {
 		// revert loading
+		if (LoadingController.IsActiving())
+			LoadingController.Revert(null);
 
 		UIManager.Instance.ClearAllUIWindows();
 		UIManager.Instance.CreateAndShowWindow("UILobby");

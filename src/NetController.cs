@@ -301,7 +301,7 @@ public class NetController : MonoBehaviour
     //当与服务器断开连接时
     private void OnDisconnectedFromServer (NetworkDisconnection info)
     {
-        this.mNetInfos.Reset ();
+        this.Reset ();
     }
 
     //当成功连接服务器时

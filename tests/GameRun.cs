@@ -20,6 +20,9 @@ public sealed class GameRun : IDisposable
 	{
 		Engine.Shutdown();
 		ForgetSingletons();
+		// Input flags as a new program has them: the game's own off until the first fade ends.
+		InputController.IsHandlingEvents = false;
+		UICamera.IsHandlingEvents = true;
 		Directory.CreateDirectory(DataDir);
 		if (playerPrefsJson != null) File.WriteAllText(Path.Combine(DataDir, "PlayerPrefs.json"), playerPrefsJson);
 		Console.SetOut(Output);

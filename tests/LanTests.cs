@@ -22,13 +22,6 @@ public class LanTests
 		return Tiles().Find(t => t.GetComponent<SelectionItemCtrl>().ItemTypeId == itemTypeId);
 	}
 
-	// What the click command does, for one tile's button.
-	private static void Click(GameRun run, Transform tile, string button)
-	{
-		UICamera.Click(button == null ? tile.gameObject : tile.Find(button).gameObject);
-		run.Do("frames 1");
-	}
-
 	private static int Num(string itemTypeId)
 	{
 		return Tile(itemTypeId).GetComponent<SelectionItemCtrl>().Num;
@@ -121,28 +114,26 @@ public class LanTests
 		using (GameRun run = new GameRun("Lobby"))
 		{
 			run.Do("wait 0.5", "click StartSingleWarBtn", "wait 0.5");
-			// Three troop items and two formations at most; swordsmen, archers and sword ranks start chosen.
-			Click(run, Tile("troop_swordsman"), "AddBtn");
+			// Tiles in the map's order: swordsmen, archers, pikemen, cavalry, then their formations. At most three
+			// troop items and two formations; swordsmen, archers and sword ranks start chosen.
+			run.Do("click SelectionItem/AddBtn#1");
 			Assert.Equal(1, Num("troop_swordsman"));
-			Click(run, Tile("troop_pikeman"), "AddBtn");
-			Click(run, Tile("troop_cavalry"), "AddBtn");
+			run.Do("click SelectionItem/AddBtn#3", "click SelectionItem/AddBtn#4");
 			Assert.Equal(1, Num("troop_pikeman"));
 			Assert.Equal(0, Num("troop_cavalry"));
-			Click(run, Tile("troop_archer"), "MinusBtn");
-			Click(run, Tile("troop_cavalry"), "AddBtn");
+			run.Do("click SelectionItem/MinusBtn#2", "click SelectionItem/AddBtn#4");
 			Assert.Equal(1, Num("troop_cavalry"));
 
-			Click(run, Tile("strategy_three_lines_close_swordsman"), "AddBtn");
-			Click(run, Tile("strategy_wedge_cavalry"), "AddBtn");
+			run.Do("click SelectionItem/AddBtn#5", "click SelectionItem/AddBtn#8");
 			Assert.Equal(2, Num("strategy_three_lines_close_swordsman"));
 			Assert.Equal(0, Num("strategy_wedge_cavalry"));
 
-			Click(run, Tile("troop_cavalry"), null);
+			run.Do("click SelectionItem#4");
 			Assert.Contains("ItemName \"Cavalry\"", run.Show());
 			Assert.Contains("ItemDesc \"Fast riders.", run.Show());
 
-			foreach (Transform tile in Tiles())
-				for (int i = 0; i < 3; i++) Click(run, tile, "MinusBtn");
+			for (int i = 1; i <= Tiles().Count; i++)
+				run.Do("click SelectionItem/MinusBtn#" + i, "click SelectionItem/MinusBtn#" + i);
 			Assert.All(Tiles(), t => Assert.Equal(0, t.GetComponent<SelectionItemCtrl>().Num));
 			run.Do("click ConfirmBtn", "wait 1");
 			Assert.Contains("scene ItemSelect", run.Show());
@@ -154,8 +145,10 @@ public class LanTests
 	{
 		using (GameRun run = new GameRun("Lobby"))
 		{
-			for (int i = 0; i < 3; i++)
-				ColorManager.Instance.GetColor(new PlayerInfos(i + 1).ColorIndex);
+			// Host, joiner and AI: the colours go round the players' colours.
+			PlayerInfos host = new PlayerInfos(1), joiner = new PlayerInfos(2), ai = new PlayerInfos(3);
+			Assert.NotEqual(ColorManager.Instance.GetColor(host.ColorIndex), ColorManager.Instance.GetColor(joiner.ColorIndex));
+			Assert.Equal(ColorManager.Instance.GetColor(host.ColorIndex), ColorManager.Instance.GetColor(ai.ColorIndex));
 		}
 	}
 
@@ -214,7 +207,19 @@ public class LanTests
 	}
 
 	[Fact]
-	public void AJoinerOverLoopbackIsSeenByTheHostAndItsChoiceReachesIt()
+	public void TheLobbysListenerHearsItsBroadcaster()
+	{
+		using (GameRun run = new GameRun("Lobby"))
+		{
+			// The listener shows the secret it heard, then the sender's address and port.
+			Assert.True(RunUntil(run, () => run.Show().Contains("GUI.Label \"LobbyServer"), 10), run.Show());
+			Assert.Contains(" : 127.0.0.1 : ", run.Show());
+			Assert.Contains("GUI.Label \"Start to broadcast.", run.Show());
+		}
+	}
+
+	[Fact]
+	public void AJoinerOverLoopbackJoinsChoosesAndPlaysTheHostsBattle()
 	{
 		string joinData = Path.Combine(Path.GetTempPath(), "lan-join-" + Guid.NewGuid().ToString("N"));
 		System.Text.StringBuilder joinOutput = new System.Text.StringBuilder();
@@ -229,18 +234,19 @@ public class LanTests
 				joiner.StandardInput.WriteLine("click ClientBtn");
 				Assert.True(RunUntil(run, () => run.Show().Contains("connected : 127.0.0.1"), 20), run.Output + "\njoiner:\n" + joinOutput);
 
-				run.Do("click StartMultiWarBtn");
+				run.Do("click StartMultiWarBtn", "wait 0.5");
 				PlayerManager players = WarInfos.Instance.PlayerMgr;
 				Assert.Equal(2, players.PlayerCount);
-				PlayerInfos remote = players.GetPlayerInfosByIndex(1);
-				Assert.False(remote.IsPlayer);
+				Assert.False(players.GetPlayerInfosByIndex(1).IsPlayer);
 
-				joiner.StandardInput.WriteLine("wait 1");
-				joiner.StandardInput.WriteLine("click ConfirmBtn");
-				Assert.True(RunUntil(run, () => remote.Items.size > 0, 20), joinOutput.ToString());
-
-				// Both ready: the battle starts on both sides, the joiner playing the ticks the host locks.
+				// The host chooses first and its window waits for the joiner's choice, which the host relays.
 				run.Do("click ConfirmBtn");
+				Assert.True(RunUntil(run, () => run.Show().Contains("PlayerWarInfos/Status \"Selecting\""), 10), run.Show());
+				joiner.StandardInput.WriteLine("wait 0.5");
+				joiner.StandardInput.WriteLine("click ConfirmBtn");
+				Assert.True(RunUntil(run, () => players.GetPlayerInfosByIndex(1).Items.size > 0, 20), joinOutput.ToString());
+
+				// Both loaded and ready: the battle starts on both sides, the joiner playing the ticks the host locks.
 				Assert.True(RunUntil(run, () => TickManager.Instance.CurTick > 10, 20), joinOutput.ToString());
 				joiner.StandardInput.WriteLine("wait 1");
 				joiner.StandardInput.WriteLine("show");
