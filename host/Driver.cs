@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -107,7 +108,7 @@ public class Driver
 	{
 		float[] p = Numbers(rest, 2);
 		if (p == null) return false;
-		Touch(new[] { new Vector2(p[0], p[1]), new Vector2(p[0], p[1]) });
+		Touch(new[] { new Vector2(p[0], p[1]) });
 		return true;
 	}
 
@@ -123,15 +124,13 @@ public class Driver
 		return true;
 	}
 
-	// A touch begins at the first point, moves through the others and ends at the last, a frame each.
+	// A touch begins at the first point, moves through the others and then ends at the last, a frame each.
 	private void Touch(Vector2[] points)
 	{
 		for (int i = 0; i < points.Length; i++)
-		{
-			TouchPhase phase = i == 0 ? TouchPhase.Began : (i == points.Length - 1 ? TouchPhase.Ended : TouchPhase.Moved);
-			Input.QueueTouch(phase, points[i]);
-		}
-		RunFrames(points.Length + 1);
+			Input.QueueTouch(i == 0 ? TouchPhase.Began : TouchPhase.Moved, points[i]);
+		Input.QueueTouch(TouchPhase.Ended, points[points.Length - 1]);
+		RunFrames(points.Length + 2);
 	}
 
 	private float[] Numbers(string s, int count)
@@ -205,11 +204,13 @@ public class Driver
 		return path;
 	}
 
-	// The active UI: the scene, each displayed window, the widgets' state and the texts of the frame's GUI.Label.
+	// The active UI: the scene, the battle grid's screen points, each displayed window, the widgets' state, the
+	// world objects a tap can hit and the texts of the frame's GUI.Label.
 	public static string Show()
 	{
 		StringBuilder sb = new StringBuilder();
 		sb.AppendLine("scene " + Engine.ActiveScene);
+		ShowGrid(sb);
 		foreach (Transform t in ActiveObjects())
 		{
 			string path = PathOf(t);
@@ -225,8 +226,39 @@ public class Driver
 			if (input != null) sb.AppendLine("  " + path + " [input \"" + input.value + "\"]");
 			UIToggle toggle = t.GetComponent<UIToggle>();
 			if (toggle != null) sb.AppendLine("  " + path + (toggle.value ? " [toggle on]" : " [toggle off]"));
+			// A battle item's button: SetCtrlEnable paints its background black when off, SetSelected shows Selected.
+			if (t.GetComponent<PlayerItemBtnCtrl>() != null)
+				sb.AppendLine("  " + path + (t.Find("Background").GetComponent<UISprite>().color == Color.black ? " [button disabled]" : " [button]")
+					+ (t.Find("Selected").gameObject.activeSelf ? " [selected]" : ""));
+			UISprite sprite = t.GetComponent<UISprite>();
+			if (sprite != null && sprite.spriteName != "") sb.AppendLine("  " + path + " [sprite " + sprite.spriteName + "]");
+			BoxCollider box = t.GetComponent<BoxCollider>();
+			if (box != null && box.enabled && Camera.main != null && t.root.GetComponentInChildren<UICamera>(true) == null)
+			{
+				Vector3 p = Camera.main.WorldToScreenPoint(t.TransformPoint(box.center));
+				if (p.z >= 0f && p.x >= 0f && p.y >= 0f && p.x < Screen.width && p.y < Screen.height) sb.AppendLine("  " + path + " (tap " + Point(p) + ")");
+			}
 		}
 		foreach (string text in GUI.Labels) sb.AppendLine("  GUI.Label \"" + text.Replace("\n", "\\n") + "\"");
 		return sb.ToString();
+	}
+
+	// The grid of the battle or of the map editor, with the screen points of its first and last cell.
+	private static void ShowGrid(StringBuilder sb)
+	{
+		WarManager war = WarManager.Instance;
+		EditMapController editor = EditMapController.Instance;
+		WarScene scene = war != null ? war.CurWarScene : editor != null
+			? (WarScene)typeof(EditMapController).GetField("curWarScene", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor) : null;
+		Camera cam = war != null ? war.WarCam : Camera.main;
+		if (scene == null || cam == null) return;
+		int rows = scene.SceneRows, cols = scene.SceneCols;
+		sb.AppendLine("  grid " + rows + " x " + cols + ": cell 0 0 at " + Point(cam.WorldToScreenPoint(scene.ConvertScenePosToWorldPos(0, 0, 0f, false)))
+			+ ", cell " + (rows - 1) + " " + (cols - 1) + " at " + Point(cam.WorldToScreenPoint(scene.ConvertScenePosToWorldPos(rows - 1, cols - 1, 0f, false))));
+	}
+
+	private static string Point(Vector3 screen)
+	{
+		return Mathf.RoundToInt(screen.x) + " " + Mathf.RoundToInt(screen.y);
 	}
 }

@@ -501,8 +501,8 @@ public class CohortsCtrl : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Pops the top window and shows the one below. Going back to one window hides the back button
-	/// and clears the title; emptying the stack closes it and releases the back key.
+	/// Pops the top window and shows the one below. Going back to one window hides the back button;
+	/// emptying the stack closes it and releases the back key.
 	/// </summary>
 	public void PopUIFromStack() {
 		if (mUIWndsStack.size <= 0) {
@@ -517,9 +517,6 @@ public class CohortsCtrl : MonoBehaviour {
 			mUIStackTitleLbl.text = lastUI.WndTitle;
 			lastUI.Show();
 			if (mUIWndsStack.size <= 1 && mUIStackBackBtnObj.activeSelf) {
-				// The title is blanked just after being set, so a single remaining window shows no
-				// title.
-				mUIStackTitleLbl.text = string.Empty;
 				mUIStackBackBtnObj.SetActive(false);
 			}
 		} else {

@@ -394,10 +394,6 @@ public class EditMapController : MonoBehaviour
                                 start_col += increment_col;
                             }
                         }
-
-                        // The loop stops before painting the end cell; that cell is painted by a
-                        // later click or drag event.
-                        return true;
                     }
                 }
 

@@ -11,6 +11,7 @@ public class LobbyController : MonoBehaviour {
 
 	
 	public static LobbyController Instance;
+	public static string SCENE_NAME = "Lobby";
 	
 	public string WarSceneName = "FirstWarScene";
 
@@ -210,6 +211,7 @@ public class LobbyController : MonoBehaviour {
 	private void UpdateWarInfos(bool netEnabled) {
 		WarInfos warInfos = WarInfos.Instance;
 		warInfos.WarSceneName = WarSceneName;
+		warInfos.SourceSceneName = SCENE_NAME;
 		warInfos.NetEnabled = netEnabled;
 		// An online game is a duel with both sides' controls; a single war is played as a campaign battle.
 		warInfos.BType = netEnabled ? BattleType.LH_VS_RH : BattleType.CAMPAIGN;

@@ -291,13 +291,15 @@ public class PlayerItem_Troop : PlayerItem
     private void OnCMDProcessing_Start()
     {
         // 判断是否可以创建
-        if (scoreManager.TryToUseCommandPoint(myPlayer.IsPlayer, cmdPointCost))
+        if (scoreManager.CheckCommandPoint(myPlayer.IsPlayer, cmdPointCost))
         {
             // 可以创建，实例化 Troop
             WarPlayer warPlayer = playerMgr.GetWarPlayerByPlayerId(playerId);
             if (warPlayer != null)
             {
                 processError = troopsManager.CreateTroop(playerId, warPlayer.IsPlayer, pendingTroopType, pendingRow, units);
+                if (processError == ErrorType.NONE)
+                    scoreManager.TryToUseCommandPoint(myPlayer.IsPlayer, cmdPointCost);
             }
             else
                 processError = ErrorType.INVALID_PLAYER;

@@ -1355,7 +1355,7 @@ public class WarManager : FSMBehaviour
 	/// <summary>
 	/// Runs from OnWarEnd_Start, after ClearWarDatas. Restart and replay keep WarInfos, because the
 	/// next war reads the tick record and replay flag stored there. Online battles always go back
-	/// to the lobby. The restart and sandbox flags are only acted on offline, with restart taking
+	/// to the lobby, as does a single war from it unless restarted. The restart and sandbox flags are only acted on offline, with restart taking
 	/// precedence.
 	/// </summary>
 	private void EndWar()
@@ -1388,6 +1388,10 @@ public class WarManager : FSMBehaviour
 				WaitingToRestartWarController.OpenWaitingToRestartWarScene();
 
 				isWaitingToRestart = false;
+			}
+			else if (sourceSceneName == LobbyController.SCENE_NAME)
+			{
+				LoadingController.Play(BackToLobby);
 			}
 			else if (sourceSceneName == LHvsRHController.SCENE_NAME || isDirectingToSandbox)
 			{

@@ -76,6 +76,9 @@ public class BattleSelectTests
 			string show = run.Show();
 			Assert.Contains("Already loaded with this troop!", show);
 			Assert.Contains("Unlocked after battle", show);
+			// A troop's details opened from the picker and closed again give the picker back its title.
+			run.Do("click UITroopsSelect/TroopsRoot/1/Infos", "click UIStackBackBtn");
+			Assert.Contains("UIStackTitle \"CHOOSE TROOP\"", run.Show());
 
 			// The picker's first cell is the first player troop: pikemen, unlocked from the start.
 			run.Do("click UITroopsSelect/TroopsRoot/0/Bg");

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -10,17 +11,17 @@ public class BattleTests
 	private static readonly string[] PIKEMEN_AND_COMMANDER =
 		{ "click AddTroopIcon", "click UITroopsSelect/TroopsRoot/0/Bg", "click AddWBIcon", "click UIWBSelect/WBRoot/0/Bg" };
 
-	// From battle selection: a tap on the battle's marker, the cohort filled by the given clicks, then Play;
-	// returns 2 s into the War scene, while the before-war panel shows.
+	// From battle selection: the battle's marker dragged into view and tapped where show says, the cohort filled
+	// by the given clicks, then Play; returns 2 s into the War scene, while the before-war panel shows.
 	private static GameRun OpenBattle(int battle, string prefs, params string[] cohortClicks)
 	{
 		GameRun run = new GameRun("Boot", prefs);
 		// A new player starts on battle selection, others on the menu.
 		run.Do("wait 3");
 		if (Engine.ActiveScene == "Menu") run.Do("click CampaignBtn", "wait 3");
-		WarSceneSelectController ctrl = WarSceneSelectController.Instance;
-		Vector3 p = ctrl.CamCtrl.GetComponent<Camera>().WorldToScreenPoint(ctrl.SceneItemRoot.GetChild(battle - 1).position);
-		run.Do("tap " + (int)p.x + " " + (int)p.y);
+		Regex marker = new Regex("SceneItemRoot/" + (battle - 1) + @" \(tap (\d+ \d+)\)");
+		for (int i = 0; i < 3 && !marker.IsMatch(run.Show()); i++) run.Do("drag 200 540 1800 540");
+		run.Do("tap " + marker.Match(run.Show()).Groups[1].Value);
 		run.Do(cohortClicks);
 		run.Do("click PlayBtn", "wait 2");
 		return run;
@@ -34,11 +35,13 @@ public class BattleTests
 		return run;
 	}
 
+	// A tap on the cell, its point found between the grid's first and last cell as show gives them.
 	private static void TapCell(GameRun run, int row, int col)
 	{
-		WarManager war = WarManager.Instance;
-		Vector3 p = war.WarCam.WorldToScreenPoint(war.CurWarScene.ConvertScenePosToWorldPos(row, col, 0f, false));
-		run.Do("tap " + (int)p.x + " " + (int)p.y);
+		Match grid = Regex.Match(run.Show(), @"grid (\d+) x (\d+): cell 0 0 at (\d+) (\d+), cell \d+ \d+ at (\d+) (\d+)");
+		int[] g = new int[7];
+		for (int i = 1; i < 7; i++) g[i] = int.Parse(grid.Groups[i].Value);
+		run.Do("tap " + (g[3] + (g[5] - g[3]) * col / (g[2] - 1)) + " " + (g[4] + (g[6] - g[4]) * row / (g[1] - 1)));
 	}
 
 	private static string Text(string path)
@@ -131,6 +134,11 @@ public class BattleTests
 		using (GameRun run = PlayBattle(1))
 		{
 			Assert.Equal("10", Text("RHCohorts/WarInfosRoot/Star"));
+			// The item buttons show as buttons, told apart by their icons.
+			string show = run.Show();
+			Assert.Contains("RHCohorts/StrategyBtnsRoot/0 [button]\n", show);
+			Assert.Contains("RHCohorts/StrategyBtnsRoot/0/Icon [sprite WB_ARMS]", show);
+			Assert.Contains("RHCohorts/TroopBtnsRoot/0/Icon [sprite PIKEMAN]", show);
 			run.Do("click RHCohorts/TroopBtnsRoot/0");
 			TapCell(run, 6, 15);
 			run.Do("wait 1");
@@ -143,6 +151,20 @@ public class BattleTests
 			run.Do("wait 1");
 			Assert.Contains("Not enough Command Points!", run.Show());
 			Assert.Equal("0", Text("RHCohorts/WarInfosRoot/Star"));
+			Assert.Contains("RHCohorts/TroopBtnsRoot/0 [button disabled] [selected]", run.Show());
+
+			// An order refused for battle space spends nothing: the stars only grow by their regeneration.
+			int stars = 0;
+			long tick = 0;
+			for (int i = 0; i < 30 && !run.Show().Contains("Not enough battle space!"); i++)
+			{
+				stars = ScoreManager.Instance.GetCommandPoint(true);
+				tick = TickManager.Instance.CurTick;
+				TapCell(run, 6, 15);
+				run.Do("wait 1.5");
+			}
+			Assert.Contains("Not enough battle space!", run.Show());
+			Assert.Equal(stars + TickManager.Instance.CurTick / 16 - tick / 16, ScoreManager.Instance.GetCommandPoint(true));
 		}
 	}
 

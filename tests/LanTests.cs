@@ -105,6 +105,15 @@ public class LanTests
 			run.Do("wait 6");
 			Assert.Contains("PauseBtn [button]", run.Show());
 			Assert.True(TickManager.Instance.CurTick > 10);
+
+			// Its end goes back to the Lobby, where a second single war plays to its result and goes back too.
+			run.Do("back", "click OKBtn", "wait 3");
+			Assert.Contains("scene Lobby", run.Show());
+			run.Do("click StartSingleWarBtn", "wait 0.5", "click ConfirmBtn", "wait 1");
+			Assert.Contains("scene War", run.Show());
+			for (int i = 0; i < 300 && !WarManager.Instance.UIWarWnd.IsShowingResult; i++) run.Do("wait 2");
+			run.Do("click ConfirmedResultBtn", "wait 3");
+			Assert.Contains("scene Lobby", run.Show());
 		}
 	}
 

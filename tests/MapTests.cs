@@ -158,6 +158,8 @@ public class MapTests
 
 			run.Do("click TerrainBtn_Mountain", "drag 200 540 1700 540", "click SaveBtn");
 			Assert.Equal((int)EnvironmentType.MOUNTAIN, EnvCell("Player_Hills", 4, 5));
+			// The drag's last cell, under the point where it ends, is painted too.
+			Assert.Equal((int)EnvironmentType.MOUNTAIN, EnvCell("Player_Hills", 4, 19));
 			run.Do("click TerrainBtn_Eraser", "tap 960 540", "click SaveBtn");
 			Assert.Equal((int)EnvironmentType.NORMAL, EnvCell("Player_Hills", 4, 11));
 
