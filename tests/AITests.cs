@@ -191,39 +191,13 @@ public class AITests
 			for (int wave = 1; wave <= 3; wave++)
 			{
 				Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"SWORDSMAN\",\"units\":1,\"startRow\":4}"));
-				Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"PIKEMAN\",\"units\":1,\"startRow\":4}"));
+				Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"SWORDSMAN\",\"units\":1,\"startRow\":4}"));
 				Assert.Equal(wave, troops.CurAIOpponentWaves);
 				WaitTicks(run, 1);
 				Assert.Contains("WavesLbl \"Wave " + wave + " / 3\"", run.Show());
 			}
 			Assert.Equal(BehaviourStatus.FAILED, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"SWORDSMAN\",\"units\":1}"));
 			Assert.Equal(6, troops.OpponentTotalSpace);
-		}
-	}
-
-	[Fact]
-	public void ADefenceWavesBattleIsWonWhenTheLastWaveIsBeaten()
-	{
-		using (GameRun run = EnterBattle(3))
-		{
-			OpponentActions("{\"node\":\"SEQUENCE\",\"context\":\"TICK_RECORD\",\"children\":["
-				+ "{\"node\":\"NORMAL\",\"action\":\"CHECK_TICKS\",\"params\":{\"pType\":\"CHECK_TICKS\",\"ticks\":2,\"greaterThan\":1}},"
-				+ "{\"node\":\"NORMAL\",\"action\":\"SEND_TROOPS_INTO_WAR\",\"params\":{\"pType\":\"SEND_TROOPS_INTO_WAR\",\"troopType\":\"SWORDSMAN\",\"units\":1,\"startRow\":4}},"
-				+ "{\"node\":\"NORMAL\",\"action\":\"TICKS\",\"params\":{\"pType\":\"TICKS\",\"ticks\":0}}]}");
-			WarPlayer me = WarManager.Instance.PlayerMgr.GetPlayerWarPlayer(0);
-			WaitTicks(run, 10);
-			Assert.Equal(3, TroopsManager.Instance.CurAIOpponentWaves);
-			// The player's army follows its commander to the enemy camp.
-			WarBase opponentCommander = WarBaseManager.Instance.GetWarBaseByPlayerId(Opponent().MyInfos.PlayerId);
-			WarBaseManager.Instance.GetWarBaseByPlayerId(me.MyInfos.PlayerId).SetupMoveTarget(new WarUtils.WarPos(4, 3));
-			for (int i = 0; i < 60 && TroopsManager.Instance.OpponentTotalSpace > 0; i++)
-			{
-				Assert.DoesNotContain("WarResultLabel", run.Show());
-				run.Do("frames 5");
-			}
-			Assert.False(opponentCommander.IsDying);
-			run.Do("wait 7");
-			Assert.Contains("WarResultLabel \"VICTORY\"", run.Show());
 		}
 	}
 }

@@ -260,7 +260,7 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void DefenceWavesIsWonOnceTheLastWaveIsGone()
+	public void DefenceWavesComeToThePlayerAndTheLastBeatenWinsWhileTheirCommanderLives()
 	{
 		using (GameRun run = OpenBattle(3, PREFS, PIKEMEN_AND_COMMANDER))
 		{
@@ -272,13 +272,20 @@ public class BattleTests
 
 			run.Do("wait 2");
 			Assert.Equal("Wave 1 / 3", Text("WavesRoot/WavesLbl"));
-			while (TroopsManager.Instance.CurAIOpponentWaves < 3) run.Do("wait 2");
-			Assert.False(WarManager.Instance.UIWarWnd.IsShowingResult);
 
-			// The enemies leave the field as a beaten side does.
-			StrategyManager.Instance.DismissStrategies(false);
-			TroopsManager.Instance.RetreatTroops(false);
-			Assert.True(WaitForResult(run, 20));
+			// The player holds its lines; the enemy commander keeps to its camp while its waves come.
+			WarBase commander = WarBaseManager.Instance.GetWarBaseByPlayerId(WarManager.Instance.PlayerMgr.GetOpponentWarPlayer(0).MyInfos.PlayerId);
+			TroopsManager troops = TroopsManager.Instance;
+			for (int i = 0; i < 600 && (troops.CurAIOpponentWaves < 3 || troops.OpponentTotalSpace > 0); i++)
+			{
+				Assert.False(WarManager.Instance.UIWarWnd.IsShowingResult);
+				Assert.Equal(1, commander.CurPos.Col);
+				run.Do("frames 5");
+			}
+			Assert.False(commander.IsDying);
+			Assert.Equal(12, ScoreManager.Instance.GetDeathTroopsCount(false, TroopType.SWORDSMAN));
+
+			Assert.True(WaitForResult(run, 10));
 			Assert.Equal("VICTORY", Text("WarResultLabel"));
 			Assert.Equal(1f, Driver.Find("ProgressBar").GetComponent<UISlider>().value);
 		}
