@@ -14,7 +14,7 @@ public class AITests
 		WarSceneSelectController ctrl = WarSceneSelectController.Instance;
 		Vector3 p = ctrl.CamCtrl.GetComponent<Camera>().WorldToScreenPoint(ctrl.SceneItemRoot.GetChild(battle - 1).position);
 		run.Do("tap " + (int)p.x + " " + (int)p.y);
-		if (battle == 3)
+		if (battle == 3 || battle == 7)
 		{
 			run.Do("click AddTroopIcon", "click UITroopsSelect/TroopsRoot/0/Bg", "click AddWBIcon", "click UIWBSelect/WBRoot/0/Bg");
 		}
@@ -198,6 +198,34 @@ public class AITests
 			}
 			Assert.Equal(BehaviourStatus.FAILED, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"SWORDSMAN\",\"units\":1}"));
 			Assert.Equal(6, troops.OpponentTotalSpace);
+		}
+	}
+
+	[Fact]
+	public void BattleSevensOpponentFormsAdvancesWithItsCommanderAndKillsWithinSeventySeconds()
+	{
+		using (GameRun run = EnterBattle(7))
+		{
+			WarBase commander = WarBaseManager.Instance.GetWarBaseByPlayerId(Opponent().MyInfos.PlayerId);
+			int farthestCol = 0;
+			// EnterBattle returns 1 s after Play.
+			for (int s = 1; s < 70 && (farthestCol < 10 || ScoreManager.Instance.GetDeathTroopsCount(true, TroopType.SWORDSMAN) == 0); s++)
+			{
+				run.Do("wait 1");
+				for (int id = 20000000; id < 20000010; id++)
+				{
+					Strategy formation = StrategyManager.Instance.GetStrategyById(id);
+					if (formation != null && !formation.IsEnd && !formation.IsMassing)
+					{
+						Assert.False(formation.IsPlayer);
+						farthestCol = Mathf.Max(farthestCol, formation.CurCol);
+					}
+				}
+			}
+
+			Assert.True(farthestCol >= 10);
+			Assert.True(ScoreManager.Instance.GetDeathTroopsCount(true, TroopType.SWORDSMAN) > 0);
+			Assert.True(commander.CurPos.Col > 1);
 		}
 	}
 }
