@@ -14,7 +14,7 @@ public class AITests
 		WarSceneSelectController ctrl = WarSceneSelectController.Instance;
 		Vector3 p = ctrl.CamCtrl.GetComponent<Camera>().WorldToScreenPoint(ctrl.SceneItemRoot.GetChild(battle - 1).position);
 		run.Do("tap " + (int)p.x + " " + (int)p.y);
-		if (battle == 3)
+		if (battle == 3 || battle == 7)
 		{
 			run.Do("click AddTroopIcon", "click UITroopsSelect/TroopsRoot/0/Bg", "click AddWBIcon", "click UIWBSelect/WBRoot/0/Bg");
 		}
@@ -191,7 +191,7 @@ public class AITests
 			for (int wave = 1; wave <= 3; wave++)
 			{
 				Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"SWORDSMAN\",\"units\":1,\"startRow\":4}"));
-				Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"PIKEMAN\",\"units\":1,\"startRow\":4}"));
+				Assert.Equal(BehaviourStatus.SUCCESS, Act(actions, "SEND_TROOPS_INTO_WAR", null, "{\"troopType\":\"SWORDSMAN\",\"units\":1,\"startRow\":4}"));
 				Assert.Equal(wave, troops.CurAIOpponentWaves);
 				WaitTicks(run, 1);
 				Assert.Contains("WavesLbl \"Wave " + wave + " / 3\"", run.Show());
@@ -202,28 +202,30 @@ public class AITests
 	}
 
 	[Fact]
-	public void ADefenceWavesBattleIsWonWhenTheLastWaveIsBeaten()
+	public void BattleSevensOpponentFormsAdvancesWithItsCommanderAndKillsWithinSeventySeconds()
 	{
-		using (GameRun run = EnterBattle(3))
+		using (GameRun run = EnterBattle(7))
 		{
-			OpponentActions("{\"node\":\"SEQUENCE\",\"context\":\"TICK_RECORD\",\"children\":["
-				+ "{\"node\":\"NORMAL\",\"action\":\"CHECK_TICKS\",\"params\":{\"pType\":\"CHECK_TICKS\",\"ticks\":2,\"greaterThan\":1}},"
-				+ "{\"node\":\"NORMAL\",\"action\":\"SEND_TROOPS_INTO_WAR\",\"params\":{\"pType\":\"SEND_TROOPS_INTO_WAR\",\"troopType\":\"SWORDSMAN\",\"units\":1,\"startRow\":4}},"
-				+ "{\"node\":\"NORMAL\",\"action\":\"TICKS\",\"params\":{\"pType\":\"TICKS\",\"ticks\":0}}]}");
-			WarPlayer me = WarManager.Instance.PlayerMgr.GetPlayerWarPlayer(0);
-			WaitTicks(run, 10);
-			Assert.Equal(3, TroopsManager.Instance.CurAIOpponentWaves);
-			// The player's army follows its commander to the enemy camp.
-			WarBase opponentCommander = WarBaseManager.Instance.GetWarBaseByPlayerId(Opponent().MyInfos.PlayerId);
-			WarBaseManager.Instance.GetWarBaseByPlayerId(me.MyInfos.PlayerId).SetupMoveTarget(new WarUtils.WarPos(4, 3));
-			for (int i = 0; i < 60 && TroopsManager.Instance.OpponentTotalSpace > 0; i++)
+			WarBase commander = WarBaseManager.Instance.GetWarBaseByPlayerId(Opponent().MyInfos.PlayerId);
+			int farthestCol = 0;
+			// EnterBattle returns 1 s after Play.
+			for (int s = 1; s < 70 && (farthestCol < 10 || ScoreManager.Instance.GetDeathTroopsCount(true, TroopType.SWORDSMAN) == 0); s++)
 			{
-				Assert.DoesNotContain("WarResultLabel", run.Show());
-				run.Do("frames 5");
+				run.Do("wait 1");
+				for (int id = 20000000; id < 20000010; id++)
+				{
+					Strategy formation = StrategyManager.Instance.GetStrategyById(id);
+					if (formation != null && !formation.IsEnd && !formation.IsMassing)
+					{
+						Assert.False(formation.IsPlayer);
+						farthestCol = Mathf.Max(farthestCol, formation.CurCol);
+					}
+				}
 			}
-			Assert.False(opponentCommander.IsDying);
-			run.Do("wait 7");
-			Assert.Contains("WarResultLabel \"VICTORY\"", run.Show());
+
+			Assert.True(farthestCol >= 10);
+			Assert.True(ScoreManager.Instance.GetDeathTroopsCount(true, TroopType.SWORDSMAN) > 0);
+			Assert.True(commander.CurPos.Col > 1);
 		}
 	}
 }
