@@ -9,12 +9,6 @@ using UnityEngine;
 /// </summary>
 public class AIActions : BehaviourActions
 {
-    // The war area is split into 3 x 3 situation rects for SITUATION_RECT_SCORE.
-    private const int SITUATION_RECT_ROWS = 3;
-    private const int SITUATION_RECT_COLS = 3;
-    // How far STRATEGY_DANGEROUS looks for a safer place, in cells.
-    private const int DANGER_ESCAPE_STEP = 2;
-
     private struct MoveOrder
     {
         public int StrategyId;
@@ -26,18 +20,6 @@ public class AIActions : BehaviourActions
             TargetPos = targetPos;
         }
     }
-
-    private static WarUtils.WarPos[] ESCAPE_DIRECTIONS = new WarUtils.WarPos[]
-    {
-        new WarUtils.WarPos(0, -1),
-        new WarUtils.WarPos(0, 1),
-        new WarUtils.WarPos(-1, 0),
-        new WarUtils.WarPos(1, 0),
-        new WarUtils.WarPos(-1, -1),
-        new WarUtils.WarPos(1, -1),
-        new WarUtils.WarPos(-1, 1),
-        new WarUtils.WarPos(1, 1),
-    };
 
     private int playerId;
     private bool isPlayer;
@@ -78,19 +60,13 @@ public class AIActions : BehaviourActions
         handlersDict.Add("DEPLOY_TROOPS", DeployTroops);
         handlersDict.Add("SEND_TROOPS_INTO_WAR", SendTroopsIntoWar);
         handlersDict.Add("TROOPS_COUNT", TroopsCount);
-        handlersDict.Add("ENOUGH_TROOPS_IN_STRATEGIES", EnoughTroopsInStrategies);
         handlersDict.Add("WB_FOLLOW_TARGET", WBFollowTarget);
         handlersDict.Add("CREATE_STRATEGY", CreateStrategy);
         handlersDict.Add("CREATE_STRATEGIES_GROUP", CreateStrategiesGroup);
-        handlersDict.Add("REFORM_STRATEGY", ReformStrategy);
         handlersDict.Add("STRATEGY_MOVE", StrategyMove);
         handlersDict.Add("STRATEGY_MOVE_TO_TARGET", StrategyMoveToTarget);
-        handlersDict.Add("STRATEGY_DANGEROUS", StrategyDangerous);
         handlersDict.Add("STRATEGY_MOP_UP_RECT", StrategyMopUpRect);
         handlersDict.Add("STRATEGY_FOLLOW_TARGET", StrategyFollowTarget);
-        handlersDict.Add("STRATEGY_RECT_IS_DANGEROUS", StrategyRectIsDangerous);
-        handlersDict.Add("SWAP_STRATEGY_INDEX", SwapStrategyIndex);
-        handlersDict.Add("SITUATION_RECT_SCORE", SituationRectScore);
     }
 
     public override BehaviourActionHandler GetActionHandler(string actionTypeStr)
@@ -241,25 +217,6 @@ public class AIActions : BehaviourActions
 
         return troopsManager.GetActiveTroopsCountByTroopType(p.MTroopType, isPlayer) >= p.Count ? BehaviourStatus.SUCCESS : BehaviourStatus.FAILED;
     }
-
-    private BehaviourStatus EnoughTroopsInStrategies(object context, object actionParams)
-    {
-        AIParams.Params_Enough_Troops_In_Strategies p = actionParams as AIParams.Params_Enough_Troops_In_Strategies;
-        if (p == null)
-        {
-            return BehaviourStatus.FAILED;
-        }
-
-        for (int i = 0; i < p.IndexArray.Length; i++)
-        {
-            Strategy strategy = GetStrategyByIndex(context, p.IndexArray[i]);
-            if (strategy == null || strategy.HandlingTroopsCount < p.TroopsCount)
-            {
-                return BehaviourStatus.FAILED;
-            }
-        }
-        return BehaviourStatus.SUCCESS;
-    }
     #endregion
 
     #region War base
@@ -370,49 +327,6 @@ public class AIActions : BehaviourActions
             }
         }
         return status;
-    }
-
-    // Dismisses the formation at index and makes one of the new type on its place, which gathers
-    // the troops just set free; the new id takes the old one's slot.
-    private BehaviourStatus ReformStrategy(object context, object actionParams)
-    {
-        AIParams.Params_Reform_Strategy p = actionParams as AIParams.Params_Reform_Strategy;
-        if (p == null)
-        {
-            return BehaviourStatus.FAILED;
-        }
-
-        Strategy strategy = GetStrategyByIndex(context, p.Index);
-        if (strategy == null)
-        {
-            return BehaviourStatus.FAILED;
-        }
-        if (strategy.Data.MType == p.ReformStrategyType)
-        {
-            return BehaviourStatus.SUCCESS;
-        }
-        if (strategy.IsMassing)
-        {
-            return BehaviourStatus.RUNNING;
-        }
-
-        int row = strategy.CurRow;
-        int col = strategy.CurCol;
-        if (!strategy.Dismiss())
-        {
-            return BehaviourStatus.FAILED;
-        }
-
-        p.StrategyInfos["row"] = row;
-        p.StrategyInfos["col"] = col;
-        int strategyId = 0;
-        if (strategyManager.CreateStrategy(playerId, isPlayer, p.ReformStrategyType, p.StrategyInfos, ref strategyId) != ErrorType.NONE)
-        {
-            return BehaviourStatus.FAILED;
-        }
-
-        SetStrategyIdByIndex(context, p.Index, strategyId);
-        return BehaviourStatus.SUCCESS;
     }
     #endregion
 
@@ -585,188 +499,6 @@ public class AIActions : BehaviourActions
     }
     #endregion
 
-    #region Danger
-    // When at least the given count of cells under the formation are in reach of the enemy, it
-    // moves to the least dangerous place around it (SUCCESS); otherwise FAILED.
-    private BehaviourStatus StrategyDangerous(object context, object actionParams)
-    {
-        AIParams.Params_Strategy_Dangrous p = actionParams as AIParams.Params_Strategy_Dangrous;
-        if (p == null)
-        {
-            return BehaviourStatus.FAILED;
-        }
-
-        Strategy strategy = GetStrategyByIndex(context, p.StrategyIndex);
-        if (strategy == null || strategy.IsMassing)
-        {
-            return BehaviourStatus.FAILED;
-        }
-
-        int curDanger = CountDangerousCellsAround(strategy, strategy.CurRow, strategy.CurCol);
-        if (curDanger < p.DangrousCount)
-        {
-            return BehaviourStatus.FAILED;
-        }
-
-        int minDanger = curDanger;
-        WarUtils.WarPos safePos = new WarUtils.WarPos(strategy.CurRow, strategy.CurCol);
-        for (int i = 0; i < ESCAPE_DIRECTIONS.Length; i++)
-        {
-            int row = ClampRow(strategy.CurRow + ESCAPE_DIRECTIONS[i].Row * DANGER_ESCAPE_STEP);
-            int col = ClampCol(strategy.CurCol + ESCAPE_DIRECTIONS[i].Col * DANGER_ESCAPE_STEP);
-            int danger = CountDangerousCellsAround(strategy, row, col);
-            if (danger < minDanger)
-            {
-                minDanger = danger;
-                safePos = new WarUtils.WarPos(row, col);
-            }
-        }
-
-        if (minDanger == curDanger)
-        {
-            return BehaviourStatus.FAILED;
-        }
-
-        OrderMove(actionParams, strategy, safePos.Row, safePos.Col);
-        return BehaviourStatus.SUCCESS;
-    }
-
-    // SUCCESS when the formation's centre is in the rect and at least the given count of the
-    // rect's cells are in reach of the enemy.
-    private BehaviourStatus StrategyRectIsDangerous(object context, object actionParams)
-    {
-        AIParams.Params_Strategy_Rect_Is_Dangerous p = actionParams as AIParams.Params_Strategy_Rect_Is_Dangerous;
-        if (p == null)
-        {
-            return BehaviourStatus.FAILED;
-        }
-
-        Strategy strategy = GetStrategyByIndex(context, p.StrategyIndex);
-        if (strategy == null)
-        {
-            return BehaviourStatus.FAILED;
-        }
-
-        int minRow = Math.Min(p.MinRow, p.MaxRow);
-        int maxRow = Math.Max(p.MinRow, p.MaxRow);
-        int minCol = Math.Min(p.MinCol, p.MaxCol);
-        int maxCol = Math.Max(p.MinCol, p.MaxCol);
-        if (strategy.CurRow < minRow || strategy.CurRow > maxRow || strategy.CurCol < minCol || strategy.CurCol > maxCol)
-        {
-            return BehaviourStatus.FAILED;
-        }
-
-        return CountDangerousCells(minRow, minCol, maxRow, maxCol) >= p.DangerousCount ? BehaviourStatus.SUCCESS : BehaviourStatus.FAILED;
-    }
-
-    private int CountDangerousCellsAround(Strategy strategy, int centerRow, int centerCol)
-    {
-        int minRow = centerRow - strategy.StrategyRows / 2;
-        int minCol = centerCol - strategy.StrategyCols / 2;
-        return CountDangerousCells(minRow, minCol, minRow + strategy.StrategyRows - 1, minCol + strategy.StrategyCols - 1);
-    }
-
-    // A cell is dangerous when this side's attack map holds an enemy strong enough to attack there.
-    private int CountDangerousCells(int minRow, int minCol, int maxRow, int maxCol)
-    {
-        PotencialMap attackMap = isPlayer ? curWarScene.PlayerAttackMap : curWarScene.OpponentAttackMap;
-        minRow = ClampRow(minRow);
-        maxRow = ClampRow(maxRow);
-        minCol = ClampCol(minCol);
-        maxCol = ClampCol(maxCol);
-
-        int count = 0;
-        PotencialItem item;
-        for (int row = minRow; row <= maxRow; row++)
-        {
-            for (int col = minCol; col <= maxCol; col++)
-            {
-                item = attackMap.GetCurItem(row, col);
-                if (item.Id != 0 && item.Point >= WarUtils.MIN_ATTACKABLE_PF_POINT)
-                {
-                    count++;
-                }
-            }
-        }
-        return count;
-    }
-    #endregion
-
-    #region Strategies group
-    private BehaviourStatus SwapStrategyIndex(object context, object actionParams)
-    {
-        AIParams.Params_Swap_Strategy_Index p = actionParams as AIParams.Params_Swap_Strategy_Index;
-        AIContexts.AIContext_StrategyIdsGroup groupContext = context as AIContexts.AIContext_StrategyIdsGroup;
-        if (p == null || groupContext == null || groupContext.StrategyIds == null)
-        {
-            return BehaviourStatus.FAILED;
-        }
-
-        int[] strategyIds = groupContext.StrategyIds;
-        if (p.Index_1 < 0 || p.Index_1 >= strategyIds.Length || p.Index_2 < 0 || p.Index_2 >= strategyIds.Length)
-        {
-            return BehaviourStatus.FAILED;
-        }
-
-        int tmpId = strategyIds[p.Index_1];
-        strategyIds[p.Index_1] = strategyIds[p.Index_2];
-        strategyIds[p.Index_2] = tmpId;
-        return BehaviourStatus.SUCCESS;
-    }
-    #endregion
-
-    #region Situation
-    // The score of situation rect (row, col) of the 3 x 3 split of the war area: the scores of
-    // this side's units in it minus those of the enemy's. greaterThan 1 succeeds when it reaches
-    // the value, greaterThan 0 when it is below.
-    private BehaviourStatus SituationRectScore(object context, object actionParams)
-    {
-        AIParams.Params_Situation_Rect_Score p = actionParams as AIParams.Params_Situation_Rect_Score;
-        if (p == null
-            || p.SituationRow < 0 || p.SituationRow >= SITUATION_RECT_ROWS
-            || p.SituationCol < 0 || p.SituationCol >= SITUATION_RECT_COLS)
-        {
-            return BehaviourStatus.FAILED;
-        }
-
-        int warRows = curWarScene.MaxWarRow - curWarScene.MinWarRow + 1;
-        int warCols = curWarScene.MaxWarCol - curWarScene.MinWarCol + 1;
-        int minRow = curWarScene.MinWarRow + warRows * p.SituationRow / SITUATION_RECT_ROWS;
-        int maxRow = curWarScene.MinWarRow + warRows * (p.SituationRow + 1) / SITUATION_RECT_ROWS - 1;
-        int minCol = curWarScene.MinWarCol + warCols * p.SituationCol / SITUATION_RECT_COLS;
-        int maxCol = curWarScene.MinWarCol + warCols * (p.SituationCol + 1) / SITUATION_RECT_COLS - 1;
-
-        int score = 0;
-        WarUtils.WarPos pos;
-        for (int row = minRow; row <= maxRow; row++)
-        {
-            for (int col = minCol; col <= maxCol; col++)
-            {
-                pos = new WarUtils.WarPos(row, col);
-                score -= SumScores(curWarScene.GetAttackableItemListInPos(pos, isPlayer));
-                score += SumScores(curWarScene.GetAttackableItemListInPos(pos, !isPlayer));
-            }
-        }
-
-        bool isPassed = p.isGreaterThan ? score >= p.Score : score < p.Score;
-        return isPassed ? BehaviourStatus.SUCCESS : BehaviourStatus.FAILED;
-    }
-
-    private int SumScores(MFList<IAttackableItem> itemList)
-    {
-        int score = 0;
-        if (itemList == null)
-        {
-            return score;
-        }
-        for (int i = 0; i < itemList.size; i++)
-        {
-            score += itemList[i].Score;
-        }
-        return score;
-    }
-    #endregion
-
     #region Helpers
     // The type must be registered for this side, or the troop counters do not hold it.
     private bool IsTroopTypeReady(TroopType troopType)
@@ -796,22 +528,6 @@ public class AIActions : BehaviourActions
             return null;
         }
         return GetLiveStrategy(groupContext.StrategyIds[index]);
-    }
-
-    private void SetStrategyIdByIndex(object context, int index, int strategyId)
-    {
-        AIContexts.AIContext_StrategyId idContext = context as AIContexts.AIContext_StrategyId;
-        if (idContext != null)
-        {
-            idContext.StrategyId = strategyId;
-            return;
-        }
-
-        AIContexts.AIContext_StrategyIdsGroup groupContext = context as AIContexts.AIContext_StrategyIdsGroup;
-        if (groupContext != null && groupContext.StrategyIds != null && index >= 0 && index < groupContext.StrategyIds.Length)
-        {
-            groupContext.StrategyIds[index] = strategyId;
-        }
     }
 
     private int ClampRow(int row)
