@@ -13,10 +13,6 @@ public class BulletsManager : WarItem
     private const string BULLET_DATA_PATH = "DB/Bullets/";
 
     /// <summary>
-    /// Bullets aimed farther than this are given a miss offset.
-    /// </summary>
-    private const int MAX_EXACT_DISTANCE = 2;
-    /// <summary>
     /// The miss offset grows by one cell for every this many cells of distance.
     /// </summary>
     private const int ERROR_DISTANCE_STEP = 3;
@@ -120,17 +116,7 @@ public class BulletsManager : WarItem
     /// </summary>
     public WarUtils.WarPos GetBulletError(int dist)
     {
-        if (dist <= MAX_EXACT_DISTANCE)
-        {
-            return new WarUtils.WarPos(0, 0);
-        }
-
         int maxError = dist / ERROR_DISTANCE_STEP;
-        if (maxError < 1)
-        {
-            maxError = 1;
-        }
-
         int rowError = MyRandom.Range(-maxError, maxError);
         int colError = MyRandom.Range(-maxError, maxError);
 
@@ -138,32 +124,23 @@ public class BulletsManager : WarItem
     }
 
     /// <summary>
-    /// Called by TickManager once per tick. Bullets that hit are dropped, walking backwards so the
-    /// order of the others is kept.
+    /// Called by TickManager once per tick (isPerTick) and by the war updates once per frame.
+    /// Bullets that hit are dropped, walking backwards so the order of the others is kept.
     /// </summary>
-    public void UpdateBullets_PerTick(long tick)
+    public void UpdateBullets(bool isPerTick, long tick)
     {
         Bullet bullet = null;
         for (int i = bulletList.size - 1; i >= 0; i--)
         {
             bullet = bulletList[i];
-            bullet.Update_PerTick(tick);
-
-            if (bullet.CurState == FSMState.BULLET_END)
+            if (isPerTick)
             {
-                bullet.Dead();
-                bulletList.RemoveAt(i);
+                bullet.Update_PerTick(tick);
             }
-        }
-    }
-
-    private void UpdateBullets_PerFrame()
-    {
-        Bullet bullet = null;
-        for (int i = bulletList.size - 1; i >= 0; i--)
-        {
-            bullet = bulletList[i];
-            bullet.Update_PerFrame();
+            else
+            {
+                bullet.Update_PerFrame();
+            }
 
             if (bullet.CurState == FSMState.BULLET_END)
             {
@@ -202,7 +179,7 @@ public class BulletsManager : WarItem
 
     public override void WarUpdate_Update()
     {
-        UpdateBullets_PerFrame();
+        UpdateBullets(false, 0);
     }
 
     /// <summary>
@@ -210,7 +187,7 @@ public class BulletsManager : WarItem
     /// </summary>
     public override void WarGoingToEnd_Update()
     {
-        UpdateBullets_PerFrame();
+        UpdateBullets(false, 0);
     }
     #endregion WarItem Impl
 }

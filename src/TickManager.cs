@@ -247,7 +247,7 @@ public class TickManager : WarItem
         warBaseManager.UpdateWarBasePerTick(tick);
         warBaseManager.CheckDyingWarBase();
 
-        BulletsManager.Instance.UpdateBullets_PerTick(tick);
+        BulletsManager.Instance.UpdateBullets(true, tick);
     }
 
     /// <summary>
