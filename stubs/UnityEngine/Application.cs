@@ -19,7 +19,6 @@ namespace UnityEngine
         internal static string DataPath = Path.Combine(Directory.GetCurrentDirectory(), "data");
 
         public static bool isPlaying { get { return true; } }
-        public static string persistentDataPath { get { return DataPath; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 
         public static void Quit() { QuitRequested = true; }

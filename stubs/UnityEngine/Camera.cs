@@ -10,7 +10,6 @@ namespace UnityEngine
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
         public float depth;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);

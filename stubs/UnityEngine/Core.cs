@@ -55,8 +55,6 @@ namespace UnityEngine
             else obj.destroyed = true;
         }
 
-        public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -207,8 +205,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
         public static GameObject Find(string name)
         {
             foreach (GameObject go in Engine.Objects)
@@ -253,8 +249,6 @@ namespace UnityEngine
                 if (this is MonoBehaviour mb && mb.awoken && gameObject.activeInHierarchy) Engine.SetLive(mb, value);
             }
         }
-
-        public bool isActiveAndEnabled { get { return mEnabled && gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -306,7 +300,6 @@ namespace UnityEngine
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
-        public int GetSiblingIndex() { return mParent != null ? mParent.children.IndexOf(this) : 0; }
 
         public Transform Find(string path)
         {
@@ -368,6 +361,5 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
     }
 }

@@ -293,7 +293,6 @@ namespace UnityEngine
 		public const float PI = (float)Math.PI;
 		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
-		public static readonly float Epsilon = float.Epsilon;
 
 		public static float Abs(float f) { return Math.Abs(f); }
 		public static int Abs(int value) { return Math.Abs(value); }
@@ -323,11 +322,6 @@ namespace UnityEngine
 		}
 
 		public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
-
-		public static bool Approximately(float a, float b)
-		{
-			return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
-		}
 
 		// One decimal, as Unity prints vectors.
 		internal static string Format(float f) { return f.ToString("F1", CultureInfo.InvariantCulture); }
