@@ -124,9 +124,15 @@ public class UDPListener : MonoBehaviour
         // EndReceive fills remoteEnd with the sender, which gives the host address a client
         // connects to.
         byte[] data;
-        // Closing the client ends a pending receive here with an error; there is nothing to read.
+        // Closing the client ends a pending receive here with an error, or drops the client before
+        // it gets here; there is nothing to read.
+        if (getUdpClient == null)
+        {
+            return;
+        }
         try { data = getUdpClient.EndReceive(iar, ref remoteEnd); }
-        catch (Exception) { return; }
+        catch (ObjectDisposedException) { return; }
+        catch (SocketException) { return; }
         param.remoteAddress = remoteEnd.Address;
         param.remotePort = remoteEnd.Port;
         param.msg = System.Text.Encoding.UTF8.GetString(data);

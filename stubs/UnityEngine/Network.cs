@@ -114,7 +114,8 @@ namespace UnityEngine
                 lock (this)
                 {
                     try { Stream.Write(frame, 0, frame.Length); }
-                    catch (Exception) { }
+                    catch (IOException) { }
+                    catch (ObjectDisposedException) { }
                 }
             }
         }
@@ -247,7 +248,8 @@ namespace UnityEngine
                 Peer peer;
                 int index;
                 try { peer = new Peer(listener.AcceptTcpClient()); }
-                catch (Exception) { return; }
+                catch (SocketException) { return; }
+                catch (ObjectDisposedException) { return; }
                 lock (sLock)
                 {
                     if (session != sSession)
@@ -354,21 +356,20 @@ namespace UnityEngine
         // Queues the peer's RPCs until its stream ends.
         private static void ReadLoop(Peer peer, int session)
         {
-            try
+            while (true)
             {
-                while (true)
-                {
-                    BinaryReader reader = ReadFrame(peer.Stream);
-                    if (reader.ReadByte() != FRAME_RPC) continue;
-                    string name = reader.ReadString();
-                    double timestamp = reader.ReadDouble();
-                    string[] args = new string[reader.ReadInt32()];
-                    for (int i = 0; i < args.Length; i++) args[i] = reader.ReadString();
-                    NetworkMessageInfo info = new NetworkMessageInfo(timestamp, peer.Player);
-                    Post(session, () => Deliver(name, args, info));
-                }
+                BinaryReader reader;
+                try { reader = ReadFrame(peer.Stream); }
+                catch (IOException) { return; }
+                catch (ObjectDisposedException) { return; }
+                if (reader.ReadByte() != FRAME_RPC) continue;
+                string name = reader.ReadString();
+                double timestamp = reader.ReadDouble();
+                string[] args = new string[reader.ReadInt32()];
+                for (int i = 0; i < args.Length; i++) args[i] = reader.ReadString();
+                NetworkMessageInfo info = new NetworkMessageInfo(timestamp, peer.Player);
+                Post(session, () => Deliver(name, args, info));
             }
-            catch (Exception) { }
         }
 
         private static byte[] Frame(Action<BinaryWriter> write)
@@ -423,7 +424,8 @@ namespace UnityEngine
                 foreach (IDisposable d in sOpen)
                 {
                     try { d.Dispose(); }
-                    catch (Exception) { }
+                    catch (IOException) { }
+                    catch (SocketException) { }
                 }
                 sOpen.Clear();
             }
