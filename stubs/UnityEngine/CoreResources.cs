@@ -53,7 +53,7 @@ namespace UnityEngine
         public static void UnloadUnusedAssets() { }
     }
 
-    // Builds GameObjects from the JSON descriptions of DESIGN.md.
+    // Builds GameObjects from the JSON prefab and scene descriptions that README.md names.
     internal static class Description
     {
         private static Dictionary<string, Type> componentTypes;

@@ -1,4 +1,4 @@
-// Namespaces that files import and take nothing from.
+// Stand-in for outside namespaces that the scripts import and take nothing from.
 namespace Common { }
 namespace MiniFramework { }
 namespace JamFramework { }
