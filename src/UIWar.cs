@@ -535,7 +535,7 @@ public class UIWar : UIBehaviour {
     // ==============================
     private void GoToVideoUrl()
     {
-        // A battle video opens only for OTHERS battles whose scene has an entry in the table. For
+        // A battle video opens only for CAMPAIGN battles whose scene has an entry in the table. For
         // any other scene nothing happens.
         if (warManager.BType == BattleType.CAMPAIGN &&
                 UrlInfos.BATTLE_REFS_VIDEO_URL_DICT.ContainsKey(warManager.SceneName))
@@ -844,7 +844,7 @@ public class UIWar : UIBehaviour {
 
         if (string.IsNullOrEmpty(sponsorName))
         {
-            // With no sponsor, the prompt is shown only for OTHERS battles. In other modes the
+            // With no sponsor, the prompt is shown only for CAMPAIGN battles. In other modes the
             // sponsor section stays empty.
             if (warManager.BType == BattleType.CAMPAIGN)
             {

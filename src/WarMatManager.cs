@@ -170,7 +170,7 @@ public class WarMatManager : WarItem
     // (创建之前)要把所有Mat都信息发送给这里（每一种不仅要区分颜色还要区分贴图）
     public void RegisterCurWarMatType(WarMatType warMatType, MFList<int> colorIdList)
     {
-        // NULL is ignored, which matches the getters returning null for it.
+        // NONE is ignored, which matches the getters returning null for it.
         if (warMatType == WarMatType.NONE)
         {
             return;
