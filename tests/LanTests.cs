@@ -143,13 +143,10 @@ public class LanTests
 	[Fact]
 	public void AThirdPlayerStillHasAColour()
 	{
-		using (GameRun run = new GameRun("Lobby"))
-		{
-			// Host, joiner and AI: the colours go round the players' colours.
-			PlayerInfos host = new PlayerInfos(1), joiner = new PlayerInfos(2), ai = new PlayerInfos(3);
-			Assert.NotEqual(ColorManager.Instance.GetColor(host.ColorIndex), ColorManager.Instance.GetColor(joiner.ColorIndex));
-			Assert.Equal(ColorManager.Instance.GetColor(host.ColorIndex), ColorManager.Instance.GetColor(ai.ColorIndex));
-		}
+		// Host, joiner and AI: the colours go round the players' colours.
+		PlayerInfos host = new PlayerInfos(1), joiner = new PlayerInfos(2), ai = new PlayerInfos(3);
+		Assert.NotEqual(ColorManager.Instance.GetColor(host.ColorIndex), ColorManager.Instance.GetColor(joiner.ColorIndex));
+		Assert.Equal(ColorManager.Instance.GetColor(host.ColorIndex), ColorManager.Instance.GetColor(ai.ColorIndex));
 	}
 
 	[Fact]

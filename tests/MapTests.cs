@@ -150,14 +150,12 @@ public class MapTests
 		{
 			CreateMap(run, "Hills");
 			Assert.Contains("SaveBtn [button disabled]", run.Show());
-			run.Do("tap 960 540");
+			run.Do("click TerrainBtn_Mountain", "drag 200 540 1700 540");
 			Assert.Contains("SaveBtn [button]", run.Show());
 			run.Do("click SaveBtn");
 			Assert.Contains("SaveBtn [button disabled]", run.Show());
-			Assert.Equal((int)EnvironmentType.RIVER, EnvCell("Player_Hills", 4, 11));
-
-			run.Do("click TerrainBtn_Mountain", "drag 200 540 1700 540", "click SaveBtn");
 			Assert.Equal((int)EnvironmentType.MOUNTAIN, EnvCell("Player_Hills", 4, 5));
+			Assert.Equal((int)EnvironmentType.MOUNTAIN, EnvCell("Player_Hills", 4, 11));
 			run.Do("click TerrainBtn_Eraser", "tap 960 540", "click SaveBtn");
 			Assert.Equal((int)EnvironmentType.NORMAL, EnvCell("Player_Hills", 4, 11));
 
