@@ -11,9 +11,7 @@ public class AITests
 	{
 		GameRun run = new GameRun("Boot", "{\"CurBattle\":" + (battle == 1 ? 1 : battle - 1) + "," + TUTORIALS_PLAYED + "}");
 		run.Do("wait 3", "click CampaignBtn", "wait 3");
-		WarSceneSelectController ctrl = WarSceneSelectController.Instance;
-		Vector3 p = ctrl.CamCtrl.GetComponent<Camera>().WorldToScreenPoint(ctrl.SceneItemRoot.GetChild(battle - 1).position);
-		run.Do("tap " + (int)p.x + " " + (int)p.y);
+		run.TapMarker(battle);
 		if (battle == 3 || battle == 7)
 		{
 			run.Do("click AddTroopIcon", "click UITroopsSelect/TroopsRoot/0/Bg", "click AddWBIcon", "click UIWBSelect/WBRoot/0/Bg");

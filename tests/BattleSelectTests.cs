@@ -11,13 +11,6 @@ public class BattleSelectTests
 		return run;
 	}
 
-	private static void TapMarker(GameRun run, int index)
-	{
-		WarSceneSelectController ctrl = WarSceneSelectController.Instance;
-		Vector3 p = ctrl.CamCtrl.GetComponent<Camera>().WorldToScreenPoint(ctrl.SceneItemRoot.GetChild(index).position);
-		run.Do("tap " + (int)p.x + " " + (int)p.y);
-	}
-
 	[Fact]
 	public void MarkersShowProgressAndATapOpensTheBattleDetails()
 	{
@@ -28,7 +21,7 @@ public class BattleSelectTests
 			Assert.True(markers.GetChild(2).gameObject.activeSelf);
 			Assert.False(markers.GetChild(3).gameObject.activeSelf);
 
-			TapMarker(run, 0);
+			run.TapMarker(1);
 			string show = run.Show();
 			Assert.Contains("BattleDetailsZone/Name \"Battle 1\"", show);
 			Assert.Contains("TroopsRoot/SelectedTroopItem", show);
@@ -44,7 +37,7 @@ public class BattleSelectTests
 	{
 		using (GameRun run = OpenBattleSelect())
 		{
-			TapMarker(run, 0);
+			run.TapMarker(1);
 			run.Do("click PlayBtn");
 			Assert.Equal("Battle 1", WarInfos.Instance.WarSceneName);
 			Assert.Equal(BattleType.CAMPAIGN, WarInfos.Instance.BType);
@@ -59,7 +52,7 @@ public class BattleSelectTests
 	{
 		using (GameRun run = OpenBattleSelect())
 		{
-			TapMarker(run, 2);
+			run.TapMarker(3);
 			run.Do("click PlayBtn");
 			Assert.Contains("Select your", run.Show());
 			Assert.Equal("WarSceneSelect", Engine.ActiveScene);
@@ -71,7 +64,7 @@ public class BattleSelectTests
 	{
 		using (GameRun run = OpenBattleSelect())
 		{
-			TapMarker(run, 1);
+			run.TapMarker(2);
 			run.Do("click AddTroopIcon");
 			string show = run.Show();
 			Assert.Contains("Already loaded with this troop!", show);
@@ -96,7 +89,7 @@ public class BattleSelectTests
 		using (GameRun run = OpenBattleSelect())
 		{
 			// Battle 2 presets locked archers; pikemen are added, then a pikeman formation.
-			TapMarker(run, 1);
+			run.TapMarker(2);
 			CohortsCtrl cohorts = Object.FindObjectOfType<CohortsCtrl>();
 			run.Do("click AddTroopIcon", "click UITroopsSelect/TroopsRoot/0/Bg", "click AddStrategyIcon");
 			Transform cells = Driver.Find("UIStrategySelect/StrategyRoot").transform;

@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -11,17 +10,14 @@ public class BattleTests
 	private static readonly string[] PIKEMEN_AND_COMMANDER =
 		{ "click AddTroopIcon", "click UITroopsSelect/TroopsRoot/0/Bg", "click AddWBIcon", "click UIWBSelect/WBRoot/0/Bg" };
 
-	// From battle selection: the battle's marker dragged into view and tapped where show says, the cohort filled
-	// by the given clicks, then Play; returns 2 s into the War scene, while the before-war panel shows.
+	// From battle selection: a tap on the battle's marker, the cohort filled by the given clicks, then Play; returns 2 s into the War scene, while the before-war panel shows.
 	private static GameRun OpenBattle(int battle, string prefs, params string[] cohortClicks)
 	{
 		GameRun run = new GameRun("Boot", prefs);
 		// A new player starts on battle selection, others on the menu.
 		run.Do("wait 3");
 		if (Engine.ActiveScene == "Menu") run.Do("click CampaignBtn", "wait 3");
-		Regex marker = new Regex("SceneItemRoot/" + (battle - 1) + @" \(tap (\d+ \d+)\)");
-		for (int i = 0; i < 3 && !marker.IsMatch(run.Show()); i++) run.Do("drag 200 540 1800 540");
-		run.Do("tap " + marker.Match(run.Show()).Groups[1].Value);
+		run.TapMarker(battle);
 		run.Do(cohortClicks);
 		run.Do("click PlayBtn", "wait 2");
 		return run;
@@ -33,15 +29,6 @@ public class BattleTests
 		GameRun run = OpenBattle(battle, PREFS, cohortClicks);
 		run.Do("wait 3");
 		return run;
-	}
-
-	// A tap on the cell, its point found between the grid's first and last cell as show gives them.
-	private static void TapCell(GameRun run, int row, int col)
-	{
-		Match grid = Regex.Match(run.Show(), @"grid (\d+) x (\d+): cell 0 0 at (\d+) (\d+), cell \d+ \d+ at (\d+) (\d+)");
-		int[] g = new int[7];
-		for (int i = 1; i < 7; i++) g[i] = int.Parse(grid.Groups[i].Value);
-		run.Do("tap " + (g[3] + (g[5] - g[3]) * col / (g[2] - 1)) + " " + (g[4] + (g[6] - g[4]) * row / (g[1] - 1)));
 	}
 
 	private static string Text(string path)
@@ -63,11 +50,11 @@ public class BattleTests
 	private static void WinBattleOne(GameRun run)
 	{
 		run.Do("click RHCohorts/StrategyBtnsRoot/0");
-		TapCell(run, 4, 4);
+		run.TapCell(4, 4);
 		run.Do("click RHCohorts/TroopBtnsRoot/0");
 		for (int i = 0; i < 40; i++)
 		{
-			TapCell(run, 4, 20);
+			run.TapCell(4, 20);
 			if (WaitForResult(run, 4)) return;
 		}
 	}
@@ -96,7 +83,7 @@ public class BattleTests
 			Assert.Contains("PauseBtn [button]", show);
 
 			run.Do("click RHCohorts/StrategyBtnsRoot/0");
-			TapCell(run, 4, 4);
+			run.TapCell(4, 4);
 			run.Do("wait 1");
 			WarBase commander = WarBaseManager.Instance.GetWarBaseByPlayerId(WarManager.Instance.PlayerMgr.MyInfos.PlayerId);
 			Assert.Equal(4, commander.TargetPos.Col);
@@ -140,14 +127,14 @@ public class BattleTests
 			Assert.Contains("RHCohorts/StrategyBtnsRoot/0/Icon [sprite WB_ARMS]", show);
 			Assert.Contains("RHCohorts/TroopBtnsRoot/0/Icon [sprite PIKEMAN]", show);
 			run.Do("click RHCohorts/TroopBtnsRoot/0");
-			TapCell(run, 6, 15);
+			run.TapCell(6, 15);
 			run.Do("wait 1");
 			Assert.Equal(6, TroopsManager.Instance.PlayerTotalSpace);
 			Assert.Equal("9", Text("RHCohorts/WarInfosRoot/Star"));
 			Assert.Equal("6", Text("RHCohorts/WarInfosRoot/TroopCount"));
 			Assert.Equal("6", Text("RHCohorts/WarInfosRoot/TroopCountInfosRoot/0/Count"));
 
-			for (int i = 0; i < 12; i++) TapCell(run, 6, 15);
+			for (int i = 0; i < 12; i++) run.TapCell(6, 15);
 			run.Do("wait 1");
 			Assert.Contains("Not enough Command Points!", run.Show());
 			Assert.Equal("0", Text("RHCohorts/WarInfosRoot/Star"));
@@ -160,7 +147,7 @@ public class BattleTests
 			{
 				stars = ScoreManager.Instance.GetCommandPoint(true);
 				tick = TickManager.Instance.CurTick;
-				TapCell(run, 6, 15);
+				run.TapCell(6, 15);
 				run.Do("wait 1.5");
 			}
 			Assert.Contains("Not enough battle space!", run.Show());
@@ -174,18 +161,18 @@ public class BattleTests
 		using (GameRun run = PlayBattle(1))
 		{
 			run.Do("click RHCohorts/TroopBtnsRoot/0");
-			for (int i = 0; i < 3; i++) TapCell(run, 4, 17);
+			for (int i = 0; i < 3; i++) run.TapCell(4, 17);
 			run.Do("wait 2");
 			Assert.Equal(12, TroopsManager.Instance.PlayerFreeTroopsCount);
 
 			run.Do("click RHCohorts/StrategyBtnsRoot/1");
-			TapCell(run, 4, 16);
+			run.TapCell(4, 16);
 			run.Do("wait 8");
 			Assert.True(TroopsManager.Instance.PlayerFreeTroopsCount < 12);
 			Assert.Contains("StrategyBtnsRoot/1/CtrlZone/DismissBtn", run.Show());
 			string cost = Text("RHCohorts/StrategyBtnsRoot/1/Star");
 
-			TapCell(run, 4, 14);
+			run.TapCell(4, 14);
 			run.Do("wait 1");
 			Assert.Equal((int.Parse(cost) + 1).ToString(), Text("RHCohorts/StrategyBtnsRoot/1/Star"));
 
@@ -223,7 +210,7 @@ public class BattleTests
 		using (GameRun run = PlayBattle(1))
 		{
 			run.Do("click RHCohorts/TroopBtnsRoot/0");
-			TapCell(run, 4, 15);
+			run.TapCell(4, 15);
 			run.Do("wait 2", "click PauseBtn", "click WarPauseRoot/RestartBtn", "wait 3");
 			Assert.Contains("Goals:\\nKill the enemy commander", run.Show());
 			run.Do("wait 3");
@@ -289,7 +276,7 @@ public class BattleTests
 			Assert.Contains("Goals:\\nKill all enemies", run.Show());
 			Assert.Contains("Special Thanks:\\nJane Doe", run.Show());
 			run.Do("wait 3", "click RHCohorts/TroopBtnsRoot/0");
-			TapCell(run, 4, 15);
+			run.TapCell(4, 15);
 			Assert.Contains("We have not any reinforcements!", run.Show());
 
 			run.Do("wait 2");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 /// <summary>
@@ -42,6 +43,23 @@ public sealed class GameRun : IDisposable
 	public string Show()
 	{
 		return Driver.Show();
+	}
+
+	// A tap on the battle's marker where show gives it, dragged into view first, as a player finds it.
+	public void TapMarker(int battle)
+	{
+		Regex marker = new Regex("SceneItemRoot/" + (battle - 1) + @" \(tap (\d+ \d+)\)");
+		for (int i = 0; i < 3 && !marker.IsMatch(Show()); i++) Do("drag 200 540 1800 540");
+		Do("tap " + marker.Match(Show()).Groups[1].Value);
+	}
+
+	// A tap on the cell, its point found between the grid's first and last cell as show gives them.
+	public void TapCell(int row, int col)
+	{
+		Match grid = Regex.Match(Show(), @"grid (\d+) x (\d+): cell 0 0 at (\d+) (\d+), cell \d+ \d+ at (\d+) (\d+)");
+		int[] g = new int[7];
+		for (int i = 1; i < 7; i++) g[i] = int.Parse(grid.Groups[i].Value);
+		Do("tap " + (g[3] + (g[5] - g[3]) * col / (g[2] - 1)) + " " + (g[4] + (g[6] - g[4]) * row / (g[1] - 1)));
 	}
 
 	public void Dispose()

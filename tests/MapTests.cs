@@ -247,11 +247,11 @@ public class MapTests
 
 			// The commander marches on the enemy's and pikemen follow until the battle is won.
 			run.Do("click RHCohorts/StrategyBtnsRoot/0");
-			TapCell(run, 4, 4);
+			run.TapCell(4, 4);
 			run.Do("click RHCohorts/TroopBtnsRoot/0");
 			for (int i = 0; i < 60 && !WarManager.Instance.UIWarWnd.IsShowingResult; i++)
 			{
-				TapCell(run, 4, 20);
+				run.TapCell(4, 20);
 				run.Do("wait 2");
 			}
 			Assert.Contains("WarResultLabel \"VICTORY\"", run.Show());
@@ -271,20 +271,12 @@ public class MapTests
 		using (GameRun run = new GameRun("Boot", "{\"CurBattle\":2}"))
 		{
 			run.Do("wait 3", "click CampaignBtn", "wait 3");
-			WarSceneSelectController ctrl = WarSceneSelectController.Instance;
-			Vector3 p = ctrl.CamCtrl.GetComponent<Camera>().WorldToScreenPoint(ctrl.SceneItemRoot.GetChild(0).position);
-			run.Do("tap " + (int)p.x + " " + (int)p.y, "click SandboxBtn", "wait 2");
+			run.TapMarker(1);
+			run.Do("click SandboxBtn", "wait 2");
 			Assert.Equal("LHvsRH", Engine.ActiveScene);
 			Assert.Equal("Battle 1", LHvsRHController.Instance.CurMapName);
 			run.Do("click UILHvsRH/BackBtn", "wait 2");
 			Assert.Equal("WarSceneSelect", Engine.ActiveScene);
 		}
-	}
-
-	private static void TapCell(GameRun run, int row, int col)
-	{
-		WarManager war = WarManager.Instance;
-		Vector3 p = war.WarCam.WorldToScreenPoint(war.CurWarScene.ConvertScenePosToWorldPos(row, col, 0f, false));
-		run.Do("tap " + (int)p.x + " " + (int)p.y);
 	}
 }
