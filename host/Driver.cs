@@ -211,6 +211,7 @@ public class Driver
 		StringBuilder sb = new StringBuilder();
 		sb.AppendLine("scene " + Engine.ActiveScene);
 		ShowGrid(sb);
+		Camera worldCam = Camera.main;
 		foreach (Transform t in ActiveObjects())
 		{
 			string path = PathOf(t);
@@ -233,9 +234,9 @@ public class Driver
 			UISprite sprite = t.GetComponent<UISprite>();
 			if (sprite != null && sprite.spriteName != "") sb.AppendLine("  " + path + " [sprite " + sprite.spriteName + "]");
 			BoxCollider box = t.GetComponent<BoxCollider>();
-			if (box != null && box.enabled && Camera.main != null && t.root.GetComponentInChildren<UICamera>(true) == null)
+			if (box != null && box.enabled && worldCam != null && t.root.GetComponentInChildren<UICamera>(true) == null)
 			{
-				Vector3 p = Camera.main.WorldToScreenPoint(t.TransformPoint(box.center));
+				Vector3 p = worldCam.WorldToScreenPoint(t.TransformPoint(box.center));
 				if (p.z >= 0f && p.x >= 0f && p.y >= 0f && p.x < Screen.width && p.y < Screen.height) sb.AppendLine("  " + path + " (tap " + Point(p) + ")");
 			}
 		}
