@@ -350,6 +350,8 @@ public class InputController:MonoBehaviour
 
     private void RemoveInput(int inputId)
     {
+        // A dropped finger ends any drag, so the next touch starts within the drag tolerance.
+        isDraging=false;
         inputIds.Remove(inputId);
         inputInfosDict.Remove(inputId);
     }

@@ -175,8 +175,8 @@ public class MeshManager
         mesh.triangles = new int[]{
                 0, 1, 2,
                 1, 0, 3,
-                3 ,1 ,5,
-                5, 1, 4
+                3 ,5 ,1,
+                5, 4, 1
         };
         // The inner corner maps to uv (0.5, 0.5) and the outer corner to (0, 1). The left strip
         // samples u 0..0.5 and the top strip samples v 0.5..1.

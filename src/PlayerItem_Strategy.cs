@@ -335,9 +335,8 @@ public class PlayerItem_Strategy : PlayerItem
     // [Mine] [Not Mine] ITEM_CMD_PROCESSING
     private void OnCMDProcessing_Start()
     {
-        // The points are spent before the strategy is created. If creation later fails, nothing
-        // here refunds them.
-        if(this.scoreManager.TryToUseCommandPoint(this.myPlayer.IsPlayer, this.cmdPointCost))
+        // The points are checked first and spent only once the strategy is created.
+        if(this.scoreManager.CheckCommandPoint(this.myPlayer.IsPlayer, this.cmdPointCost))
         {
             WarPlayer warPlayer = this.playerMgr.GetWarPlayerByPlayerId(this.playerId);
             if (warPlayer != null)
@@ -353,6 +352,10 @@ public class PlayerItem_Strategy : PlayerItem
                 {
                     this.processError = this.strategyManager.CreateStrategy(this.playerId, warPlayer.IsPlayer, this.pendingStrategyType, this.pendingInfos,
                         ref this.handlingStrategyId, this.itemId);
+                }
+                if (this.processError == ErrorType.NONE)
+                {
+                    this.scoreManager.TryToUseCommandPoint(this.myPlayer.IsPlayer, this.cmdPointCost);
                 }
             }
             else

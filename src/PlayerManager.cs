@@ -342,8 +342,9 @@ public class PlayerManager {
 	}
 
 	public void PrepareAI() {
-		// Returning early here skips reading mAIDatas when no AI players exist.
-		if (mAIWarPlayerList.size == 0) {
+		// Returning early here skips reading mAIDatas when no AI players exist or the scene has no
+		// AI data; such AI players then take no actions.
+		if (mAIWarPlayerList.size == 0 || mAIDatas == null) {
 			return;
 		}
 
@@ -371,6 +372,9 @@ public class PlayerManager {
 	}
 
 	public void ProcessAIActionsPerTick(long tick) {
+		if (mAIDatas == null) {
+			return;
+		}
 		for (int i = 0; i < mAIWarPlayerList.size; i ++) {
 			mAIWarPlayerList[i].ProcessAIActionsPerTick(tick);
 		}

@@ -52,14 +52,14 @@ public class RotateController
     {
         if (isRotating)
         {
-            float eulerZ = mCurZAngles + mDeltaZAngles * tickManager.WarDeltaTime;
+            // The last step turns only for the time left, so the final angle stops on the target.
+            float deltaTime = Mathf.Min(tickManager.WarDeltaTime, mDuration - mTime);
+            float eulerZ = mCurZAngles + mDeltaZAngles * deltaTime;
             mTrans.rotation = WarUtils.GetQuaternionByEulerAngles(eulerZ);
             mCurZAngles = eulerZ;
 
-            mTime += tickManager.WarDeltaTime;
-            // The last step is not clamped, so the final angle may pass the target by up to one
-            // frame's turn.
-            if (mTime > mDuration)
+            mTime += deltaTime;
+            if (mTime >= mDuration)
             {
                 isRotating = false;
             }

@@ -104,7 +104,7 @@ public class SelectionBehaviourNode : BehaviourNode {
 		// curNode不可以完成行为操作时，切换下一个node
 		curNodeIndex += indexOffset;
 		if (curNodeIndex >= childrenNodes.size) {
-			curNodeIndex = 0;
+			curNodeIndex %= childrenNodes.size;
 		}
 
 		// A failed child is reported upward as failure; the next call tries the child at the new

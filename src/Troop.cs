@@ -962,7 +962,7 @@ public class Troop : IAttackableItem
         }
         // The pause lasts the random value / 100 plus twice TicksPerGrid. With rolls from 0 to
         // 1000 and TicksPerGrid 3, that is 6 to 16 ticks. Any booked cell is released first.
-        StopMoveUntilTargetTick(tick + MyRandom.GetValue()/100 + (dynamicAttr.TicksPerGrid << 1));
+        StopMoveUntilTargetTick(tick + MyRandom.GetValue()/100 + (TicksPerGrid << 1));
 
         isRetreating = true;
         retreatUpdateTimes = 0;

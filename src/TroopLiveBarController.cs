@@ -28,7 +28,7 @@ public class TroopLiveBarController
 	public TroopLiveBarController(Transform parent)
 	{
 		this.parent = parent;
-		// -1 matches no level, so the first ShowLiveBar always assigns a material.
+		// -1 matches no level, so the first ShowLiveBar after each borrow assigns a material.
 		curLivebarLevel = -1;
 		matManager = WarMatManager.Instance;
 		tickManager = TickManager.Instance;
@@ -42,6 +42,7 @@ public class TroopLiveBarController
 		objManager.ReturnObj(ObjType.OBJ_RENDERER, livebarObj);
 		livebarObj = null;
 		livebarTrans = null;
+		curLivebarLevel = -1;
 	}
 
 	private Material GetLiveBarMat()
@@ -63,8 +64,8 @@ public class TroopLiveBarController
 	}
 
 	/// <summary>
-	/// Borrows a pooled bar on first use, swaps the material only when the level changes, and
-	/// restarts the hide timer on every call.
+	/// Borrows a pooled bar when none is shown, swaps the material only when the level changes or
+	/// the bar was just borrowed, and restarts the hide timer on every call.
 	/// </summary>
 	public void ShowLiveBar(int livebarLevel)
 	{

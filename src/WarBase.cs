@@ -201,7 +201,7 @@ public class WarBase : IAttackableItem {
 
 	public bool IsBuilding {
 		get {
-			return this.Data.CanMove;
+			return !this.Data.CanMove;
 		}
 	}
 

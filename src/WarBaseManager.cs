@@ -104,7 +104,7 @@ public class WarBaseManager : WarItem
 
         // playerCount now holds only the positions still missing. For example, with rows 0..9 and
         // 3 missing, rows = 10, offset = 3 and border = 1, which gives rows 1, 4 and 7. If more
-        // are missing than there are rows, the offset is 0 and all of them land on row 0.
+        // are missing than there are rows, the offset is 0 and all of them land on the first row.
         if (playerCount > 0)
         {
             // A missing column key reads as null, which Convert.ToInt32 turns into column 0.
@@ -116,7 +116,7 @@ public class WarBaseManager : WarItem
             int playerRowOffset = rows / playerCount;
             int border = playerRowOffset / 2;
 
-            int curRow = border;
+            int curRow = curScene.MinWarRow + border;
             for (int i = 0; i < playerCount; i++)
             {
                 targetPosList.Add(new WarUtils.WarPos(curRow + i * playerRowOffset, generateCol));

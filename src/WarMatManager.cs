@@ -183,11 +183,14 @@ public class WarMatManager : WarItem
 
             // 给List赋值而不是直接引用
             colorRefsPlayerIdList = new MFList<int>();
-            // The first list for a type is copied without removing duplicates. Ids repeated in it
-            // reach CreateAllWarMat twice.
+            // The first list for a type is copied once per id, as later ones are, since
+            // CreateAllWarMat keys each colour id once.
             for (int i = 0; i < colorIdList.size; i++)
             {
-               colorRefsPlayerIdList.Add(colorIdList[i]);
+               if (!colorRefsPlayerIdList.Contains(colorIdList[i]))
+               {
+                  colorRefsPlayerIdList.Add(colorIdList[i]);
+               }
             }
             mCurWarMatTypeRefsPlayerIdDict.Add(warMatType, colorRefsPlayerIdList);
         }

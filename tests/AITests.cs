@@ -83,6 +83,33 @@ public class AITests
 		}
 	}
 
+	// Every action fails and notes its name.
+	private class FailingActions : BehaviourActions
+	{
+		public readonly System.Collections.Generic.List<string> Tried = new System.Collections.Generic.List<string>();
+
+		public override BehaviourActionHandler GetActionHandler(string actionTypeStr)
+		{
+			return (context, actionParams) => { Tried.Add(actionTypeStr); return BehaviourStatus.FAILED; };
+		}
+	}
+
+	[Fact]
+	public void ASelectionTriesEveryChildInTurnWhileTheyFail()
+	{
+		// The seeds make the stride 3 of 4 children: 1 + 2 % 3.
+		MFList<int> seeds = new MFList<int>();
+		seeds.Add(0);
+		seeds.Add(2);
+		MyRandom.UpdateRandomSeeds(seeds);
+		FailingActions actions = new FailingActions();
+		BehaviourTree tree = new BehaviourTree(actions, new AIContexts(), new AIParams(), MiniJSON.JsonDecode("{\"node\":\"SELECTION\",\"children\":["
+			+ "{\"node\":\"NORMAL\",\"action\":\"0\"},{\"node\":\"NORMAL\",\"action\":\"1\"},"
+			+ "{\"node\":\"NORMAL\",\"action\":\"2\"},{\"node\":\"NORMAL\",\"action\":\"3\"}]}") as Hashtable);
+		for (int i = 0; i < 4; i++) tree.Update();
+		Assert.Equal(new[] { "3", "2", "1", "0" }, actions.Tried);
+	}
+
 	[Fact]
 	public void TicksRunsUntilItsTicksPassAndMarksThePhaseThatCheckTicksMeasures()
 	{

@@ -183,6 +183,26 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void AHealthBarShownAgainHasItsLevelsMaterialAfterAnotherBarUsedThePooledRenderer()
+	{
+		using (GameRun run = PlayBattle(1))
+		{
+			// Two troops' bars, as their hits show them; each hides 3.8 s after its last hit.
+			Transform first = new GameObject("First").transform, second = new GameObject("Second").transform;
+			TroopLiveBarController firstBar = new TroopLiveBarController(first), secondBar = new TroopLiveBarController(second);
+			firstBar.ShowLiveBar(1);
+			run.Do("wait 4");
+			firstBar.Update();
+			secondBar.ShowLiveBar(3);
+			run.Do("wait 4");
+			secondBar.Update();
+
+			firstBar.ShowLiveBar(1);
+			Assert.Equal(WarMatManager.Instance.GetMatByWarMatType(WarMatType.LIVEBAR_TROOP_LEVEL_1, -2), first.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial);
+		}
+	}
+
+	[Fact]
 	public void PauseFreezesTheBattleResumeGoesOnAndQuitReturnsToSelection()
 	{
 		using (GameRun run = PlayBattle(1))
