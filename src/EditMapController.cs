@@ -480,9 +480,8 @@ public class EditMapController : MonoBehaviour
     {
         if (!isSaved)
         {
-            // Back is passed directly, so a confirmed discard skips the DiscardChangesAndBack
-            // analytics event.
-            uiManager.ShowConfirmationWnd("Do you want to discard changes?", Back);
+            // A confirmed discard records the DiscardChangesAndBack analytics event, then goes back.
+            uiManager.ShowConfirmationWnd("Do you want to discard changes?", DiscardChangesAndBack);
         }
         else
         {
