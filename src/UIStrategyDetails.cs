@@ -64,8 +64,8 @@ public class UIStrategyDetails : UIBehaviour
 
 	protected override void OnDisplay_End()
 	{
-		// The scroll view is rewound each time the window finishes displaying, so the list opens
-		// at its first entry.
+		// The scroll view is rewound each time the window finishes displaying, and again when
+		// ResetData fills it, so the list opens at its first entry.
 		mTroopAttrsView.ResetPosition();
 
 		base.OnDisplay_End();
@@ -114,6 +114,7 @@ public class UIStrategyDetails : UIBehaviour
 		mCostLbl.text = infosHt["cost"] as string;
 
 		UpdateTroopAttrs(infosHt["troopAttrs"] as System.Collections.ArrayList);
+		mTroopAttrsView.ResetPosition();
 
 		mDescLbl.text = infosHt["desc"] as string;
 	}

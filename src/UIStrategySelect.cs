@@ -168,6 +168,7 @@ public class UIStrategySelect : UIBehaviour
                     UIButton component = transform2.GetComponent<UIButton>();
                     component.hover = this.mColor;
                     EventDelegate.Add(component.onClick, new EventDelegate.Callback(this.OnClickStrategyBtn));
+                    this.mStrategyBtnsList.Add(component);
                     component.isEnabled = !flag;
                 }
                 else
@@ -176,6 +177,7 @@ public class UIStrategySelect : UIBehaviour
                     {
                         UIButton component2 = transform2.GetComponent<UIButton>();
                         EventDelegate.Add(component2.onClick, new EventDelegate.Callback(this.OnClickInfosBtn));
+                        this.mInfosBtnsList.Add(component2);
                     }
                     else
                     {

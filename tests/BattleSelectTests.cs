@@ -65,6 +65,8 @@ public class BattleSelectTests
 		using (GameRun run = OpenBattleSelect())
 		{
 			run.TapMarker(2);
+			// The count turns red once the row is full.
+			Assert.Contains("TroopsTitle \"[D38A09]TROOPS(1/2):[-]\"", run.Show());
 			run.Do("click AddTroopIcon");
 			string show = run.Show();
 			Assert.Contains("Already loaded with this troop!", show);
@@ -80,6 +82,7 @@ public class BattleSelectTests
 			CohortsCtrl cohorts = Object.FindObjectOfType<CohortsCtrl>();
 			Assert.Equal(2, cohorts.GetSelectedTroopName().size);
 			Assert.DoesNotContain("AddTroopIcon", show);
+			Assert.Contains("TroopsTitle \"[D38A09]TROOPS([ff0000]2[-]/2):[-]\"", show);
 		}
 	}
 
@@ -97,10 +100,15 @@ public class BattleSelectTests
 			while (!cells.GetChild(pikeCell).Find("Icon").GetComponent<UISprite>().spriteName.Contains("PIKEMAN")) pikeCell++;
 			run.Do("click UIStrategySelect/StrategyRoot/" + pikeCell + "/Bg");
 			Assert.Equal(1, cohorts.GetSelectedStrategyName().size);
+			Assert.Contains("StrategyTitle \"[D38A09]FORMATIONS(1/3):[-]\"", run.Show());
 
 			run.Do("click TroopsRoot/SelectedTroopItem/Delete");
 			Assert.Equal(new[] { "ARCHER" }, cohorts.GetSelectedTroopName().ToArrayList().ToArray());
 			Assert.Equal(0, cohorts.GetSelectedStrategyName().size);
+
+			// The three archer formations fill the row, and its count turns red.
+			for (int i = 0; i < 3; i++) run.Do("click AddStrategyIcon", "click UIStrategySelect/StrategyRoot/" + i + "/Bg");
+			Assert.Contains("StrategyTitle \"[D38A09]FORMATIONS([ff0000]3[-]/3):[-]\"", run.Show());
 		}
 	}
 }
