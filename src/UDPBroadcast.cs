@@ -48,13 +48,13 @@ public class UDPBroadcast : MonoBehaviour
     EndPoint endPoint;
 
     // Use this for initialization
-    void Start()
+    void OnEnable()
     {
         //开启一个udp客户端 ==》只能发送者发送消息，但不能接收消息
         groupAddress = IPAddress.Parse(group);
         udpClient = new UdpClient(new IPEndPoint(IPAddress.Parse(localAddress), 0));
         udpClient.JoinMulticastGroup(groupAddress, IPAddress.Parse(localAddress));
-        // This byte payload is what listeners receive, so secret must be set before Start runs.
+        // This byte payload is what listeners receive, so secret must be set before OnEnable runs.
         secretBuff = System.Text.Encoding.UTF8.GetBytes (secret);
 
         lastSendTime = Time.time;

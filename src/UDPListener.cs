@@ -63,7 +63,7 @@ public class UDPListener : MonoBehaviour
     float lastRecieveTime;
 
     // Use this for initialization
-    void Start()
+    void OnEnable()
     {
         msgRev = new MsgRev(port, IPAddress.Parse(group), IPAddress.Parse(localAddress));
         lastRecieveTime = Time.time;

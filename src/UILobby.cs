@@ -114,6 +114,7 @@ public class UILobby : UIBehaviour
     /// </summary>
     void OnServerStarted(object arg)
     {
+        mServerBtn.gameObject.SetActive(false);
         mClientBtn.gameObject.SetActive(false);
 
         // Puts the host's own address in the input field so it can be shared with clients.

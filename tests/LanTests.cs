@@ -118,6 +118,19 @@ public class LanTests
 	}
 
 	[Fact]
+	public void ASingleWarOnAMapWithoutAIDataPlaysWithAnIdleOpponent()
+	{
+		using (GameRun run = new GameRun("Lobby"))
+		{
+			run.Do("wait 0.5");
+			LobbyController.Instance.WarSceneName = "DefaultMap";
+			run.Do("click StartSingleWarBtn", "wait 0.5", "click ConfirmBtn", "wait 8");
+			Assert.Contains("PauseBtn [button]", run.Show());
+			Assert.Equal(0, TroopsManager.Instance.OpponentTotalSpace);
+		}
+	}
+
+	[Fact]
 	public void ItemSelectionKeepsToTheLimitsAndShowsTheItem()
 	{
 		using (GameRun run = new GameRun("Lobby"))
@@ -221,6 +234,15 @@ public class LanTests
 			Assert.True(RunUntil(run, () => run.Show().Contains("GUI.Label \"LobbyServer"), 10), run.Show());
 			Assert.Contains(" : 127.0.0.1 : ", run.Show());
 			Assert.Contains("GUI.Label \"Start to broadcast.", run.Show());
+
+			// Switched off and on again, both start afresh and the listener hears the broadcaster again.
+			GameObject discovery = GameObject.Find("Discovery");
+			discovery.SetActive(false);
+			run.Do("frames 1");
+			discovery.SetActive(true);
+			run.Do("frames 1");
+			Assert.DoesNotContain("GUI.Label \"LobbyServer", run.Show());
+			Assert.True(RunUntil(run, () => run.Show().Contains("GUI.Label \"LobbyServer"), 10), run.Show());
 		}
 	}
 
