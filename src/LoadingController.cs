@@ -24,8 +24,8 @@ public class LoadingController : MonoBehaviour {
 	private Transform bgTrans;
 	private Material fgMat, bgMat;
 	private float acceleration;
-	private float duration;
-	private int ShaderPropertyColorID;
+	private float elapsedTime;
+	private int ShaderPropertyAlphaID;
 
 
 
@@ -36,9 +36,9 @@ public class LoadingController : MonoBehaviour {
 			return instance;
 
 		PlayCallback = callback;
-		GameObject loadingTemplate = Instantiate(Resources.Load(LOADING_PREFAB_PATH)) as GameObject;
-		DontDestroyOnLoad(loadingTemplate);
-		instance = loadingTemplate.AddComponent<LoadingController>();	
+		GameObject loadingObj = Instantiate(Resources.Load(LOADING_PREFAB_PATH)) as GameObject;
+		DontDestroyOnLoad(loadingObj);
+		instance = loadingObj.AddComponent<LoadingController>();	
 		// lock other input events
 		InputController.IsHandlingEvents = false;
 		UICamera.IsHandlingEvents = false;
@@ -59,27 +59,27 @@ public class LoadingController : MonoBehaviour {
 
 
 	private void Awake() {
-		Transform camTrans = transform;
+		Transform myTrans = transform;
 		
-		Transform furthestTrans = null;
-		for (int i=0; i<camTrans.childCount; i++) {
-			furthestTrans = camTrans.GetChild(i);
-			if (furthestTrans.name == "Loading") {
-				fgMat = furthestTrans.GetComponent<MeshRenderer>().sharedMaterial;
-			} else if (furthestTrans.name == "Loading_Bg") {
-				bgTrans = furthestTrans;
+		Transform childTrans = null;
+		for (int i=0; i<myTrans.childCount; i++) {
+			childTrans = myTrans.GetChild(i);
+			if (childTrans.name == "Loading") {
+				fgMat = childTrans.GetComponent<MeshRenderer>().sharedMaterial;
+			} else if (childTrans.name == "Loading_Bg") {
+				bgTrans = childTrans;
 				bgMat = bgTrans.GetComponent<MeshRenderer>().sharedMaterial;
 			}
 		}
 
 		// Scales the background with the aspect ratio. Example: 1920x1080 gives 1.78 * 4 = 7.11.
-		float testCoe = (float)Screen.width / (float)Screen.height * 4f;
-		bgTrans.localScale = new Vector3(testCoe, testCoe, testCoe);
+		float bgScale = (float)Screen.width / (float)Screen.height * 4f;
+		bgTrans.localScale = new Vector3(bgScale, bgScale, bgScale);
 		
 		// set animation variables
 		acceleration = 1 / (ANIM_DURATION * ANIM_DURATION);
-		ShaderPropertyColorID = Shader.PropertyToID("_Alpha");
-		duration = 0;
+		ShaderPropertyAlphaID = Shader.PropertyToID("_Alpha");
+		elapsedTime = 0;
 		isReverting = false;
 		isPlaying = true;
 	}
@@ -88,20 +88,20 @@ public class LoadingController : MonoBehaviour {
 		if (!isPlaying)
 			return;
 
-		duration += Time.deltaTime;
-		float alpha = acceleration * duration * duration;
+		elapsedTime += Time.deltaTime;
+		float alpha = acceleration * elapsedTime * elapsedTime;
 		if (alpha > 1)
 			alpha = 1;
 
 		if (isReverting) {
 			// revert
 			alpha = 1 - alpha;
-			bgMat.SetFloat(ShaderPropertyColorID, alpha);
-			fgMat.SetFloat(ShaderPropertyColorID, alpha);
+			bgMat.SetFloat(ShaderPropertyAlphaID, alpha);
+			fgMat.SetFloat(ShaderPropertyAlphaID, alpha);
 
-			if (duration >= ANIM_DURATION) {
-				bgMat.SetFloat(ShaderPropertyColorID, 0);
-				fgMat.SetFloat(ShaderPropertyColorID, 0);
+			if (elapsedTime >= ANIM_DURATION) {
+				bgMat.SetFloat(ShaderPropertyAlphaID, 0);
+				fgMat.SetFloat(ShaderPropertyAlphaID, 0);
 
 				if (RevertCallback != null) {
 					RevertCallback();
@@ -119,12 +119,12 @@ public class LoadingController : MonoBehaviour {
 				Destroy(gameObject);
 			}
 		} else {	// display
-			bgMat.SetFloat(ShaderPropertyColorID, alpha);
-			fgMat.SetFloat(ShaderPropertyColorID, alpha);
+			bgMat.SetFloat(ShaderPropertyAlphaID, alpha);
+			fgMat.SetFloat(ShaderPropertyAlphaID, alpha);
 
-			if (duration >= ANIM_DURATION) {
-				bgMat.SetFloat(ShaderPropertyColorID, 1);
-				fgMat.SetFloat(ShaderPropertyColorID, 1);
+			if (elapsedTime >= ANIM_DURATION) {
+				bgMat.SetFloat(ShaderPropertyAlphaID, 1);
+				fgMat.SetFloat(ShaderPropertyAlphaID, 1);
 
 				if (PlayCallback != null) {
 					PlayCallback();
@@ -141,9 +141,9 @@ public class LoadingController : MonoBehaviour {
 		if (isPlaying && isReverting)
 			return;
 		
-		bgMat.SetFloat(ShaderPropertyColorID, 1);
-		fgMat.SetFloat(ShaderPropertyColorID, 1);
-		duration = 0;
+		bgMat.SetFloat(ShaderPropertyAlphaID, 1);
+		fgMat.SetFloat(ShaderPropertyAlphaID, 1);
+		elapsedTime = 0;
 		isReverting = true;
 		isPlaying = true;
 	}
