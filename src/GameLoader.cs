@@ -9,10 +9,10 @@ public class GameLoader : MonoBehaviour {
 	void Start() {
 		TutorialsManager.Instance.Reset ();
 		E2AudioController.Instance.StartToPlayBgMusic ();
-		GoToWarSceneSelect ();
+		GoToFirstScene ();
 	}
 
-	void GoToWarSceneSelect() {
+	void GoToFirstScene() {
 		// A saved battle progress of 0 means a new player, who goes straight to battle selection;
 		// others get the menu.
 		if(GameUser.GetPlayerCurBattle() == 0){
