@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 public class E2AudioController : MonoBehaviour {
-    private const float BG_SPLEEP_DURATION = 8f;
+    private const float BG_SLEEP_DURATION = 8f;
     private static string PREF_PATH = "Prefabs/E2AudioSource";
     private static string WAR_EFFECT_SOUNDS_DATA_PATH = "DB/WarEffectSounds";
     private static string AUDIO_CLIP_PATH = "Sounds/";
@@ -61,7 +61,7 @@ public class E2AudioController : MonoBehaviour {
         if (isBgSleeping) {
             // 播放下一首背景音乐的时间到了
             if (Time.time >= nextPlayBgTime) {
-                // After the current track ends the music waits BG_SPLEEP_DURATION (8) seconds,
+                // After the current track ends the music waits BG_SLEEP_DURATION (8) seconds,
                 // then plays a random track; BgMusicArray must not be empty.
                 BgAudioSource.PlayOneShot(BgMusicArray[Random.Range(0, BgMusicArray.Length)]);
                 isBgSleeping = false;
@@ -70,7 +70,7 @@ public class E2AudioController : MonoBehaviour {
         }
 
         // 背景音乐进入休眠
-        nextPlayBgTime = Time.time + BG_SPLEEP_DURATION;
+        nextPlayBgTime = Time.time + BG_SLEEP_DURATION;
         isBgSleeping = true;
     }
 
@@ -192,18 +192,18 @@ public class E2AudioController : MonoBehaviour {
         // fails on a null list.
         Hashtable hashtable = MiniJSON.JsonDecode(Resources.Load<TextAsset>(WAR_EFFECT_SOUNDS_DATA_PATH).text) as Hashtable;
         warEffectSoundACDict.Clear();
-        ArrayList tmpArrayList = null;
+        ArrayList clipNames = null;
         MFList<AudioClip> clipList = null;
-        E2AudioType e2at;
+        E2AudioType audioType;
         for (int i = 0; i < warEffectE2AudioTypeList.size; i++) {
-            e2at = warEffectE2AudioTypeList[i];
+            audioType = warEffectE2AudioTypeList[i];
 
-            tmpArrayList = hashtable[e2at.ToString()] as ArrayList;
+            clipNames = hashtable[audioType.ToString()] as ArrayList;
             clipList = new MFList<AudioClip>();
-            for (int j = 0; j < tmpArrayList.Count; j++) {
-                clipList.Add(LoadAudioClip(tmpArrayList[j] as string));
+            for (int j = 0; j < clipNames.Count; j++) {
+                clipList.Add(LoadAudioClip(clipNames[j] as string));
             }
-            warEffectSoundACDict.Add(e2at, clipList);
+            warEffectSoundACDict.Add(audioType, clipList);
         }
         // Registrations are consumed; types must be registered again before the next reset.
         warEffectE2AudioTypeList.Clear();
