@@ -74,7 +74,7 @@ public class InputController:MonoBehaviour
     }
 
     private bool isZooming;
-    private bool isDraging;
+    private bool isDragging;
     private float lastZoomingFingerDist;
 
     private MFList<InputHandler> pressHandlerList;
@@ -87,7 +87,7 @@ public class InputController:MonoBehaviour
 
     private MFList<InputHandler> dragHandlerList;
     private MFList<InputHandler> waitingDragHandlerList;
-    private MFList<InputHandler> dyingDragkHandlerList;
+    private MFList<InputHandler> dyingDragHandlerList;
 
     private MFList<ZoomHandler> zoomHandlerList;
     private MFList<ZoomHandler> waitingZoomHandlerList;
@@ -130,7 +130,7 @@ public class InputController:MonoBehaviour
 
         dragHandlerList=new MFList<InputHandler>();
         waitingDragHandlerList=new MFList<InputHandler>();
-        dyingDragkHandlerList=new MFList<InputHandler>();
+        dyingDragHandlerList=new MFList<InputHandler>();
 
         zoomHandlerList=new MFList<ZoomHandler>();
         waitingZoomHandlerList=new MFList<ZoomHandler>();
@@ -199,11 +199,11 @@ public class InputController:MonoBehaviour
         }
         dyingClickHandlerList.Clear();
 
-        for(int i=0;i<dyingDragkHandlerList.size;i++)
+        for(int i=0;i<dyingDragHandlerList.size;i++)
         {
-            dragHandlerList.Remove(dyingDragkHandlerList[i]);
+            dragHandlerList.Remove(dyingDragHandlerList[i]);
         }
-        dyingDragkHandlerList.Clear();
+        dyingDragHandlerList.Clear();
 
         for(int i=0;i<dyingZoomHandlerList.size;i++)
         {
@@ -351,7 +351,7 @@ public class InputController:MonoBehaviour
     private void RemoveInput(int inputId)
     {
         // A dropped finger ends any drag, so the next touch starts within the drag tolerance.
-        isDraging=false;
+        isDragging=false;
         inputIds.Remove(inputId);
         inputInfosDict.Remove(inputId);
     }
@@ -377,16 +377,16 @@ public class InputController:MonoBehaviour
         // movement adds up until it passes 40 pixels.
         Vector3 curDeltaVec=curPos-curInput.CurScreenPos;
 
-        if(!isDraging)
+        if(!isDragging)
         {
             float curDeltaSquare=curDeltaVec.sqrMagnitude;
             if(curDeltaSquare>DRAG_TOLERANCE_SQUARE)
             {
-                isDraging=true;
+                isDragging=true;
             }
         }
 
-        if(isDraging)
+        if(isDragging)
         {
             curInput.LastScreenPos=curInput.CurScreenPos;
             curInput.CurScreenPos=curPos;
@@ -407,7 +407,7 @@ public class InputController:MonoBehaviour
             return;
         }
 
-        isDraging=false;
+        isDragging=false;
 
         // Click is judged on total travel from the start, not the last step, so a drag that comes
         // back to near its start still counts.
@@ -481,7 +481,7 @@ public class InputController:MonoBehaviour
 
     public void UnregisterDragHandler(InputHandler inputHandler)
     {
-        dyingDragkHandlerList.Add(inputHandler);
+        dyingDragHandlerList.Add(inputHandler);
     }
 
     public void RegisterZoomHandler(ZoomHandler zoomHandler)
@@ -557,7 +557,7 @@ public class InputController:MonoBehaviour
         if(inputIds.size==2)
         {
             // Handle double touch
-            isDraging=false;
+            isDragging=false;
             if(!isZooming)
             {
                 OnZoomStart();
