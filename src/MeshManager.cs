@@ -93,27 +93,27 @@ public class MeshManager
         meshDict.Add(true, mesh);
 
         // right
-        Mesh mesh1 = new Mesh();
-        mesh1.hideFlags = HideFlags.HideAndDontSave;
-        mesh1.vertices = new Vector3[]{
+        Mesh rightMesh = new Mesh();
+        rightMesh.hideFlags = HideFlags.HideAndDontSave;
+        rightMesh.vertices = new Vector3[]{
 				new Vector3(-0.5f, -0.5f, 0),
 				new Vector3(0.5f,  0.5f, 0),
 				new Vector3(0.5f, -0.5f, 0),
 				new Vector3(-0.5f, 0.5f, 0)
 			};
-        mesh1.triangles = new int[]{
+        rightMesh.triangles = new int[]{
                 0, 1, 2,
                 1, 0, 3
         };
         // The u values are swapped against the left mesh (x = -0.5 gets u = 1), so the texture is
         // flipped left to right on the same geometry.
-        mesh1.uv = new Vector2[]{
+        rightMesh.uv = new Vector2[]{
 				new Vector2 (1, 0),
 				new Vector2 (0, 1),
 				new Vector2 (0, 0),
 				new Vector2 (1, 1)
 			};
-        meshDict.Add(false, mesh1);
+        meshDict.Add(false, rightMesh);
 
         return meshDict;
     }
@@ -261,15 +261,15 @@ public class MeshManager
 
         // A 2 x 0.5 bar.
         float half = 1f;
-        float hieght_half = 0.25f;
+        float height_half = 0.25f;
         
         Mesh mesh = new Mesh();
         mesh.hideFlags = HideFlags.HideAndDontSave;
         mesh.vertices = new Vector3[]{
-				new Vector3(-half,   -hieght_half, 0),
-				new Vector3(half,	 hieght_half, 0),
-				new Vector3(half,   -hieght_half, 0),
-				new Vector3(-half,   hieght_half, 0)
+				new Vector3(-half,   -height_half, 0),
+				new Vector3(half,	 height_half, 0),
+				new Vector3(half,   -height_half, 0),
+				new Vector3(-half,   height_half, 0)
 			};
         mesh.triangles = new int[]{
                 0, 1, 2,
@@ -347,27 +347,27 @@ public class MeshManager
         meshDict.Add(true, mesh);
 
         // 右箭头
-        Mesh mesh1 = new Mesh();
-        mesh1.hideFlags = HideFlags.HideAndDontSave;
-        mesh1.vertices = new Vector3[]{
+        Mesh rightMesh = new Mesh();
+        rightMesh.hideFlags = HideFlags.HideAndDontSave;
+        rightMesh.vertices = new Vector3[]{
 				new Vector3(-0.1f, -0.8f, 0),
 				new Vector3(0.1f,  0.8f, 0),
 				new Vector3(0.1f, -0.8f, 0),
 				new Vector3(-0.1f, 0.8f, 0)
 			};
-        mesh1.triangles = new int[]{
+        rightMesh.triangles = new int[]{
                 0, 1, 2,
                 1, 0, 3
         };
         // The u values are swapped against the left arrow, so the same strip is drawn mirrored.
-        mesh1.uv = new Vector2[]{
+        rightMesh.uv = new Vector2[]{
 				new Vector2 (9f / 16f, 0),
 				new Vector2 (7f / 16f,  1),
 				new Vector2 (7f / 16f, 0),
 				new Vector2 (9f / 16f, 1)
 			};
 
-        meshDict.Add(false, mesh1);
+        meshDict.Add(false, rightMesh);
         return meshDict;
     }
 
