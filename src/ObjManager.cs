@@ -7,7 +7,7 @@ public class ObjManager
     private const int FIRST_ALLOCATE_SIZE_TROOP_OBJ = 300;
     private static Vector3 OBJ_HIDE_POS = new Vector3(-200f, 0f, 0f);
 
-    private static string PREFB_PATH_OBJ_RENDERER = "Prefabs/Objs/";
+    private static string PREFAB_PATH_OBJS = "Prefabs/Objs/";
     
     private Dictionary<ObjType, GameObject> prefabs;
     private Dictionary<ObjType, MFList<GameObject>> waitingObjs;
@@ -37,7 +37,7 @@ public class ObjManager
     /// </summary>
     private void PreLoadObjs(ObjType objType, int size)
     {
-        GameObject prefab = Resources.Load<GameObject>(PREFB_PATH_OBJ_RENDERER + objType.ToString());
+        GameObject prefab = Resources.Load<GameObject>(PREFAB_PATH_OBJS + objType.ToString());
         prefabs.Add(objType, prefab);
         MFList<GameObject> objs = new MFList<GameObject>();
         waitingObjs.Add(objType, objs);
@@ -48,7 +48,7 @@ public class ObjManager
     {
         for (int i = 0; i < size; i++)
         {
-            GameObject obj = (GameObject)GameObject.Instantiate(prefab);
+            GameObject obj = GameObject.Instantiate(prefab);
             HideObj(obj);
             objs.Add(obj);
         }

@@ -56,7 +56,7 @@ public class SysMsgRoot : MonoBehaviour
         {
             mMsgItemPref = Resources.Load(MSG_ITEM_PREF_PATH) as GameObject;
         }
-        GameObject msgObj = Instantiate(mMsgItemPref) as GameObject;
+        GameObject msgObj = Instantiate(mMsgItemPref);
         mMsgItemList.Add(new MsgItemCtrl(msgObj, mTrans, msg, color));
     }
 }

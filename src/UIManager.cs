@@ -25,7 +25,7 @@ public class UIManager
     private UIManager()
     {
         GameObject prefab = UnityEngine.Resources.Load(UI_ROOT_PREF_PATH) as GameObject;
-        mUIRoot = GameObject.Instantiate(prefab) as GameObject;
+        mUIRoot = GameObject.Instantiate(prefab);
 
         // Finds ContentRoot, Camera and SysMsgsRoot by name anywhere under the root; if a name is
         // missing, its field stays null.
@@ -86,7 +86,7 @@ public class UIManager
             // An unknown name returns null and nothing is cached.
             if (prefab == null) { return null; }
 
-            wndObj = GameObject.Instantiate(prefab) as GameObject;
+            wndObj = GameObject.Instantiate(prefab);
             Transform wndTrans = wndObj.transform;
 
             wndTrans.parent = mContentTrans;
@@ -132,8 +132,7 @@ public class UIManager
 
         if (wndObj != null)
         {
-            UIBehaviour script = wndObj.GetComponent<UIBehaviour>();
-            return script;
+            return wndObj.GetComponent<UIBehaviour>();
         }
 
         return null;
