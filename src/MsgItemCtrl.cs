@@ -8,7 +8,7 @@ using System.Collections.Generic;
 public class MsgItemCtrl
 {
     private Transform   trans;
-    private UILabel     text;
+    private UILabel     label;
     private float       nextEventTime;
     private FSMMachine  fsmMachine;
 
@@ -25,9 +25,9 @@ public class MsgItemCtrl
         trans.localRotation = Quaternion.identity;
         trans.localScale = Vector3.one;
 
-        text = msgObj.GetComponent<UILabel>();
-        text.color = color;
-        text.text = msg;
+        label = msgObj.GetComponent<UILabel>();
+        label.color = color;
+        label.text = msg;
 
         InitFSMMachine();
     }
@@ -80,9 +80,6 @@ public class MsgItemCtrl
         Dictionary<FSMState, FSMMachine.StateFunc>  updateFuncs
             = new Dictionary<FSMState, FSMMachine.StateFunc>();
 
-        Dictionary<FSMState, FSMMachine_TM.StateFunc_TM>  updates_TM
-            = new Dictionary<FSMState, FSMMachine_TM.StateFunc_TM>();
-
         Dictionary<FSMState, FSMMachine.StateFunc>  endFuncs
             = new Dictionary<FSMState, FSMMachine.StateFunc>();
 
@@ -112,7 +109,7 @@ public class MsgItemCtrl
     private void OnShow_Start()
     {
         trans.localPosition = Vector3.zero;
-        text.alpha = 1;
+        label.alpha = 1;
         // The 0.8 s hold starts from the moment the item is shown, not from when it was created.
         nextEventTime = Time.time + SHOW_DURATION;
     }
@@ -135,14 +132,14 @@ public class MsgItemCtrl
     {
         // At 0.8 alpha per second, a fully opaque message reaches zero in about 1.25 s. Alpha is
         // not written at zero, and the item is moved out of view instead.
-        float alpha = text.alpha - Time.deltaTime * FADE_OUT_SPEED;
+        float alpha = label.alpha - Time.deltaTime * FADE_OUT_SPEED;
         if (alpha <= 0)
         {
             fsmMachine.OnEvent(FSMEvent.UI_MSG_HIDE);
         }
         else
         {
-            text.alpha = alpha;
+            label.alpha = alpha;
         }
     }
 
@@ -177,8 +174,8 @@ public class MsgItemCtrl
     {
         if (fsmMachine.CheckEvent(FSMEvent.UI_MSG_SHOW))
         {
-            text.color = color;
-            text.text = msg;
+            label.color = color;
+            label.text = msg;
             fsmMachine.OnEvent(FSMEvent.UI_MSG_SHOW);
         }
     }
