@@ -9,27 +9,22 @@ using UnityEngine;
 [AddComponentMenu("NGUI/UI/Viewport Camera")]
 public class UIViewport : MonoBehaviour
 {
-#region Improved
-public Camera sourceCamera;
-public Transform topLeft; 
-public Transform bottomRight;
-public float fullSize = 1.0f;
-#endregion Improved
+	public Camera sourceCamera;
+	public Transform topLeft; 
+	public Transform bottomRight;
+	public float fullSize = 1.0f;
 
 	Camera mCam;
 
 	void Start ()
 	{
-		#region Improved
 		mCam = GetComponent<Camera>();
 		if (sourceCamera == null)
 		{
 			sourceCamera = Camera.main;
 		}
-		#endregion Improved
 	}
 
-	#region Improved
 	void LateUpdate()
 	{
 		if (topLeft != null && bottomRight != null)
@@ -51,5 +46,4 @@ public float fullSize = 1.0f;
 			if (mCam.orthographicSize != newSize) mCam.orthographicSize = newSize;
 		}
 	}
-	#endregion Improved
 }
