@@ -77,7 +77,7 @@ public class AttackController : WarItem {
 	/// Path-finding points from 301 to 500 inclusive count as attackable items.
 	/// </summary>
 	public static bool IsAttackableItem(int pfPoint) {
-		return pfPoint <= 500 && pfPoint >= 301;
+		return pfPoint <= WarUtils.MAX_ATTACKABLE_PF_POINT && pfPoint >= WarUtils.MIN_ATTACKABLE_PF_POINT;
 	}
 	
 }

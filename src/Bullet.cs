@@ -295,9 +295,9 @@ public class Bullet
         objTrans.localScale = new Vector3(data.ScaleX, data.ScaleY, 0);
 
         flyCtrl = new MoveController(objTrans);
-        // A zero tick count makes MoveController snap to the source at once; depth 39 matches the
+        // A zero tick count makes MoveController snap to the source at once; the depth matches the
         // flight target in ActiveFlyEffect.
-        flyCtrl.Move(0, new Vector3(sourceWorldPos.x, sourceWorldPos.y, 39f));
+        flyCtrl.Move(0, new Vector3(sourceWorldPos.x, sourceWorldPos.y, WarUtils.BULLET_WORLD_POS_Z));
 
         SetDirection();
     }
@@ -334,7 +334,7 @@ public class Bullet
     {
         obj.GetComponent<MeshRenderer>().sharedMaterial = WarMatManager.Instance.GetMatByWarMatType(data.FlyMatType, colorId);
 
-        var pos = curWarScene.ConvertScenePosToWorldPos(targetPos, 39f, false);
+        var pos = curWarScene.ConvertScenePosToWorldPos(targetPos, WarUtils.BULLET_WORLD_POS_Z, false);
         // Remaining ticks, e.g. planned hit tick 120 at current tick 116 gives a 4-tick flight.
         var usedTick = expectedHitTick - TickManager.Instance.CurTick;
         flyCtrl.Move(usedTick, pos);

@@ -359,7 +359,7 @@ public class Troop : IAttackableItem
         retreatUpdateTimes++;
         // A retreat ends after at most 8 map re-evaluations, or as soon as the column leaves the
         // field, whichever comes first.
-        if (retreatUpdateTimes > 8 || !curWarScene.CheckWarPosColIsValid(CurPos.Col))
+        if (retreatUpdateTimes > WarUtils.MAX_RETREAT_UPDATE_TIMES || !curWarScene.CheckWarPosColIsValid(CurPos.Col))
         {//逃离屏幕外，部队直接销毁
             GoToDisappear();
             return;
@@ -413,14 +413,14 @@ public class Troop : IAttackableItem
         }
 
         Vector3 particalWorldPos = moveCtrl.CurPos;
-        particalWorldPos.z = 52.3f;
+        particalWorldPos.z = WarUtils.TROOPS_DEAD_PARTICLES_POS_Z;
         warParticleManager.CreateParticle(particalWorldPos, WarParticleType.TROOPS_PARTICLE_DEAD, PlayerId);
 
         // The star tip appears for units on the other side from the local player, or for every
         // death in LH_VS_RH battles.
         if (isPlayer != WarManager.Instance.PlayerMgr.MyInfos.IsPlayer || WarManager.Instance.BType == BattleType.LH_VS_RH)
         {//敌方部队死亡
-            particalWorldPos.z = 20f;
+            particalWorldPos.z = WarUtils.PARTICLE_WORLD_POS_Z;
             warParticleManager.CreateStarTips(particalWorldPos, !isPlayer);
         }
         // Both the booked target cell and the occupied cell are released, so no cell keeps a
@@ -442,7 +442,7 @@ public class Troop : IAttackableItem
         isDying = true;
 
         Vector3 particalWorldPos = moveCtrl.CurPos;
-        particalWorldPos.z = 20f;
+        particalWorldPos.z = WarUtils.PARTICLE_WORLD_POS_Z;
         warParticleManager.CreateParticle(particalWorldPos, WarParticleType.TROOPS_PARTICLE_SEND_INTO_WAR, -2);
 
         if (HasBookingPos)
@@ -477,7 +477,7 @@ public class Troop : IAttackableItem
         // A strike of 1000 is passed here instead of the unit's own value when checking the
         // knockback cell.
         if (!curWarScene.CheckWarPosIsValid(tempPos.Row, tempPos.Col)
-            || !curWarScene.CheckPosCanBeBooked(tempPos.Row, tempPos.Col, isPlayer, true, 1000, CurPos.Row, CurPos.Col, knockedDir.Row, knockedDir.Col, false))
+            || !curWarScene.CheckPosCanBeBooked(tempPos.Row, tempPos.Col, isPlayer, true, WarUtils.MAX_STRIKE_NUM, CurPos.Row, CurPos.Col, knockedDir.Row, knockedDir.Col, false))
         {
             return;
         }
@@ -498,7 +498,7 @@ public class Troop : IAttackableItem
 
     protected virtual void SetObjZPos()
     {
-        troopObjZPos = 48.0f;
+        troopObjZPos = WarUtils.TROOP_WORLD_POS_Z;
     }
 
     private void SetBgColorId()
@@ -620,7 +620,7 @@ public class Troop : IAttackableItem
     private void ShowEnterWarParticles()
     {
         Vector3 particalWorldPos = moveCtrl.CurPos;
-        particalWorldPos.z = 57f;
+        particalWorldPos.z = WarUtils.TROOP_ENTER_WAR_PARTICLE_WORLD_POS_Z;
         warParticleManager.CreateParticle(particalWorldPos, WarParticleType.TROOPS_PARTICLE_SEND_INTO_WAR, -2);
     }
 
@@ -631,7 +631,7 @@ public class Troop : IAttackableItem
         if (MyRandom.GetValue() > DISPLAY_PARTICLE_RAND)
         {
             Vector3 particalWorldPos = moveCtrl.CurPos;
-            particalWorldPos.z = 20f;
+            particalWorldPos.z = WarUtils.PARTICLE_WORLD_POS_Z;
             warParticleManager.CreateParticle(particalWorldPos, attackParticleType, -2, 2.8f, 2.8f);
         }
     }
@@ -641,11 +641,11 @@ public class Troop : IAttackableItem
         Vector3 particalWorldPos = moveCtrl.CurPos;
         if (MyRandom.GetValue() > DISPLAY_PARTICLE_RAND)
         {
-            particalWorldPos.z = 20f;
+            particalWorldPos.z = WarUtils.PARTICLE_WORLD_POS_Z;
             warParticleManager.CreateParticle(particalWorldPos, beAttackedParticleType, -2, 2.8f, 2.8f);
         }
         // The hurt effect always plays. Its z is slightly behind the random effect at 20.
-        particalWorldPos.z = 20.1f;
+        particalWorldPos.z = WarUtils.TROOPS_HURTED_PARTICLES_POS_Z;
         warParticleManager.CreateParticle(particalWorldPos, WarParticleType.TROOPS_PARTICLE_HURTED, PlayerId);
     }
 
@@ -654,7 +654,7 @@ public class Troop : IAttackableItem
         if (MyRandom.GetValue() > DISPLAY_PARTICLE_RAND)
         {
             Vector3 particalWorldPos = moveCtrl.CurPos;
-            particalWorldPos.z = 20f;
+            particalWorldPos.z = WarUtils.PARTICLE_WORLD_POS_Z;
             warParticleManager.CreateParticle(particalWorldPos, retreatParticleType, -2, 2.8f, 2.8f);
         }
     }
@@ -810,7 +810,7 @@ public class Troop : IAttackableItem
     public void ShowLeaveStrategyParticles()
     {
         Vector3 particalWorldPos = moveCtrl.CurPos;
-        particalWorldPos.z = 20f;
+        particalWorldPos.z = WarUtils.PARTICLE_WORLD_POS_Z;
         warParticleManager.CreateParticle(particalWorldPos, WarParticleType.TROOPS_PARTICLE_LEAVE_STRATEGY, PlayerId, WarUtils.GetQuaternionByEulerAngles(MyRandom.GetValue()));
     }
 
@@ -1025,7 +1025,7 @@ public struct TroopAttribute
         AttackRange = System.Convert.ToInt32(options["range"]);
         // Worked example: a range of 5 gives 500 - 100 = 400, so a unit with a longer range can
         // start attacking at a lower map point, which means from farther away.
-        AttackablePFPoint = 500 - AttackRange * 20;
+        AttackablePFPoint = WarUtils.MAX_ATTACKABLE_PF_POINT - AttackRange * WarUtils.ATTACK_RANGE_PF_DIFF;
     }
 
     /// <summary>
@@ -1044,7 +1044,7 @@ public struct TroopAttribute
         // The diff version leaves out the 500 base so that adding it to a base attribute keeps the
         // formula intact. Base range 5 (400) plus diff range 2 (-40) gives range 7 and 360, which
         // equals 500 - 7 * 20.
-        AttackablePFPoint = -AttackRange * 20;
+        AttackablePFPoint = -AttackRange * WarUtils.ATTACK_RANGE_PF_DIFF;
     }
 
     /// <summary>

@@ -12,7 +12,7 @@ public class Troop_NotMove : Troop
 	/// </summary>
 	protected override void SetObjZPos()
 	{
-		troopObjZPos = 54.4f;
+		troopObjZPos = WarUtils.NOT_MOVE_TROOP_WORLD_POS_Z;
 	}
 
 	/// <summary>

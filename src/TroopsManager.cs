@@ -291,7 +291,7 @@ public class TroopsManager : WarItem
 	private void ResetTroopAttackMap()
 	{
 		Hashtable hashtable = MiniJSON.JsonDecode(Resources.Load<TextAsset>(TROOP_ATTACK_MAP_PATH).text) as Hashtable;
-		this.TroopAttackMap = PotencialMap.CreateMapByHashtable(10000000, hashtable);
+		this.TroopAttackMap = PotencialMap.CreateMapByHashtable(WarIdManager.TROOP_BASE_ID, hashtable);
 	}
 	
 	private void ResetTroopDatas()
@@ -543,7 +543,7 @@ public class TroopsManager : WarItem
 			GameObject obj = objManager.BorrowObj(ObjType.TROOP_OBJ);
 			// Ids start at 10000001 after Reset and rise by one per troop on both paths, so they
 			// never repeat within a battle.
-			int troopId = 10000000 + this.nextTroopId;
+			int troopId = WarIdManager.TROOP_BASE_ID + this.nextTroopId;
 			++this.nextTroopId;
 			
 			troop = BorrowTroopInstance();
@@ -614,7 +614,7 @@ public class TroopsManager : WarItem
 		
 		GameObject obj = objManager.BorrowObj(ObjType.TROOP_OBJ);
 		
-		int troopId = 10000000 + this.nextTroopId;
+		int troopId = WarIdManager.TROOP_BASE_ID + this.nextTroopId;
 		++this.nextTroopId;
 		
 		Troop troop = null;

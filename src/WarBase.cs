@@ -230,7 +230,7 @@ public class WarBase : IAttackableItem {
 
 		//2.初始化移动控制
 		this.moveCtrl = new MoveController(this.objTrans);
-		Vector3 toPos = this.curWarScene.ConvertScenePosToWorldPos(CurPos, 41.5f, true);
+		Vector3 toPos = this.curWarScene.ConvertScenePosToWorldPos(CurPos, WarUtils.WAR_BASE_WORLD_POS_Z, true);
 		this.moveCtrl.Move(0, toPos);
 
 		//3.初始化动作控制
@@ -261,7 +261,7 @@ public class WarBase : IAttackableItem {
 		MeshManager meshMgr = MeshManager.Instance;
 		WarMatManager matMgr = WarMatManager.Instance;
 
-		liveBarTrans.position = new Vector3(objTrans.position.x, objTrans.position.y + 1.6f, 13f);
+		liveBarTrans.position = new Vector3(objTrans.position.x, objTrans.position.y + 1.6f, WarUtils.LIVEBAR_WARBASE_WORLD_POS_Z);
 		liveBarTrans.rotation = Quaternion.identity;
 		liveBarTrans.localScale = Vector3.one;
 		GameObject liveBarObj = liveBarTrans.gameObject;
@@ -285,7 +285,7 @@ public class WarBase : IAttackableItem {
 		//以下略作hack...
 		//这个特效在场景中一直显示
 		Vector3 highlight_toPos = toPos;
-		highlight_toPos.z = 52f;
+		highlight_toPos.z = WarUtils.WARBASE_HIGHLIGHT_EFFECT_WORLD_POS_Z;
 		// Created once and parented to the base object, so it follows the base; DestroyObj
 		// detaches and stops it before the object goes back to the pool.
 		this.highlightParticle = this.warParticleManager.
@@ -306,7 +306,7 @@ public class WarBase : IAttackableItem {
 
 	private void Move(WarUtils.WarPos moveDir) {
 		moveCtrl.Move(this.dynamicAttr.TicksPerGrid, curWarScene.
-				ConvertScenePosToWorldPos(movementInfos.stepPos, 41.5f, true));
+				ConvertScenePosToWorldPos(movementInfos.stepPos, WarUtils.WAR_BASE_WORLD_POS_Z, true));
 		animCtrl.PlayRun(moveDir);
 	}
 
@@ -340,7 +340,7 @@ public class WarBase : IAttackableItem {
 
 	//动量粒子
 	private void ShowMoveTargetConfirmedEffect(WarUtils.WarPos targetPos) {
-		Vector3 toPos = curWarScene.ConvertScenePosToWorldPos(targetPos, 20f, false);
+		Vector3 toPos = curWarScene.ConvertScenePosToWorldPos(targetPos, WarUtils.PARTICLE_WORLD_POS_Z, false);
 		this.warParticleManager.CreateU3DParticle(toPos, WarParticleType.TARGET_CONFIRMED_PARTICLE_U3D);
 	}
 
@@ -487,7 +487,7 @@ public class WarBase : IAttackableItem {
 			// Retreat ends after more than 8 movement updates, even if the base is still on the
 			// field, or once its column is off the valid range; either way the base vanishes
 			// instead of being destroyed.
-			if(this.retreatUpdateTimes > 8 || !this.curWarScene.CheckWarPosColIsValid(CurPos.Col)) {
+			if(this.retreatUpdateTimes > WarUtils.MAX_RETREAT_UPDATE_TIMES || !this.curWarScene.CheckWarPosColIsValid(CurPos.Col)) {
 				this.movementInfos.targetPos = CurPos;
 				this.movementInfos.stepPos = CurPos;
 				this.StopMove();
@@ -565,7 +565,7 @@ public class WarBase : IAttackableItem {
 
 	private void ShowBeAttackedParticles() {
 		Vector3 toPos = this.moveCtrl.CurPos;
-		toPos.z = 20.1f;
+		toPos.z = WarUtils.TROOPS_HURTED_PARTICLES_POS_Z;
 		this.warParticleManager.CreateParticle(toPos, WarParticleType.TROOPS_PARTICLE_HURTED, PlayerId);
 
 		//控制特效高亮
@@ -589,7 +589,7 @@ public class WarBase : IAttackableItem {
 		this.liveBarMat.SetFloat(this.shaderId_Factor, 1);
 
 		Vector3 toPos = this.moveCtrl.CurPos;
-		toPos.z = 12f;
+		toPos.z = WarUtils.WARBASE_DEAD_BOOM_PARTICLES_POS_Z;
 		this.warParticleManager.CreateU3DParticle(toPos, WarParticleType.WARBASE_PARTICLE_DEAD_BOOM_U3D);
 		// The base leaves the scene but its object stays until Destroy is called; Update methods
 		// return early from now on.
@@ -599,7 +599,7 @@ public class WarBase : IAttackableItem {
 	private void GoToDisappear() {
 		this.isDying = true;
 		Vector3 toPos = this.moveCtrl.CurPos;
-		toPos.z = 20f;
+		toPos.z = WarUtils.PARTICLE_WORLD_POS_Z;
 		this.warParticleManager.CreateParticle(toPos, WarParticleType.TROOPS_PARTICLE_SEND_INTO_WAR, -2);
 		this.RemoveSelfFromScene();
 	}
