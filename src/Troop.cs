@@ -282,9 +282,9 @@ public class Troop : IAttackableItem
             // instead of advancing.
             if (curExpectedTroopCount > 1)
             {//当前点有别人占位置或预约了 找到空闲或别人也准备来的地方
-                int tempCount = 0;
+                int expectedCount = 0;
                 int bestRow = 0, bestCol = 0;
-                bool hasMinExpectedRow = false;
+                bool hasLessCrowdedPos = false;
                 checkPointList = troopsManager.EvacuationCheckPointList;
                 for (int i = 0; i < checkPointList.size; i++)
                 {
@@ -295,20 +295,20 @@ public class Troop : IAttackableItem
                     {
                         continue;
                     }
-                    tempCount = curWarScene.GetExpectedTroopCountInPosByCamp(targetRow, targetCol, isPlayer);
+                    expectedCount = curWarScene.GetExpectedTroopCountInPosByCamp(targetRow, targetCol, isPlayer);
                     // Only a strictly smaller count is accepted, so each pick lowers the threshold
                     // and the least crowded valid cell wins. Ties keep the earlier one in list
                     // order.
-                    if (tempCount < curExpectedTroopCount
+                    if (expectedCount < curExpectedTroopCount
                         && curWarScene.CheckPosCanBeBooked(targetRow, targetCol, isPlayer, true, dynamicAttr.Strike, CurPos.Row, CurPos.Col, checkPoint.Row, checkPoint.Col, false))
                     {//避让到博弈占位数更少的地方
-                        curExpectedTroopCount = tempCount;
+                        curExpectedTroopCount = expectedCount;
                         bestRow = targetRow;
                         bestCol = targetCol;
-                        hasMinExpectedRow = true;
+                        hasLessCrowdedPos = true;
                     }
                 }
-                if (hasMinExpectedRow)
+                if (hasLessCrowdedPos)
                 {
                     Vector3 bestTargetPos = curWarScene.ConvertScenePosToWorldPos(bestRow, bestCol, troopObjZPos, true);
                     nextMoveTarget.Reset(new WarUtils.WarPos(bestRow, bestCol), bestTargetPos, tick + usedTick, tick + WarUtils.CalHalfTick(usedTick));
@@ -471,18 +471,18 @@ public class Troop : IAttackableItem
 
         // The stun is set before the cell check, so even a blocked knockback still stuns.
         nextHealthTick = tickManager.CurTick + VERTIGO_DURATION;
-        WarUtils.WarPos tempPos = CurPos;
-        tempPos.Row += knockedDir.Row;
-        tempPos.Col += knockedDir.Col;
+        WarUtils.WarPos knockedPos = CurPos;
+        knockedPos.Row += knockedDir.Row;
+        knockedPos.Col += knockedDir.Col;
         // A strike of 1000 is passed here instead of the unit's own value when checking the
         // knockback cell.
-        if (!curWarScene.CheckWarPosIsValid(tempPos.Row, tempPos.Col)
-            || !curWarScene.CheckPosCanBeBooked(tempPos.Row, tempPos.Col, isPlayer, true, WarUtils.MAX_STRIKE_NUM, CurPos.Row, CurPos.Col, knockedDir.Row, knockedDir.Col, false))
+        if (!curWarScene.CheckWarPosIsValid(knockedPos.Row, knockedPos.Col)
+            || !curWarScene.CheckPosCanBeBooked(knockedPos.Row, knockedPos.Col, isPlayer, true, WarUtils.MAX_STRIKE_NUM, CurPos.Row, CurPos.Col, knockedDir.Row, knockedDir.Col, false))
         {
             return;
         }
         // A knockback moves one cell in 1 tick, with the half tick also at 1.
-        SetMoveTarget(tempPos, 1, 1);
+        SetMoveTarget(knockedPos, 1, 1);
     }
 
     protected virtual void Retreat(long tick)
@@ -519,19 +519,19 @@ public class Troop : IAttackableItem
 
         moveCtrl = new MoveController(troopTrans);
 
-        Transform tempTrans = null;
+        Transform childTrans = null;
         // The troop object needs children named exactly "Body" and "Bg". Both scale calls below
         // depend on them.
         for (int i = 0; i < troopTrans.childCount; i++)
         {
-            tempTrans = troopTrans.GetChild(i);
-            if (tempTrans.name == "Body")
+            childTrans = troopTrans.GetChild(i);
+            if (childTrans.name == "Body")
             {
-                bodyTrans = tempTrans;
+                bodyTrans = childTrans;
             }
-            else if (tempTrans.name == "Bg")
+            else if (childTrans.name == "Bg")
             {
-                bgTrans = tempTrans;
+                bgTrans = childTrans;
             }
         }
         bodyTrans.localScale = new Vector3(Data.Scale, Data.Scale, 1);
@@ -688,16 +688,16 @@ public class Troop : IAttackableItem
                                dynamicAttr.Strike, dynamicAttr.StrikeLevel, CurPos, moveCtrl.CurPos, attackTargetPos, PlayerId, isPlayer);
         //攻击动画根据方向增加
 
-        WarUtils.WarPos tempDir = attackTargetPos;
-        tempDir.Row -= CurPos.Row;
-        tempDir.Col -= CurPos.Col;
+        WarUtils.WarPos attackDir = attackTargetPos;
+        attackDir.Row -= CurPos.Row;
+        attackDir.Col -= CurPos.Col;
         // When the target shares the unit's cell, the attack faces the side's default column
         // direction.
-        if (tempDir.Row == 0 && tempDir.Col == 0)
+        if (attackDir.Row == 0 && attackDir.Col == 0)
         {//用默认朝向
-            tempDir.Col = defaultAttackDirCol;
+            attackDir.Col = defaultAttackDirCol;
         }
-        animCtrl.PlayAttack(tempDir);
+        animCtrl.PlayAttack(attackDir);
         ShowAttackParticles();
         e2AudioCtrl.Play_WarEffectSound(Data.AttackEffectSound, AUDIO_LEVEL, audioStereo);
     }
@@ -761,10 +761,10 @@ public class Troop : IAttackableItem
         // cancelled only after UpdatePos has registered the unit in the new cell.
         if (nextMoveTarget.TargetSceneTick == tick && HasBookingPos)
         {
-            int tempRow = nextMoveTarget.TargetPos.Row;
-            int tempCol = nextMoveTarget.TargetPos.Col;
-            UpdatePos(tempRow, tempCol);
-            curWarScene.CancelBookPosForTroop(tempRow, tempCol, this);
+            int targetRow = nextMoveTarget.TargetPos.Row;
+            int targetCol = nextMoveTarget.TargetPos.Col;
+            UpdatePos(targetRow, targetCol);
+            curWarScene.CancelBookPosForTroop(targetRow, targetCol, this);
         }
     }
 
