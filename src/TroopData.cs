@@ -78,17 +78,17 @@ public class TroopData
 		// Splits max health into four equal steps, e.g. Live 100 gives step 25 and thresholds 75,
 		// 50, 25. Integer division drops the remainder, so Live 10 gives step 2 and thresholds 8,
 		// 6, 4.
-		int num = BaseAttr.Live / 4;
-		LiveLevel1 = BaseAttr.Live - num;
-		LiveLevel2 = LiveLevel1 - num;
-		LiveLevel3 = LiveLevel2 - num;
+		int liveStep = BaseAttr.Live / 4;
+		LiveLevel1 = BaseAttr.Live - liveStep;
+		LiveLevel2 = LiveLevel1 - liveStep;
+		LiveLevel3 = LiveLevel2 - liveStep;
 		LoadEffectSound(options);
 	}
 
-	private void CreateDatasWithOptions(Hashtable options, MFList<int> releatedPlayerIdList)
+	private void CreateDatasWithOptions(Hashtable options, MFList<int> relatedPlayerIdList)
 	{
-		CreateBulletInfos(options, releatedPlayerIdList);
-		CreateWarRendererInfos(options, releatedPlayerIdList);
+		CreateBulletInfos(options, relatedPlayerIdList);
+		CreateWarRendererInfos(options, relatedPlayerIdList);
 	}
 
 	private void CreateBulletInfos(Hashtable options, MFList<int> relatedPlayerIdList)
@@ -101,7 +101,7 @@ public class TroopData
 
 	private void CreateWarRendererInfos(Hashtable options, MFList<int> relatedPlayerIdList)
 	{
-		WarMatManager instance = WarMatManager.Instance;
+		WarMatManager warMatManager = WarMatManager.Instance;
 		IgnoreBG = System.Convert.ToInt32(options["ignoreBG"]) == 1;
 		// With ignoreBG set, no background material is registered and the background keys are not
 		// read.
@@ -115,20 +115,20 @@ public class TroopData
 		{
 			BgNormalMatType = (WarMatType)System.Enum.Parse(typeof(WarMatType), options["bgNormalMatType"] as string);
 			BgHighlightMatType = (WarMatType)System.Enum.Parse(typeof(WarMatType), options["bgHighlightMatType"] as string);
-			instance.RegisterCurWarMatType(BgNormalMatType, relatedPlayerIdList);
+			warMatManager.RegisterCurWarMatType(BgNormalMatType, relatedPlayerIdList);
 			UseDefaultBgColor = System.Convert.ToInt32(options["useDefaultBgColor"]) == 1;
 			// With the default background color, the highlight material is registered under ids -1
 			// and -2 instead of the real players.
 			if (UseDefaultBgColor)
 			{
-				MFList<int> mFList = new MFList<int>();
-				mFList.Add(-1);
-				mFList.Add(-2);
-				instance.RegisterCurWarMatType(BgHighlightMatType, mFList);
+				MFList<int> defaultColorIds = new MFList<int>();
+				defaultColorIds.Add(-1);
+				defaultColorIds.Add(-2);
+				warMatManager.RegisterCurWarMatType(BgHighlightMatType, defaultColorIds);
 			}
 			else
 			{
-				instance.RegisterCurWarMatType(BgHighlightMatType, relatedPlayerIdList);
+				warMatManager.RegisterCurWarMatType(BgHighlightMatType, relatedPlayerIdList);
 			}
 			BgScale = System.Convert.ToSingle(options["bgScale"]);
 		}
@@ -137,10 +137,10 @@ public class TroopData
 		RunMatType = (WarMatType)System.Enum.Parse(typeof(WarMatType), options["runMatType"] as string);
 		ChargeMatType = (WarMatType)System.Enum.Parse(typeof(WarMatType), options["chargeMatType"] as string);
 		AttackMatType = (WarMatType)System.Enum.Parse(typeof(WarMatType), options["attackMatType"] as string);
-		instance.RegisterCurWarMatType(IdleMatType, relatedPlayerIdList);
-		instance.RegisterCurWarMatType(RunMatType, relatedPlayerIdList);
-		instance.RegisterCurWarMatType(ChargeMatType, relatedPlayerIdList);
-		instance.RegisterCurWarMatType(AttackMatType, relatedPlayerIdList);
+		warMatManager.RegisterCurWarMatType(IdleMatType, relatedPlayerIdList);
+		warMatManager.RegisterCurWarMatType(RunMatType, relatedPlayerIdList);
+		warMatManager.RegisterCurWarMatType(ChargeMatType, relatedPlayerIdList);
+		warMatManager.RegisterCurWarMatType(AttackMatType, relatedPlayerIdList);
 		TroopMeshType = (WarMeshType)System.Enum.Parse(typeof(WarMeshType), options["meshType"] as string);
 		Scale = System.Convert.ToSingle(options["scale"]);
 	}
@@ -149,17 +149,17 @@ public class TroopData
 	{
 		AttackEffectSound = (E2AudioType)System.Enum.Parse(typeof(E2AudioType), options["atkSound"] as string);
 		InjuredEffectSound = (E2AudioType)System.Enum.Parse(typeof(E2AudioType), options["injuredSound"] as string);
-		E2AudioController instance = E2AudioController.Instance;
-		instance.RegisterWarEffectSounds(AttackEffectSound);
-		instance.RegisterWarEffectSounds(InjuredEffectSound);
+		E2AudioController audioCtrl = E2AudioController.Instance;
+		audioCtrl.RegisterWarEffectSounds(AttackEffectSound);
+		audioCtrl.RegisterWarEffectSounds(InjuredEffectSound);
 	}
 
 	private void LoadBaseAttr(Hashtable options)
 	{
-		Hashtable hashtable = options["attrs"] as Hashtable;
+		Hashtable attrs = options["attrs"] as Hashtable;
 		// Resets the struct before loading so no values from earlier survive; a missing attrs
 		// table passes null to LoadAllDatas.
 		BaseAttr = default(TroopAttribute);
-		BaseAttr.LoadAllDatas(hashtable);
+		BaseAttr.LoadAllDatas(attrs);
 	}
 }
