@@ -378,12 +378,12 @@ public class WarBase : IAttackableItem {
 			// timing stays on a fixed grid. The scan runs when nothing is in range too, so the
 			// next check still waits a full interval after StopAttack.
 			this.nextAttackTick += dynamicAttr.AttackInterval;
-			PotencialItem npi = this.attackMap.GetCurItem(CurPos.Row, CurPos.Col);
+			PotencialItem item = this.attackMap.GetCurItem(CurPos.Row, CurPos.Col);
 			// Attacks only when the attack map holds a target id here and its point reaches
 			// AttackablePFPoint; otherwise the attack animation stops but the interval timer keeps
 			// running.
-			if(npi.Id != 0 && npi.Point >= this.dynamicAttr.AttackablePFPoint) {
-				this.attackCtrl.UpdateAttackInfos(CurPos, npi.Id, ref attackTargetPos);
+			if(item.Id != 0 && item.Point >= this.dynamicAttr.AttackablePFPoint) {
+				this.attackCtrl.UpdateAttackInfos(CurPos, item.Id, ref attackTargetPos);
 				Attack();
 			} else {
 				StopAttack();
@@ -745,12 +745,12 @@ public class WarBase : IAttackableItem {
 	public void BeAttacked(Bullet bullet) {
 		if(this.isDying) {return;}
 		//1.计算掉血
-		int attack = GetDamage(bullet) - dynamicAttr.Defense;
-		if(attack < 1) {
-			attack = 1;
+		int damage = GetDamage(bullet) - dynamicAttr.Defense;
+		if(damage < 1) {
+			damage = 1;
 		}
-		attack = attack * bullet.AttackPeriod;
-		dynamicAttr.Live -= attack;
+		damage = damage * bullet.AttackPeriod;
+		dynamicAttr.Live -= damage;
 		//2.播放被攻击的音频 && 更新血条显示
 		this.ShowBeAttackedParticles();
 
@@ -823,27 +823,27 @@ public class WarBaseData {
 	}
 
 	private void CreateBulletInfos(Hashtable options) {
-		MFList<int> index = new MFList<int>();
-		index.Add(-1);
+		MFList<int> colorIds = new MFList<int>();
+		colorIds.Add(-1);
 		this.BType = (BulletType)Enum.Parse(typeof(BulletType), options["bulletType"] as string);
 		this.CSBType = (BulletType)Enum.Parse(typeof(BulletType), options["csBulletType"] as string);
-		// The same index list, holding only -1, is passed for both bullet types.
-		BulletsManager.Instance.RegisterBulletType(this.BType, index);
-		BulletsManager.Instance.RegisterBulletType(this.CSBType, index);
+		// The same colorIds list, holding only -1, is passed for both bullet types.
+		BulletsManager.Instance.RegisterBulletType(this.BType, colorIds);
+		BulletsManager.Instance.RegisterBulletType(this.CSBType, colorIds);
 	}
 
 	private void LoadRendererInfos(Hashtable options) {
-		MFList<int> index = new MFList<int>();
-		index.Add(-1);
+		MFList<int> colorIds = new MFList<int>();
+		colorIds.Add(-1);
 		this.BgMatType = (WarMatType)Enum.Parse(typeof(WarMatType), options["bgMatType"] as string);
 		this.IdleMatType = (WarMatType)Enum.Parse(typeof(WarMatType), options["idleMatType"] as string);
 		this.RunMatType = (WarMatType)Enum.Parse(typeof(WarMatType), options["runMatType"] as string);
 		this.ChargeMatType = (WarMatType)Enum.Parse(typeof(WarMatType), options["chargeMatType"] as string);
 		this.StrikeMatType = (WarMatType)Enum.Parse(typeof(WarMatType), options["strikeMatType"] as string);
-		WarMatManager.Instance.RegisterCurWarMatType(this.IdleMatType, index);
-		WarMatManager.Instance.RegisterCurWarMatType(this.RunMatType, index);
-		WarMatManager.Instance.RegisterCurWarMatType(this.ChargeMatType, index);
-		WarMatManager.Instance.RegisterCurWarMatType(this.StrikeMatType, index);
+		WarMatManager.Instance.RegisterCurWarMatType(this.IdleMatType, colorIds);
+		WarMatManager.Instance.RegisterCurWarMatType(this.RunMatType, colorIds);
+		WarMatManager.Instance.RegisterCurWarMatType(this.ChargeMatType, colorIds);
+		WarMatManager.Instance.RegisterCurWarMatType(this.StrikeMatType, colorIds);
 		this.WBMeshType = (WarMeshType)Enum.Parse(typeof(WarMeshType), options["meshType"] as string);
 		this.BgScale = Convert.ToSingle(options["bgScale"]);
 		this.ScaleX = Convert.ToSingle(options["scaleX"]);
