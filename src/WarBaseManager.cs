@@ -59,22 +59,22 @@ public class WarBaseManager : WarItem
     private void InitWarBaseDatas()
     {
         WarBaseData data = null;
-        TroopType weaponType;
+        TroopType warBaseType;
         TextAsset warBaseAsset = null;
         Hashtable infos = null;
         for (int i = 0; i < WarBaseTypeList.size; i++)
         {
-            weaponType = WarBaseTypeList[i];
-            warBaseAsset = Resources.Load(WAR_BASE_DATA_PATH + weaponType.ToString()) as TextAsset;
+            warBaseType = WarBaseTypeList[i];
+            warBaseAsset = Resources.Load(WAR_BASE_DATA_PATH + warBaseType.ToString()) as TextAsset;
             if (warBaseAsset == null)
             {
                 continue;
             }
 
             infos = MiniJSON.JsonDecode(warBaseAsset.text) as Hashtable;
-            data = new WarBaseData(weaponType, infos);
+            data = new WarBaseData(warBaseType, infos);
 
-            mWarBaseDataDict.Add(weaponType, data);
+            mWarBaseDataDict.Add(warBaseType, data);
         }
     }
 
@@ -88,14 +88,14 @@ public class WarBaseManager : WarItem
         if (sceneInfos.ContainsKey(playerPosListKey))
         {
             ArrayList posListToGenerated = sceneInfos[playerPosListKey] as ArrayList;
-            ArrayList row_card = null;
+            ArrayList posInfo = null;
 
             for (int i = 0; i < posListToGenerated.Count; i++)
             {
                 if (playerCount > 0)
                 {
-                    row_card = posListToGenerated[i] as ArrayList;
-                    targetPosList.Add(new WarUtils.WarPos(Convert.ToInt32(row_card[0]), Convert.ToInt32(row_card[1])));
+                    posInfo = posListToGenerated[i] as ArrayList;
+                    targetPosList.Add(new WarUtils.WarPos(Convert.ToInt32(posInfo[0]), Convert.ToInt32(posInfo[1])));
 
                     playerCount--;
                 }
@@ -200,8 +200,8 @@ public class WarBaseManager : WarItem
         // get 50001 to 50003 and the opponents start at 50004.
         int startId = 50001;
         InstantiateWarBases(startId, playerCount, true, playerPosList);
-        int startIndex = startId + playerCount;
-        InstantiateWarBases(startIndex, opponentCount, false, opponentPosList);
+        int opponentStartId = startId + playerCount;
+        InstantiateWarBases(opponentStartId, opponentCount, false, opponentPosList);
     }
 
     public WarBase GetWarBaseById(int id)
