@@ -323,13 +323,13 @@ public class TroopsManager : WarItem
 	
 	private TroopData LoadTroopDataByType(TroopType troopType)
 	{
-		TextAsset text = Resources.Load(TROOP_DATA_PATH + troopType.ToString()) as TextAsset;
-		if(text == null)
+		TextAsset troopDataAsset = Resources.Load(TROOP_DATA_PATH + troopType.ToString()) as TextAsset;
+		if(troopDataAsset == null)
 		{
 			return null;
 		}
 		
-		Hashtable hashtable = MiniJSON.JsonDecode(text.text) as Hashtable;
+		Hashtable hashtable = MiniJSON.JsonDecode(troopDataAsset.text) as Hashtable;
 		// TroopType came from TroopTypeList, which RegisterTroopType fills together with this
 		// dictionary, so the key is present.
 		TroopData troopData = new TroopData(troopType, hashtable, this.troopTypeRefsPlayerIdDict[troopType]);
@@ -540,14 +540,14 @@ public class TroopsManager : WarItem
 		Troop troop = null;
 		for(int i = 0; i < units; ++i)
 		{
-			GameObject obj = objManager.BorrowObj(ObjType.TROOP_OBJ);
+			GameObject troopObj = objManager.BorrowObj(ObjType.TROOP_OBJ);
 			// Ids start at 10000001 after Reset and rise by one per troop on both paths, so they
 			// never repeat within a battle.
 			int troopId = WarIdManager.TROOP_BASE_ID + this.nextTroopId;
 			++this.nextTroopId;
 			
 			troop = BorrowTroopInstance();
-			troop.ResetDatas(troopId, playerId, isPlayer, troopData, obj);
+			troop.ResetDatas(troopId, playerId, isPlayer, troopData, troopObj);
 			
 			if(isPlayer)
 			{
@@ -612,7 +612,7 @@ public class TroopsManager : WarItem
 		
 		ObjManager objManager = ObjManager.Instance;
 		
-		GameObject obj = objManager.BorrowObj(ObjType.TROOP_OBJ);
+		GameObject troopObj = objManager.BorrowObj(ObjType.TROOP_OBJ);
 		
 		int troopId = WarIdManager.TROOP_BASE_ID + this.nextTroopId;
 		++this.nextTroopId;
@@ -621,15 +621,15 @@ public class TroopsManager : WarItem
 		if(troopData.CanMove)
 		{
 			troop = BorrowTroopInstance();
-			troop.ResetDatas(troopId, playerId, isPlayer, troopData, obj);
+			troop.ResetDatas(troopId, playerId, isPlayer, troopData, troopObj);
 		}
 		else if(troopData.IsRelateEnv)
 		{
-			troop = new Troop_RelateEnv(troopId, playerId, isPlayer, troopData, obj);
+			troop = new Troop_RelateEnv(troopId, playerId, isPlayer, troopData, troopObj);
 		}
 		else
 		{
-			troop = new Troop_NotMove(troopId, playerId, isPlayer, troopData, obj);
+			troop = new Troop_NotMove(troopId, playerId, isPlayer, troopData, troopObj);
 		}
 		
 		if(isPlayer)
@@ -902,22 +902,22 @@ public class TroopsManager : WarItem
 		
 		int adRow = Mathf.Abs(dRow);
 		int adcol = Mathf.Abs(dCol);
-		int retInt;
+		int key;
 		if(adRow > adcol)
 		{
 			if(dRow >= 1)
 			{
-				retInt = 10;
+				key = 10;
 			}
 			else if(dRow <= -1)
 			{
-				retInt = -10;
+				key = -10;
 			}
 			else
 			{
-				retInt = 0;
+				key = 0;
 			}
-			return retInt;
+			return key;
 		}
 		else if(adRow < adcol)
 		{
