@@ -50,12 +50,12 @@ public class MoveController
             ResetPos(targetPos);
             return;
         }
-        var tergetDir = targetPos - curPos;
-        var dist = tergetDir.magnitude;
+        var targetDir = targetPos - curPos;
+        var dist = targetDir.magnitude;
         // Example: 4 ticks gives 0.6 seconds, so a distance of 3 moves at 5 units per second.
         var needTime = 150L * expectedTickCount / 1000f;
         speed = dist / needTime;
-        moveDir = tergetDir / dist;
+        moveDir = targetDir / dist;
 
         endTime = tickManager.WarTime + needTime;
         isMoving = true;

@@ -52,7 +52,7 @@ public class TroopAnimController
 	/// </summary>
 	private void InitFSMMachine ()
 	{
-		Dictionary<FSMState, Dictionary<FSMEvent, FSMState>> dict = 
+		Dictionary<FSMState, Dictionary<FSMEvent, FSMState>> stateEventDict = 
 			new Dictionary<FSMState, Dictionary<FSMEvent, FSMState>>{			
 			{FSMState.TROOP_ANIMS_INIT, new Dictionary<FSMEvent, FSMState> {
 					{FSMEvent.TROOP_ANIMS_RESET, FSMState.TROOP_ANIMS_IDLE}}},	
@@ -108,7 +108,7 @@ public class TroopAnimController
 		FSMState initState = FSMState.TROOP_ANIMS_INIT;
 		
 		fsmMachine = new FSMMachine (
-			dict, 
+			stateEventDict, 
 			dictStartFunc, 
 			dictUpdateFunc, 
 			dictEndFunc, 
@@ -217,8 +217,6 @@ public class TroopAnimController
 		WarMatType chargeMatType,
 		WarMatType strikeMatType)
 	{
-		WarMatManager warMatManager = WarMatManager.Instance;
-		
 		this.colorId = colorId;
 		
 		this.idleMatType = idleMatType;

@@ -72,8 +72,8 @@ public class TroopLiveBarController
 		if (livebarObj == null)
 		{
 			livebarObj = objManager.BorrowObj(ObjType.OBJ_RENDERER);
-			MeshFilter component = livebarObj.GetComponent<MeshFilter>();
-			component.sharedMesh = MeshManager.Instance.GetMeshByType(WarMeshType.PLANE_LIVE_BAR_TROOP, true);
+			MeshFilter meshFilter = livebarObj.GetComponent<MeshFilter>();
+			meshFilter.sharedMesh = MeshManager.Instance.GetMeshByType(WarMeshType.PLANE_LIVE_BAR_TROOP, true);
 			livebarRenderer = livebarObj.GetComponent<MeshRenderer>();
 			livebarTrans = livebarObj.transform;
 			livebarTrans.parent = parent;
@@ -92,7 +92,7 @@ public class TroopLiveBarController
 	public void Update()
 	{
 		// Hides the bar once war time reaches hideTime.
-		if (!(livebarObj == null) && !(hideTime > tickManager.WarTime))
+		if (livebarObj != null && hideTime <= tickManager.WarTime)
 		{
 			HideLiveBar();
 		}
@@ -101,7 +101,7 @@ public class TroopLiveBarController
 	public void Destroy()
 	{
 		// Returns a still-visible bar to the pool so it is not leaked.
-		if (!(livebarObj == null))
+		if (livebarObj != null)
 		{
 			HideLiveBar();
 		}
