@@ -50,11 +50,11 @@ public class WarSceneManager  {
 		
 		// Names are stored comma-joined, so a scene name must not contain a comma or it reloads as
 		// two names.
-		string[] array=scenes.Split(',');		
-		for(int i=0;i<array.Length;i++){
-			if(string.IsNullOrEmpty(array[i]))
+		string[] sceneNames=scenes.Split(',');		
+		for(int i=0;i<sceneNames.Length;i++){
+			if(string.IsNullOrEmpty(sceneNames[i]))
 				continue;
-			playerSceneNameList.Add(array[i]);	
+			playerSceneNameList.Add(sceneNames[i]);	
 		}
 		
 	}
