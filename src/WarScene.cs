@@ -560,16 +560,16 @@ public class WarScene : WarItem
     }
 
     /// <summary>
-    /// Cell centres; unitFlag marks unit bodies and places them like everything else.
+    /// Cell centres; isUnit marks unit bodies and places them like everything else.
     /// </summary>
-    public Vector3 ConvertScenePosToWorldPos(int row, int col, float z, bool unitFlag)
+    public Vector3 ConvertScenePosToWorldPos(int row, int col, float z, bool isUnit)
     {
         return new Vector3((col - (sceneCols - 1) * 0.5f) * GRID_SIZE, (row - (sceneRows - 1) * 0.5f) * GRID_SIZE, z);
     }
 
-    public Vector3 ConvertScenePosToWorldPos(WarUtils.WarPos pos, float z, bool unitFlag)
+    public Vector3 ConvertScenePosToWorldPos(WarUtils.WarPos pos, float z, bool isUnit)
     {
-        return ConvertScenePosToWorldPos(pos.Row, pos.Col, z, unitFlag);
+        return ConvertScenePosToWorldPos(pos.Row, pos.Col, z, isUnit);
     }
 
     /// <summary>
@@ -812,26 +812,26 @@ public class WarScene : WarItem
     }
 
     /// <summary>
-    /// An enemy in the cell, or heading for it, blocks the way. A forced move (flag) gets through
-    /// one whose resistance is below the mover's strike.
+    /// An enemy in the cell, or heading for it, blocks the way. A forced move (isForcedMove) gets
+    /// through one whose resistance is below the mover's strike.
     /// </summary>
-    private bool CheckIsBlockedByEnemy(IAttackableItem enemy, bool isPlayer, bool flag, int strike)
+    private bool CheckIsBlockedByEnemy(IAttackableItem enemy, bool isPlayer, bool isForcedMove, int strike)
     {
         if (enemy.IsPlayer == isPlayer)
         {
             return false;
         }
 
-        return !flag || strike <= enemy.EnemyResistance;
+        return !isForcedMove || strike <= enemy.EnemyResistance;
     }
 
     /// <summary>
     /// A cell can be booked when it is on the scene, its terrain does not bar movement (unless
-    /// ignoreEnvBanned), and no enemy blocks it. A free move (flag false) also needs the cell
-    /// clear of its own camp's troops and bookings; a forced move (sidestep, knockback,
+    /// ignoreEnvBanned), and no enemy blocks it. A free move (isForcedMove false) also needs the
+    /// cell clear of its own camp's troops and bookings; a forced move (sidestep, knockback,
     /// formation, war base) may share it. The step itself (from, dir) needs no further check.
     /// </summary>
-    public bool CheckPosCanBeBooked(int row, int col, bool isPlayer, bool flag, int strike,
+    public bool CheckPosCanBeBooked(int row, int col, bool isPlayer, bool isForcedMove, int strike,
                                     int fromRow, int fromCol, int dirRow, int dirCol, bool ignoreEnvBanned)
     {
         SceneGrid grid = GetGrid(row, col);
@@ -847,27 +847,27 @@ public class WarScene : WarItem
 
         for (int i = 0; i < grid.Troops.size; i++)
         {
-            if (CheckIsBlockedByEnemy(grid.Troops[i], isPlayer, flag, strike))
+            if (CheckIsBlockedByEnemy(grid.Troops[i], isPlayer, isForcedMove, strike))
             {
                 return false;
             }
         }
         for (int i = 0; i < grid.BookedTroops.size; i++)
         {
-            if (CheckIsBlockedByEnemy(grid.BookedTroops[i], isPlayer, flag, strike))
+            if (CheckIsBlockedByEnemy(grid.BookedTroops[i], isPlayer, isForcedMove, strike))
             {
                 return false;
             }
         }
         for (int i = 0; i < grid.WarBases.size; i++)
         {
-            if (CheckIsBlockedByEnemy(grid.WarBases[i], isPlayer, flag, strike))
+            if (CheckIsBlockedByEnemy(grid.WarBases[i], isPlayer, isForcedMove, strike))
             {
                 return false;
             }
         }
 
-        if (!flag && GetExpectedTroopCountInPosByCamp(row, col, isPlayer) > 0)
+        if (!isForcedMove && GetExpectedTroopCountInPosByCamp(row, col, isPlayer) > 0)
         {
             return false;
         }
