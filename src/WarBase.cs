@@ -230,7 +230,7 @@ public class WarBase : IAttackableItem {
 
 		//2.初始化移动控制
 		this.moveCtrl = new MoveController(this.objTrans);
-		Vector3 toPos = this.curWarScene.ConvertScenePosToWorldPos(CurPos, 41.5f, true);
+		Vector3 toPos = this.curWarScene.ConvertScenePosToWorldPos(CurPos, WarUtils.WAR_BASE_WORLD_POS_Z, true);
 		this.moveCtrl.Move(0, toPos);
 
 		//3.初始化动作控制
@@ -261,7 +261,7 @@ public class WarBase : IAttackableItem {
 		MeshManager meshMgr = MeshManager.Instance;
 		WarMatManager matMgr = WarMatManager.Instance;
 
-		liveBarTrans.position = new Vector3(objTrans.position.x, objTrans.position.y + 1.6f, 13f);
+		liveBarTrans.position = new Vector3(objTrans.position.x, objTrans.position.y + 1.6f, WarUtils.LIVEBAR_WARBASE_WORLD_POS_Z);
 		liveBarTrans.rotation = Quaternion.identity;
 		liveBarTrans.localScale = Vector3.one;
 		GameObject liveBarObj = liveBarTrans.gameObject;
@@ -285,7 +285,7 @@ public class WarBase : IAttackableItem {
 		//以下略作hack...
 		//这个特效在场景中一直显示
 		Vector3 highlight_toPos = toPos;
-		highlight_toPos.z = 52f;
+		highlight_toPos.z = WarUtils.WARBASE_HIGHLIGHT_EFFECT_WORLD_POS_Z;
 		// Created once and parented to the base object, so it follows the base; DestroyObj
 		// detaches and stops it before the object goes back to the pool.
 		this.highlightParticle = this.warParticleManager.
@@ -306,7 +306,7 @@ public class WarBase : IAttackableItem {
 
 	private void Move(WarUtils.WarPos moveDir) {
 		moveCtrl.Move(this.dynamicAttr.TicksPerGrid, curWarScene.
-				ConvertScenePosToWorldPos(movementInfos.stepPos, 41.5f, true));
+				ConvertScenePosToWorldPos(movementInfos.stepPos, WarUtils.WAR_BASE_WORLD_POS_Z, true));
 		animCtrl.PlayRun(moveDir);
 	}
 
@@ -340,7 +340,7 @@ public class WarBase : IAttackableItem {
 
 	//动量粒子
 	private void ShowMoveTargetConfirmedEffect(WarUtils.WarPos targetPos) {
-		Vector3 toPos = curWarScene.ConvertScenePosToWorldPos(targetPos, 20f, false);
+		Vector3 toPos = curWarScene.ConvertScenePosToWorldPos(targetPos, WarUtils.PARTICLE_WORLD_POS_Z, false);
 		this.warParticleManager.CreateU3DParticle(toPos, WarParticleType.TARGET_CONFIRMED_PARTICLE_U3D);
 	}
 
@@ -378,12 +378,12 @@ public class WarBase : IAttackableItem {
 			// timing stays on a fixed grid. The scan runs when nothing is in range too, so the
 			// next check still waits a full interval after StopAttack.
 			this.nextAttackTick += dynamicAttr.AttackInterval;
-			PotencialItem npi = this.attackMap.GetCurItem(CurPos.Row, CurPos.Col);
+			PotencialItem item = this.attackMap.GetCurItem(CurPos.Row, CurPos.Col);
 			// Attacks only when the attack map holds a target id here and its point reaches
 			// AttackablePFPoint; otherwise the attack animation stops but the interval timer keeps
 			// running.
-			if(npi.Id != 0 && npi.Point >= this.dynamicAttr.AttackablePFPoint) {
-				this.attackCtrl.UpdateAttackInfos(CurPos, npi.Id, ref attackTargetPos);
+			if(item.Id != 0 && item.Point >= this.dynamicAttr.AttackablePFPoint) {
+				this.attackCtrl.UpdateAttackInfos(CurPos, item.Id, ref attackTargetPos);
 				Attack();
 			} else {
 				StopAttack();
@@ -487,7 +487,7 @@ public class WarBase : IAttackableItem {
 			// Retreat ends after more than 8 movement updates, even if the base is still on the
 			// field, or once its column is off the valid range; either way the base vanishes
 			// instead of being destroyed.
-			if(this.retreatUpdateTimes > 8 || !this.curWarScene.CheckWarPosColIsValid(CurPos.Col)) {
+			if(this.retreatUpdateTimes > WarUtils.MAX_RETREAT_UPDATE_TIMES || !this.curWarScene.CheckWarPosColIsValid(CurPos.Col)) {
 				this.movementInfos.targetPos = CurPos;
 				this.movementInfos.stepPos = CurPos;
 				this.StopMove();
@@ -565,7 +565,7 @@ public class WarBase : IAttackableItem {
 
 	private void ShowBeAttackedParticles() {
 		Vector3 toPos = this.moveCtrl.CurPos;
-		toPos.z = 20.1f;
+		toPos.z = WarUtils.TROOPS_HURTED_PARTICLES_POS_Z;
 		this.warParticleManager.CreateParticle(toPos, WarParticleType.TROOPS_PARTICLE_HURTED, PlayerId);
 
 		//控制特效高亮
@@ -589,7 +589,7 @@ public class WarBase : IAttackableItem {
 		this.liveBarMat.SetFloat(this.shaderId_Factor, 1);
 
 		Vector3 toPos = this.moveCtrl.CurPos;
-		toPos.z = 12f;
+		toPos.z = WarUtils.WARBASE_DEAD_BOOM_PARTICLES_POS_Z;
 		this.warParticleManager.CreateU3DParticle(toPos, WarParticleType.WARBASE_PARTICLE_DEAD_BOOM_U3D);
 		// The base leaves the scene but its object stays until Destroy is called; Update methods
 		// return early from now on.
@@ -599,7 +599,7 @@ public class WarBase : IAttackableItem {
 	private void GoToDisappear() {
 		this.isDying = true;
 		Vector3 toPos = this.moveCtrl.CurPos;
-		toPos.z = 20f;
+		toPos.z = WarUtils.PARTICLE_WORLD_POS_Z;
 		this.warParticleManager.CreateParticle(toPos, WarParticleType.TROOPS_PARTICLE_SEND_INTO_WAR, -2);
 		this.RemoveSelfFromScene();
 	}
@@ -745,12 +745,12 @@ public class WarBase : IAttackableItem {
 	public void BeAttacked(Bullet bullet) {
 		if(this.isDying) {return;}
 		//1.计算掉血
-		int attack = GetDamage(bullet) - dynamicAttr.Defense;
-		if(attack < 1) {
-			attack = 1;
+		int damage = GetDamage(bullet) - dynamicAttr.Defense;
+		if(damage < 1) {
+			damage = 1;
 		}
-		attack = attack * bullet.AttackPeriod;
-		dynamicAttr.Live -= attack;
+		damage = damage * bullet.AttackPeriod;
+		dynamicAttr.Live -= damage;
 		//2.播放被攻击的音频 && 更新血条显示
 		this.ShowBeAttackedParticles();
 
@@ -823,27 +823,27 @@ public class WarBaseData {
 	}
 
 	private void CreateBulletInfos(Hashtable options) {
-		MFList<int> index = new MFList<int>();
-		index.Add(-1);
+		MFList<int> colorIds = new MFList<int>();
+		colorIds.Add(-1);
 		this.BType = (BulletType)Enum.Parse(typeof(BulletType), options["bulletType"] as string);
 		this.CSBType = (BulletType)Enum.Parse(typeof(BulletType), options["csBulletType"] as string);
-		// The same index list, holding only -1, is passed for both bullet types.
-		BulletsManager.Instance.RegisterBulletType(this.BType, index);
-		BulletsManager.Instance.RegisterBulletType(this.CSBType, index);
+		// The same colorIds list, holding only -1, is passed for both bullet types.
+		BulletsManager.Instance.RegisterBulletType(this.BType, colorIds);
+		BulletsManager.Instance.RegisterBulletType(this.CSBType, colorIds);
 	}
 
 	private void LoadRendererInfos(Hashtable options) {
-		MFList<int> index = new MFList<int>();
-		index.Add(-1);
+		MFList<int> colorIds = new MFList<int>();
+		colorIds.Add(-1);
 		this.BgMatType = (WarMatType)Enum.Parse(typeof(WarMatType), options["bgMatType"] as string);
 		this.IdleMatType = (WarMatType)Enum.Parse(typeof(WarMatType), options["idleMatType"] as string);
 		this.RunMatType = (WarMatType)Enum.Parse(typeof(WarMatType), options["runMatType"] as string);
 		this.ChargeMatType = (WarMatType)Enum.Parse(typeof(WarMatType), options["chargeMatType"] as string);
 		this.StrikeMatType = (WarMatType)Enum.Parse(typeof(WarMatType), options["strikeMatType"] as string);
-		WarMatManager.Instance.RegisterCurWarMatType(this.IdleMatType, index);
-		WarMatManager.Instance.RegisterCurWarMatType(this.RunMatType, index);
-		WarMatManager.Instance.RegisterCurWarMatType(this.ChargeMatType, index);
-		WarMatManager.Instance.RegisterCurWarMatType(this.StrikeMatType, index);
+		WarMatManager.Instance.RegisterCurWarMatType(this.IdleMatType, colorIds);
+		WarMatManager.Instance.RegisterCurWarMatType(this.RunMatType, colorIds);
+		WarMatManager.Instance.RegisterCurWarMatType(this.ChargeMatType, colorIds);
+		WarMatManager.Instance.RegisterCurWarMatType(this.StrikeMatType, colorIds);
 		this.WBMeshType = (WarMeshType)Enum.Parse(typeof(WarMeshType), options["meshType"] as string);
 		this.BgScale = Convert.ToSingle(options["bgScale"]);
 		this.ScaleX = Convert.ToSingle(options["scaleX"]);
