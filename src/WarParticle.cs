@@ -74,12 +74,12 @@ public class WarParticle
         particleObj = ObjManager.Instance.BorrowObj(ObjType.OBJ_RENDERER);
         particleObj.GetComponent<MeshFilter>().sharedMesh = MeshManager.Instance.GetMeshByType(data.MeshType, true);
 
-        float a = 0;
-        particleObj.GetComponent<MeshRenderer>().sharedMaterial = WarMatManager.Instance.GetOrCreateMatByMatType(data.MatType, ColorId, ref a);
+        float animTime = 0;
+        particleObj.GetComponent<MeshRenderer>().sharedMaterial = WarMatManager.Instance.GetOrCreateMatByMatType(data.MatType, ColorId, ref animTime);
 
         // Runs after InitDatas and overrides its endTime. When Live is below 0.01, the lifetime
-        // comes from the material manager instead. E.g. Live 0 and a = 1.5 end at WarTime + 1.5.
-        endTime = data.Live < 0.01f ? tickManager.WarTime + a : endTime;
+        // comes from the material manager instead. E.g. Live 0 and animTime 1.5 end at WarTime + 1.5.
+        endTime = data.Live < 0.01f ? tickManager.WarTime + animTime : endTime;
 
         particleTrans = particleObj.transform;
         particleTrans.position = startPos;

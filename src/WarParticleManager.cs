@@ -57,7 +57,7 @@ public class WarParticleManager : WarItem
         MFList<int> allPlayerIds = WarManager.Instance.PlayerMgr.GetAllPlayerIdsList();
         // Materials that need no additive colour are registered against this one-entry list
         // instead of every player id.
-        MFList<int> ignoreIdLists = new MFList<int>(); ignoreIdLists.Add(-2);
+        MFList<int> ignoreIdLists = new MFList<int>(); ignoreIdLists.Add(ColorManager.COLOR_ID_BLACK);
 
         ArrayList NormalList = particlesHashtable["normal"] as ArrayList;
         for (int i = 0; i < NormalList.Count; i++)

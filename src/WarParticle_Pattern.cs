@@ -122,7 +122,7 @@ public class WarParticle_StarTips : WarParticle {
         : base(data) {
         this.targetCamp = targetCamp;
         InitDatas(worldPos);
-        ResetParticleObj(worldPos, -2);
+        ResetParticleObj(worldPos, ColorManager.COLOR_ID_BLACK);
         UpdateObjsOriginDatas();
         isEnd = false;
     }
