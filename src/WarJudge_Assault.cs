@@ -8,7 +8,7 @@ public class WarJudge_Assault:WarJudge {
     public WarJudge_Assault(int warValue)
     {
         this.warValue = warValue;
-        this.endTick = warValue * 8;
+        this.endTick = warValue * WarUtils.TICKS_PER_WAR_DAY;
     }
     public override string GetTargetStr()
     {
@@ -28,8 +28,7 @@ public class WarJudge_Assault:WarJudge {
         }
 
         // 时间到了 Retreat
-        bool flag = tick > endTick;
-        if (flag)
+        if (tick > endTick)
         {
             UIManager uiManager = UIManager.Instance;
             uiManager.ShowWarning("TIME OUT!");

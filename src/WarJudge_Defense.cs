@@ -6,7 +6,7 @@ public class WarJudge_Defense : WarJudge {
     {
         this.warValue = warValue;
         // 8 ticks per day, so surviving 3 days means endTick is 24.
-        this.endTick = warValue * 8;
+        this.endTick = warValue * WarUtils.TICKS_PER_WAR_DAY;
     }
     public override string GetTargetStr()
     {
@@ -25,8 +25,7 @@ public class WarJudge_Defense : WarJudge {
         }
 
         // 坚持时间到了一定的时间了,战斗结束
-        bool flag = tick > endTick;
-        if (flag)
+        if (tick > endTick)
         {
             UIManager uiManager = UIManager.Instance;
             uiManager.ShowWarning("TIMES UP!");

@@ -7,7 +7,7 @@ public class WarJudge_Defense_Waves : WarJudge
     }
     public override string GetTargetStr()
     {
-        return string.Format("Kill all enemies",warValue.ToString());
+        return "Kill all enemies";
     }
     public override void UpdateWarProgress(long tick)
     {
