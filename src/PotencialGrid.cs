@@ -13,11 +13,11 @@ public class PotencialGrid
     {
         get {
             PotencialItem item = new PotencialItem();
-            item.Id = 0;
+            item.Id = WarIdManager.DEFAULT_PF_ITEM_ID;
             item.AbsValue = 0;
             // The sentinel has strength 0 under id 0, so it is only current when no stored item
             // has a nonzero strength.
-            item.Point = -2000;
+            item.Point = PotencialMap.MIN_PF_POINT;
             return item;
         }
     }

@@ -111,7 +111,7 @@ public class PotencialMap
             return 0;
         }
 
-        PotencialGrid grid = (PotencialGrid)map[x][y];
+        PotencialGrid grid = map[x][y];
 
         return grid.GetCurPoint();
     }
@@ -126,7 +126,7 @@ public class PotencialMap
             return;
         }
 
-        PotencialGrid grid = (PotencialGrid)map[x][y];
+        PotencialGrid grid = map[x][y];
         grid.AddItemById(id, point);
     }
 
@@ -182,7 +182,7 @@ public class PotencialMap
                     continue;
                 }
 
-                my_grid = (PotencialGrid)map[my_actual_row][my_actual_col];
+                my_grid = map[my_actual_row][my_actual_col];
                 // The sub-map is read by full-map index starting at 0, while only its displayed
                 // counts bound the loop, so a padded sub-map contributes its top-left corner, not
                 // its displayed area.
@@ -217,7 +217,7 @@ public class PotencialMap
                     continue;
                 }
 
-                PotencialGrid my_grid = (PotencialGrid)map[row][col];
+                PotencialGrid my_grid = map[row][col];
                 my_grid.RemoveItemById(id);
             }
         }
@@ -243,15 +243,15 @@ public class PotencialMap
         //the potencial map has zero padding (displayedRow == rows amd displayedCol == cols)
         PotencialMap potencialMap = new PotencialMap(rows, cols, 0, 0);
 
-        ArrayList path = options["data"] as ArrayList;
-        int valid_onwer;
+        ArrayList data = options["data"] as ArrayList;
+        int valid_point;
         for (int row = 0; row < rows; row++)
         {
-            ArrayList current_row_data = path[row] as ArrayList;
+            ArrayList current_row_data = data[row] as ArrayList;
             for (int col = 0; col < cols; col++)
             {
-                valid_onwer = System.Convert.ToInt32(current_row_data[col]);
-                potencialMap.UpdateMap(id, row, col, valid_onwer);
+                valid_point = System.Convert.ToInt32(current_row_data[col]);
+                potencialMap.UpdateMap(id, row, col, valid_point);
             }
         }
 
@@ -259,53 +259,52 @@ public class PotencialMap
     }
 
     /// <summary>
-    /// Rotates the four corners and takes their bounding box. The variables named max_ hold the
-    /// minimum and min_ hold the maximum. Example: 3 rows, 5 cols with r00=0, r01=-1, r10=1, r11=0
-    /// give rotated rows 0..4 and cols -2..0, so 5 rows, 3 cols and colOffset 2.
+    /// Rotates the four corners and takes their bounding box. Example: 3 rows, 5 cols with r00=0,
+    /// r01=-1, r10=1, r11=0 give rotated rows 0..4 and cols -2..0, so 5 rows, 3 cols and colOffset 2.
     /// </summary>
     public static void ReCalRowsAndColsAfterRotate(ref int rows, ref int cols, ref int rowOffset, ref int colOffset, int r00, int r01, int r10, int r11)
     {
-        int max_cal_map_cols = MAX_RANGE;
-        int max_cal_map_rows = MAX_RANGE;
-        int min_cal_map_cols = -MAX_RANGE;
-        int min_cal_map_rows = -MAX_RANGE;
+        int min_cal_map_cols = MAX_RANGE;
+        int min_cal_map_rows = MAX_RANGE;
+        int max_cal_map_cols = -MAX_RANGE;
+        int max_cal_map_rows = -MAX_RANGE;
 
         int cur_col = 0;
         int cur_row = 0;
 
         CalPosCoordAfterRotate(0, 0, ref cur_col, ref cur_row, r00, r01, r10, r11);
-        max_cal_map_cols = cur_col < max_cal_map_cols ? cur_col : max_cal_map_cols;
-        max_cal_map_rows = cur_row < max_cal_map_rows ? cur_row : max_cal_map_rows;
-        min_cal_map_cols = cur_col > min_cal_map_cols ? cur_col : min_cal_map_cols;
-        min_cal_map_rows = cur_row > min_cal_map_rows ? cur_row : min_cal_map_rows;
+        min_cal_map_cols = cur_col < min_cal_map_cols ? cur_col : min_cal_map_cols;
+        min_cal_map_rows = cur_row < min_cal_map_rows ? cur_row : min_cal_map_rows;
+        max_cal_map_cols = cur_col > max_cal_map_cols ? cur_col : max_cal_map_cols;
+        max_cal_map_rows = cur_row > max_cal_map_rows ? cur_row : max_cal_map_rows;
 
         // Corners are passed as (col, row) so the result lines up with RotatePos, which multiplies
         // Col by r00 and r10.
         CalPosCoordAfterRotate(0, rows - 1, ref cur_col, ref cur_row, r00, r01, r10, r11);
-        max_cal_map_cols = cur_col < max_cal_map_cols ? cur_col : max_cal_map_cols;
-        max_cal_map_rows = cur_row < max_cal_map_rows ? cur_row : max_cal_map_rows;
-        min_cal_map_cols = cur_col > min_cal_map_cols ? cur_col : min_cal_map_cols;
-        min_cal_map_rows = cur_row > min_cal_map_rows ? cur_row : min_cal_map_rows;
+        min_cal_map_cols = cur_col < min_cal_map_cols ? cur_col : min_cal_map_cols;
+        min_cal_map_rows = cur_row < min_cal_map_rows ? cur_row : min_cal_map_rows;
+        max_cal_map_cols = cur_col > max_cal_map_cols ? cur_col : max_cal_map_cols;
+        max_cal_map_rows = cur_row > max_cal_map_rows ? cur_row : max_cal_map_rows;
 
         CalPosCoordAfterRotate(cols - 1, 0, ref cur_col, ref cur_row, r00, r01, r10, r11);
-        max_cal_map_cols = cur_col < max_cal_map_cols ? cur_col : max_cal_map_cols;
-        max_cal_map_rows = cur_row < max_cal_map_rows ? cur_row : max_cal_map_rows;
-        min_cal_map_cols = cur_col > min_cal_map_cols ? cur_col : min_cal_map_cols;
-        min_cal_map_rows = cur_row > min_cal_map_rows ? cur_row : min_cal_map_rows;
+        min_cal_map_cols = cur_col < min_cal_map_cols ? cur_col : min_cal_map_cols;
+        min_cal_map_rows = cur_row < min_cal_map_rows ? cur_row : min_cal_map_rows;
+        max_cal_map_cols = cur_col > max_cal_map_cols ? cur_col : max_cal_map_cols;
+        max_cal_map_rows = cur_row > max_cal_map_rows ? cur_row : max_cal_map_rows;
 
         CalPosCoordAfterRotate(cols - 1, rows - 1, ref cur_col, ref cur_row, r00, r01, r10, r11);
-        max_cal_map_cols = cur_col < max_cal_map_cols ? cur_col : max_cal_map_cols;
-        max_cal_map_rows = cur_row < max_cal_map_rows ? cur_row : max_cal_map_rows;
-        min_cal_map_cols = cur_col > min_cal_map_cols ? cur_col : min_cal_map_cols;
-        min_cal_map_rows = cur_row > min_cal_map_rows ? cur_row : min_cal_map_rows;
+        min_cal_map_cols = cur_col < min_cal_map_cols ? cur_col : min_cal_map_cols;
+        min_cal_map_rows = cur_row < min_cal_map_rows ? cur_row : min_cal_map_rows;
+        max_cal_map_cols = cur_col > max_cal_map_cols ? cur_col : max_cal_map_cols;
+        max_cal_map_rows = cur_row > max_cal_map_rows ? cur_row : max_cal_map_rows;
 
-        rows = min_cal_map_rows - max_cal_map_rows + 1;
-        cols = min_cal_map_cols - max_cal_map_cols + 1;
+        rows = max_cal_map_rows - min_cal_map_rows + 1;
+        cols = max_cal_map_cols - min_cal_map_cols + 1;
 
         // The offsets shift the smallest rotated coordinate to 0 so every rotated index is
         // non-negative.
-        rowOffset = -max_cal_map_rows;
-        colOffset = -max_cal_map_cols;
+        rowOffset = -min_cal_map_rows;
+        colOffset = -min_cal_map_cols;
     }
 
     public static WarUtils.WarPos RotatePos(WarUtils.WarPos pos, int rowOffset, int colOffset, int r00, int r01, int r10, int r11)
