@@ -266,9 +266,9 @@ public class Strategy
 
         isControlled = false;
 
-        // The same id offset by ACTION_PARTICLE_CHANCE is used for the material in
+        // The same id offset by COLOR_ADDITIONAL_FACTOR is used for the material in
         // ResetStrategyObj, so the formation colour and material match the player.
-        strategyColor = ColorManager.Instance.GetColorByColorId(ACTION_PARTICLE_CHANCE + playerId);
+        strategyColor = ColorManager.Instance.GetColorByColorId(ColorManager.COLOR_ADDITIONAL_FACTOR + playerId);
         this.strategyObj = strategyObj;
         ResetStrategyObj();
         CalEffectScale();
@@ -698,7 +698,7 @@ public class Strategy
         selectedParticles = new MFList<WarParticle>();
         ResetStrategyObjPos();
 
-        UpdateObjEffect(Data.NormalMesh, Data.NormalMaterial, ACTION_PARTICLE_CHANCE + PlayerId, Data.ScaleX, Data.ScaleY);
+        UpdateObjEffect(Data.NormalMesh, Data.NormalMaterial, ColorManager.COLOR_ADDITIONAL_FACTOR + PlayerId, Data.ScaleX, Data.ScaleY);
     }
 
     private Quaternion GetRotationByOrientation()
@@ -846,7 +846,7 @@ public class Strategy
     {
         Vector3 pos = strategyTrans.TransformPoint(x, y, 0);
         pos.z = 42f;
-        WarParticle particle = warParticleManager.CreateParticle(pos, WarParticleType.STRATEGY_PARTICLE_SELECTED, -2, 1, 1, WarUtils.GetQuaternionByEulerAngles(angles + strategyTrans.localEulerAngles.z));
+        WarParticle particle = warParticleManager.CreateParticle(pos, WarParticleType.STRATEGY_PARTICLE_SELECTED, ColorManager.COLOR_ID_BLACK, 1, 1, WarUtils.GetQuaternionByEulerAngles(angles + strategyTrans.localEulerAngles.z));
         particle.SetParticlesParent(strategyTrans);
 
         return particle;
@@ -1297,7 +1297,7 @@ public class Strategy
     private void UpdateTroopsMovementTarget_Defence(long tick)
     {
         Troop troop = null;
-        int key = 65536;
+        int key = StrategyManager.UNUSED_STRATEGY_POS_ID;
         long targetTick = tick + curTicksPerGrid;
         //依次获取处理的兵根据主兵的当前及目标位置，获取其操作行为
         for (int i = handledTroops.size - 1; i >= 0; i--)
@@ -1357,7 +1357,7 @@ public class Strategy
                 {
                     Vector3 worldPos = troop.WorldPos;
                     worldPos.z = 40.8f;
-                    warParticleManager.CreateParticle(worldPos, moveParticleType, -2);
+                    warParticleManager.CreateParticle(worldPos, moveParticleType, ColorManager.COLOR_ID_BLACK);
                 }
                 
                 troop.SetMoveTarget(movePos, curTicksPerGrid, halfUsedTicks);
@@ -1857,7 +1857,7 @@ public class Strategy
         return true;
     }
 
-    public void Update_PreFrame()
+    public void Update_PerFrame()
     {
         fsmMachine.Update();
     }
@@ -1894,7 +1894,7 @@ public class Strategy
         //检测：兵没补满状态的补兵处理
         if (handledTroops.size < Data.MassingFinishedCount)
         {
-            int posUUID = 65536;
+            int posUUID = StrategyManager.UNUSED_STRATEGY_POS_ID;
             //阵法改变时的各个阵势区域占用
             MFList<int> strategyPosIdList = Data.MapInfosDict[strategyOrientation].StrategyPosList;
             MFList<int> posIndexList = Data.TroopTypeRefsPosIndexDict[type];

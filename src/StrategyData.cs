@@ -364,7 +364,7 @@ public class StrategyData
         {
             // Each related player id is offset by 100 before registration, so player 3 is
             // registered as 103.
-            tMatExtraInfoList.Add(100 + relatedPlayerIdList[i]);
+            tMatExtraInfoList.Add(ColorManager.COLOR_ADDITIONAL_FACTOR + relatedPlayerIdList[i]);
         }
         // Materials are registered while the data is built, so they are known to WarMatManager
         // before any formation renders.

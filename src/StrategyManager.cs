@@ -75,10 +75,10 @@ public class StrategyManager : WarItem {
 	
 	private void UpdateStrategies_PerFrame () {
 		for (int i = 0; i < playerStrategyList.size; i++) {
-			playerStrategyList[i].Update_PreFrame();
+			playerStrategyList[i].Update_PerFrame();
 		}
 		for (int i = 0; i < opponentStrategyList.size; i++) {
-			opponentStrategyList[i].Update_PreFrame();
+			opponentStrategyList[i].Update_PerFrame();
 		}
 	}
 	
@@ -153,7 +153,7 @@ public class StrategyManager : WarItem {
 		int col = Convert.ToInt32(strategyInfos["col"]);
 		
 		// Gen Strategy Id
-		strategyId = 20000000 + nextStrategyId;
+		strategyId = WarIdManager.STRATEGY_BASE_ID + nextStrategyId;
 		
 		strategy = new Strategy(
 			strategyId,
@@ -255,9 +255,9 @@ public class StrategyManager : WarItem {
 		}
 	}
 	
-	public void RegisterStrategyCMDInfos (int strategy, StrategyActionType actionType, int targetRow, int targetCol) {
+	public void RegisterStrategyCMDInfos (int strategyId, StrategyActionType actionType, int targetRow, int targetCol) {
 		Hashtable strategyCMDInfo = new Hashtable();
-		strategyCMDInfo.Add("id", strategy);
+		strategyCMDInfo.Add("id", strategyId);
 		strategyCMDInfo.Add("action", actionType.ToString());
 		strategyCMDInfo.Add("row", targetRow);
 		strategyCMDInfo.Add("col", targetCol);
