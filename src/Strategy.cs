@@ -708,7 +708,7 @@ public class Strategy
 
     private void ResetStrategyObjPos()
     {
-        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(curRow, curCol, 55.5f, false);
+        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(curRow, curCol, WarUtils.STRATEGY_WORLD_POS_Z, false);
         moveCtrl.Move(0, worldPos);
     }
 
@@ -732,7 +732,7 @@ public class Strategy
         {
             warBoardPos = StrategyManager.GetWarPosByStrategyPosId(strategyPosIdList[Data.BgParticlesPosList[i]], curRow, curCol);
 
-            worldPos = curWarScene.ConvertScenePosToWorldPos(warBoardPos.Row, warBoardPos.Col, 55f, false);
+            worldPos = curWarScene.ConvertScenePosToWorldPos(warBoardPos.Row, warBoardPos.Col, WarUtils.STRATEGY_BG_PARTICLE_POS_Z, false);
             particle = warParticleManager.CreateU3DParticle(worldPos, strategyColor, Data.BgParticle);
             particle.SetParticlesParent(strategyTrans);
 
@@ -773,16 +773,14 @@ public class Strategy
     {
         MFList<int> strategyPosIdList = Data.MapInfosDict[strategyOrientation].StrategyPosList;
         WarUtils.WarPos warBoardPos;
-        Vector3 worldPos, particlePos;
+        Vector3 worldPos;
         massingParticles = new MFList<WarParticle>();
         for (int i = 0; i < Data.MassingEffectPosList.size; i++)
         {
             warBoardPos = StrategyManager.GetWarPosByStrategyPosId(strategyPosIdList[Data.MassingEffectPosList[i]], curRow, curCol);
 
-            worldPos = curWarScene.ConvertScenePosToWorldPos(warBoardPos.Row, warBoardPos.Col, 40.8f, false);
+            worldPos = curWarScene.ConvertScenePosToWorldPos(warBoardPos.Row, warBoardPos.Col, WarUtils.STRATEGY_PARTICLES_WORLD_POS_Z, false);
             massingParticles.Add(warParticleManager.CreateU3DParticle(worldPos, ColorManager.WBColor, commonParticleScale, Data.MassingParticle));
-
-            particlePos = curWarScene.ConvertScenePosToWorldPos(warBoardPos.Row - 1, warBoardPos.Col, 19.5f, false);
         }
     }
 
@@ -797,7 +795,7 @@ public class Strategy
         for (int i = 0; i < posOffset.size; i++)
         {
             warBoardPos = StrategyManager.GetWarPosByStrategyPosId(strategyPosIdList[posOffset[i]], curRow, curCol);
-            worldPos = curWarScene.ConvertScenePosToWorldPos(warBoardPos.Row, warBoardPos.Col, 40.8f, false);
+            worldPos = curWarScene.ConvertScenePosToWorldPos(warBoardPos.Row, warBoardPos.Col, WarUtils.STRATEGY_PARTICLES_WORLD_POS_Z, false);
             warParticleManager.CreateU3DParticle(worldPos, ColorManager.WBColor, commonParticleScale, Data.MassingSuccessParticle);
         }
     }
@@ -822,14 +820,14 @@ public class Strategy
 
     private void ShowMoveTargetConfirmedEffect(int targetRow, int targetCol)
     {
-        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(new WarUtils.WarPos(targetRow, targetCol), 20f, false);
+        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(new WarUtils.WarPos(targetRow, targetCol), WarUtils.PARTICLE_WORLD_POS_Z, false);
         warParticleManager.CreateU3DParticle(worldPos, WarParticleType.TARGET_CONFIRMED_PARTICLE_U3D);
     }
 
     //当阵法解散时，全体有效颜色的小花炸开
     private void ActiveDismissEffect()
     {
-        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(curRow, curCol, 40.8f, false);
+        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(curRow, curCol, WarUtils.STRATEGY_PARTICLES_WORLD_POS_Z, false);
         warParticleManager.CreateU3DParticle(worldPos, ColorManager.WBColor, commonParticleScale, WarParticleType.STRATEGY_PARTICLE_DISMISS_U3D);
     }
 
@@ -845,7 +843,7 @@ public class Strategy
     private WarParticle CreateSelectedParticle(float x, float y, float angles)
     {
         Vector3 pos = strategyTrans.TransformPoint(x, y, 0);
-        pos.z = 42f;
+        pos.z = WarUtils.STRATEGY_SELECTED_PARTICLES_WORLD_POS_Z;
         WarParticle particle = warParticleManager.CreateParticle(pos, WarParticleType.STRATEGY_PARTICLE_SELECTED, ColorManager.COLOR_ID_BLACK, 1, 1, WarUtils.GetQuaternionByEulerAngles(angles + strategyTrans.localEulerAngles.z));
         particle.SetParticlesParent(strategyTrans);
 
@@ -881,7 +879,7 @@ public class Strategy
 
     private void MoveObj(WarUtils.WarPos targetPos)
     {
-        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(targetPos.Row, targetPos.Col, 55.5f, false);
+        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(targetPos.Row, targetPos.Col, WarUtils.STRATEGY_WORLD_POS_Z, false);
         moveCtrl.Move(curTicksPerGrid, worldPos);
     }
 
@@ -1356,7 +1354,7 @@ public class Strategy
                 if (MyRandom.GetValue() <= ACTION_PARTICLE_CHANCE)
                 {
                     Vector3 worldPos = troop.WorldPos;
-                    worldPos.z = 40.8f;
+                    worldPos.z = WarUtils.STRATEGY_PARTICLES_WORLD_POS_Z;
                     warParticleManager.CreateParticle(worldPos, moveParticleType, ColorManager.COLOR_ID_BLACK);
                 }
                 
