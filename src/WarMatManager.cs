@@ -31,7 +31,7 @@ public class WarMatManager : WarItem
     }
 
     private MFList<WarMatType> mCurWarMatTypeList;
-    private Dictionary<WarMatType, MFList<int>> mCurWarMatTypeRefsPlayerIdDict;  // warmat需要为弹药准备多种颜色
+    private Dictionary<WarMatType, MFList<int>> mCurWarMatTypeRefsColorIdDict;  // warmat需要为弹药准备多种颜色
 
     private MFList<WarMat> mWarMatList;
     /// <summary>
@@ -98,7 +98,7 @@ public class WarMatManager : WarItem
             // Keys are the enum names. If a type is missing from the file, this is null and
             // CreateWarMat throws.
             Hashtable warMatInfos = mWarMatInfos[wmt.ToString()] as Hashtable;
-            MFList<int> colorIdList = mCurWarMatTypeRefsPlayerIdDict[wmt];
+            MFList<int> colorIdList = mCurWarMatTypeRefsColorIdDict[wmt];
             for (int j = 0; j < colorIdList.size; j++)
             {
                 int colorId = colorIdList[j];
@@ -133,7 +133,7 @@ public class WarMatManager : WarItem
     {
         // This must run before RegisterCurWarMatType, since the constructor allocates nothing.
         mCurWarMatTypeList = new MFList<WarMatType>();
-        mCurWarMatTypeRefsPlayerIdDict = new Dictionary<WarMatType, MFList<int>>();
+        mCurWarMatTypeRefsColorIdDict = new Dictionary<WarMatType, MFList<int>>();
 
         mWarMatList = new MFList<WarMat>();  // 通过这个list，在Clear的时候释放内存, 然后重新Reset
         mWarMatDict = new Dictionary<WarMatType, Dictionary<int,WarMat>>();
@@ -146,12 +146,12 @@ public class WarMatManager : WarItem
         ReleaseAllWarMat();
 
         mCurWarMatTypeList.Release();
-        mCurWarMatTypeRefsPlayerIdDict.Clear();
+        mCurWarMatTypeRefsColorIdDict.Clear();
 
         mWarMatList.Release();
 
         mCurWarMatTypeList = null;
-        mCurWarMatTypeRefsPlayerIdDict = null;
+        mCurWarMatTypeRefsColorIdDict = null;
         mWarMatList = null;
         mWarMatDict = null;
         mWarMatInfos = null;
@@ -176,35 +176,35 @@ public class WarMatManager : WarItem
             return;
         }
 
-        MFList<int> colorRefsPlayerIdList = null;
-        if (!mCurWarMatTypeRefsPlayerIdDict.ContainsKey(warMatType))
+        MFList<int> registeredColorIdList = null;
+        if (!mCurWarMatTypeRefsColorIdDict.ContainsKey(warMatType))
         {
             mCurWarMatTypeList.Add(warMatType);     // 这里warmatType类型肯定不重复
 
             // 给List赋值而不是直接引用
-            colorRefsPlayerIdList = new MFList<int>();
+            registeredColorIdList = new MFList<int>();
             // The first list for a type is copied once per id, as later ones are, since
             // CreateAllWarMat keys each colour id once.
             for (int i = 0; i < colorIdList.size; i++)
             {
-               if (!colorRefsPlayerIdList.Contains(colorIdList[i]))
+               if (!registeredColorIdList.Contains(colorIdList[i]))
                {
-                  colorRefsPlayerIdList.Add(colorIdList[i]);
+                  registeredColorIdList.Add(colorIdList[i]);
                }
             }
-            mCurWarMatTypeRefsPlayerIdDict.Add(warMatType, colorRefsPlayerIdList);
+            mCurWarMatTypeRefsColorIdDict.Add(warMatType, registeredColorIdList);
         }
         else
         {
-            colorRefsPlayerIdList = mCurWarMatTypeRefsPlayerIdDict[warMatType];
+            registeredColorIdList = mCurWarMatTypeRefsColorIdDict[warMatType];
 
             for (int i = 0; i < colorIdList.size; i++)
             {
                 int colorId = colorIdList[i];
                 // Later registrations only add colour ids not already present.
-                if (!colorRefsPlayerIdList.Contains(colorId))
+                if (!registeredColorIdList.Contains(colorId))
                 {
-                    colorRefsPlayerIdList.Add(colorId);
+                    registeredColorIdList.Add(colorId);
                 }
             }
         }
