@@ -266,9 +266,9 @@ public class Strategy
 
         isControlled = false;
 
-        // The same id offset by ACTION_PARTICLE_CHANCE is used for the material in
+        // The same id offset by COLOR_ADDITIONAL_FACTOR is used for the material in
         // ResetStrategyObj, so the formation colour and material match the player.
-        strategyColor = ColorManager.Instance.GetColorByColorId(ACTION_PARTICLE_CHANCE + playerId);
+        strategyColor = ColorManager.Instance.GetColorByColorId(ColorManager.COLOR_ADDITIONAL_FACTOR + playerId);
         this.strategyObj = strategyObj;
         ResetStrategyObj();
         CalEffectScale();
@@ -698,7 +698,7 @@ public class Strategy
         selectedParticles = new MFList<WarParticle>();
         ResetStrategyObjPos();
 
-        UpdateObjEffect(Data.NormalMesh, Data.NormalMaterial, ACTION_PARTICLE_CHANCE + PlayerId, Data.ScaleX, Data.ScaleY);
+        UpdateObjEffect(Data.NormalMesh, Data.NormalMaterial, ColorManager.COLOR_ADDITIONAL_FACTOR + PlayerId, Data.ScaleX, Data.ScaleY);
     }
 
     private Quaternion GetRotationByOrientation()
@@ -708,7 +708,7 @@ public class Strategy
 
     private void ResetStrategyObjPos()
     {
-        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(curRow, curCol, 55.5f, false);
+        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(curRow, curCol, WarUtils.STRATEGY_WORLD_POS_Z, false);
         moveCtrl.Move(0, worldPos);
     }
 
@@ -732,7 +732,7 @@ public class Strategy
         {
             warBoardPos = StrategyManager.GetWarPosByStrategyPosId(strategyPosIdList[Data.BgParticlesPosList[i]], curRow, curCol);
 
-            worldPos = curWarScene.ConvertScenePosToWorldPos(warBoardPos.Row, warBoardPos.Col, 55f, false);
+            worldPos = curWarScene.ConvertScenePosToWorldPos(warBoardPos.Row, warBoardPos.Col, WarUtils.STRATEGY_BG_PARTICLE_POS_Z, false);
             particle = warParticleManager.CreateU3DParticle(worldPos, strategyColor, Data.BgParticle);
             particle.SetParticlesParent(strategyTrans);
 
@@ -773,16 +773,14 @@ public class Strategy
     {
         MFList<int> strategyPosIdList = Data.MapInfosDict[strategyOrientation].StrategyPosList;
         WarUtils.WarPos warBoardPos;
-        Vector3 worldPos, particlePos;
+        Vector3 worldPos;
         massingParticles = new MFList<WarParticle>();
         for (int i = 0; i < Data.MassingEffectPosList.size; i++)
         {
             warBoardPos = StrategyManager.GetWarPosByStrategyPosId(strategyPosIdList[Data.MassingEffectPosList[i]], curRow, curCol);
 
-            worldPos = curWarScene.ConvertScenePosToWorldPos(warBoardPos.Row, warBoardPos.Col, 40.8f, false);
+            worldPos = curWarScene.ConvertScenePosToWorldPos(warBoardPos.Row, warBoardPos.Col, WarUtils.STRATEGY_PARTICLES_WORLD_POS_Z, false);
             massingParticles.Add(warParticleManager.CreateU3DParticle(worldPos, ColorManager.WBColor, commonParticleScale, Data.MassingParticle));
-
-            particlePos = curWarScene.ConvertScenePosToWorldPos(warBoardPos.Row - 1, warBoardPos.Col, 19.5f, false);
         }
     }
 
@@ -797,7 +795,7 @@ public class Strategy
         for (int i = 0; i < posOffset.size; i++)
         {
             warBoardPos = StrategyManager.GetWarPosByStrategyPosId(strategyPosIdList[posOffset[i]], curRow, curCol);
-            worldPos = curWarScene.ConvertScenePosToWorldPos(warBoardPos.Row, warBoardPos.Col, 40.8f, false);
+            worldPos = curWarScene.ConvertScenePosToWorldPos(warBoardPos.Row, warBoardPos.Col, WarUtils.STRATEGY_PARTICLES_WORLD_POS_Z, false);
             warParticleManager.CreateU3DParticle(worldPos, ColorManager.WBColor, commonParticleScale, Data.MassingSuccessParticle);
         }
     }
@@ -822,14 +820,14 @@ public class Strategy
 
     private void ShowMoveTargetConfirmedEffect(int targetRow, int targetCol)
     {
-        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(new WarUtils.WarPos(targetRow, targetCol), 20f, false);
+        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(new WarUtils.WarPos(targetRow, targetCol), WarUtils.PARTICLE_WORLD_POS_Z, false);
         warParticleManager.CreateU3DParticle(worldPos, WarParticleType.TARGET_CONFIRMED_PARTICLE_U3D);
     }
 
     //当阵法解散时，全体有效颜色的小花炸开
     private void ActiveDismissEffect()
     {
-        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(curRow, curCol, 40.8f, false);
+        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(curRow, curCol, WarUtils.STRATEGY_PARTICLES_WORLD_POS_Z, false);
         warParticleManager.CreateU3DParticle(worldPos, ColorManager.WBColor, commonParticleScale, WarParticleType.STRATEGY_PARTICLE_DISMISS_U3D);
     }
 
@@ -845,8 +843,8 @@ public class Strategy
     private WarParticle CreateSelectedParticle(float x, float y, float angles)
     {
         Vector3 pos = strategyTrans.TransformPoint(x, y, 0);
-        pos.z = 42f;
-        WarParticle particle = warParticleManager.CreateParticle(pos, WarParticleType.STRATEGY_PARTICLE_SELECTED, -2, 1, 1, WarUtils.GetQuaternionByEulerAngles(angles + strategyTrans.localEulerAngles.z));
+        pos.z = WarUtils.STRATEGY_SELECTED_PARTICLES_WORLD_POS_Z;
+        WarParticle particle = warParticleManager.CreateParticle(pos, WarParticleType.STRATEGY_PARTICLE_SELECTED, ColorManager.COLOR_ID_BLACK, 1, 1, WarUtils.GetQuaternionByEulerAngles(angles + strategyTrans.localEulerAngles.z));
         particle.SetParticlesParent(strategyTrans);
 
         return particle;
@@ -881,7 +879,7 @@ public class Strategy
 
     private void MoveObj(WarUtils.WarPos targetPos)
     {
-        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(targetPos.Row, targetPos.Col, 55.5f, false);
+        Vector3 worldPos = curWarScene.ConvertScenePosToWorldPos(targetPos.Row, targetPos.Col, WarUtils.STRATEGY_WORLD_POS_Z, false);
         moveCtrl.Move(curTicksPerGrid, worldPos);
     }
 
@@ -1297,7 +1295,7 @@ public class Strategy
     private void UpdateTroopsMovementTarget_Defence(long tick)
     {
         Troop troop = null;
-        int key = 65536;
+        int key = StrategyManager.UNUSED_STRATEGY_POS_ID;
         long targetTick = tick + curTicksPerGrid;
         //依次获取处理的兵根据主兵的当前及目标位置，获取其操作行为
         for (int i = handledTroops.size - 1; i >= 0; i--)
@@ -1356,8 +1354,8 @@ public class Strategy
                 if (MyRandom.GetValue() <= ACTION_PARTICLE_CHANCE)
                 {
                     Vector3 worldPos = troop.WorldPos;
-                    worldPos.z = 40.8f;
-                    warParticleManager.CreateParticle(worldPos, moveParticleType, -2);
+                    worldPos.z = WarUtils.STRATEGY_PARTICLES_WORLD_POS_Z;
+                    warParticleManager.CreateParticle(worldPos, moveParticleType, ColorManager.COLOR_ID_BLACK);
                 }
                 
                 troop.SetMoveTarget(movePos, curTicksPerGrid, halfUsedTicks);
@@ -1857,7 +1855,7 @@ public class Strategy
         return true;
     }
 
-    public void Update_PreFrame()
+    public void Update_PerFrame()
     {
         fsmMachine.Update();
     }
@@ -1894,7 +1892,7 @@ public class Strategy
         //检测：兵没补满状态的补兵处理
         if (handledTroops.size < Data.MassingFinishedCount)
         {
-            int posUUID = 65536;
+            int posUUID = StrategyManager.UNUSED_STRATEGY_POS_ID;
             //阵法改变时的各个阵势区域占用
             MFList<int> strategyPosIdList = Data.MapInfosDict[strategyOrientation].StrategyPosList;
             MFList<int> posIndexList = Data.TroopTypeRefsPosIndexDict[type];
