@@ -17,7 +17,7 @@ public class WarInputController : WarItem
 
     private MFList<InputHandler> dragHandlerList;
     private MFList<InputHandler> waitingDragHandlerList;
-    private MFList<InputHandler> dyingDragkHandlerList;
+    private MFList<InputHandler> dyingDragHandlerList;
 
     private MFList<ZoomHandler> zoomHandlerList;
     private MFList<ZoomHandler> waitingZoomHandlerList;
@@ -117,7 +117,7 @@ public class WarInputController : WarItem
     }
     public void UnregisterDragHandler(InputHandler inputHandler)
     {
-        dyingDragkHandlerList.Add(inputHandler);
+        dyingDragHandlerList.Add(inputHandler);
     }
 
     public void RegisterZoomHandler(ZoomHandler zoomHandler)
@@ -139,7 +139,7 @@ public class WarInputController : WarItem
         dyingClickHandlerList = new MFList<InputHandler>();
         dragHandlerList = new MFList<InputHandler>();
         waitingDragHandlerList = new MFList<InputHandler>();
-        dyingDragkHandlerList = new MFList<InputHandler>();
+        dyingDragHandlerList = new MFList<InputHandler>();
         zoomHandlerList = new MFList<ZoomHandler>();
         waitingZoomHandlerList = new MFList<ZoomHandler>();
         dyingZoomHandlerList = new MFList<ZoomHandler>();
@@ -152,7 +152,7 @@ public class WarInputController : WarItem
         dyingClickHandlerList.Release();
         dragHandlerList.Release();
         waitingDragHandlerList.Release();
-        dyingDragkHandlerList.Release();
+        dyingDragHandlerList.Release();
         zoomHandlerList.Release();
         waitingZoomHandlerList.Release();
         dyingZoomHandlerList.Release();
@@ -162,7 +162,7 @@ public class WarInputController : WarItem
         dyingClickHandlerList = null;
         dragHandlerList = null;
         waitingDragHandlerList = null;
-        dyingDragkHandlerList = null;
+        dyingDragHandlerList = null;
         zoomHandlerList = null;
         waitingZoomHandlerList = null;
         dyingZoomHandlerList = null;
@@ -203,11 +203,11 @@ public class WarInputController : WarItem
         }
         dyingClickHandlerList.Clear();
 
-        for (int i = 0; i < dyingDragkHandlerList.size; i++)
+        for (int i = 0; i < dyingDragHandlerList.size; i++)
         {
-            dragHandlerList.Remove(dyingDragkHandlerList[i]);
+            dragHandlerList.Remove(dyingDragHandlerList[i]);
         }
-        dyingDragkHandlerList.Clear();
+        dyingDragHandlerList.Clear();
 
         for (int i = 0; i < dyingZoomHandlerList.size; i++)
         {
