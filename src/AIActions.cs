@@ -317,7 +317,7 @@ public class AIActions : BehaviourActions
 
             infos = p.CreateStrategyInfos[i];
             int strategyId = 0;
-            if (strategyManager.CreateStrategy(playerId, isPlayer, infos.CreateStrategyType, infos.StrateyInfos, ref strategyId) == ErrorType.NONE)
+            if (strategyManager.CreateStrategy(playerId, isPlayer, infos.CreateStrategyType, infos.StrategyInfos, ref strategyId) == ErrorType.NONE)
             {
                 strategyIds[i] = strategyId;
             }

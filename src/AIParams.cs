@@ -222,17 +222,17 @@ public class AIParams : BehaviourParams
             // The "map" entry and each row must be an ArrayList, otherwise the loop throws on a
             // null Count.
             ArrayList mapRows = options["map"] as ArrayList;
-            ArrayList tmpArr = null;
-            MFList<bool> tmpList = null;
+            ArrayList rowArr = null;
+            MFList<bool> rowList = null;
             for (int i = 0; i < mapRows.Count; i++)
             {
-                tmpArr = mapRows[i] as ArrayList;
-                tmpList = new MFList<bool>();
-                for (int j = 0; j < tmpArr.Count; j++)
+                rowArr = mapRows[i] as ArrayList;
+                rowList = new MFList<bool>();
+                for (int j = 0; j < rowArr.Count; j++)
                 {
-                    tmpList.Add(System.Convert.ToInt32(tmpArr[j]) == 1);
+                    rowList.Add(System.Convert.ToInt32(rowArr[j]) == 1);
                 }
-                DeployMap.Add(tmpList);
+                DeployMap.Add(rowList);
             }
         }
     }
@@ -333,7 +333,7 @@ public class AIParams : BehaviourParams
     public struct CreateStrategyInfosStruct
     {
         public StrategyType CreateStrategyType;
-        public Hashtable StrateyInfos;
+        public Hashtable StrategyInfos;
     }
 
     public class Params_Create_Strategy_Group
@@ -343,19 +343,19 @@ public class AIParams : BehaviourParams
         public Params_Create_Strategy_Group(Hashtable options)
         {
             // Each entry in "infos" must be a Hashtable with a "type" naming a StrategyType; a
-            // wrong entry makes tmpHT null and throws.
+            // wrong entry makes infoTable null and throws.
             ArrayList infoArr = options["infos"] as ArrayList;
             CreateStrategyInfos = new MFList<CreateStrategyInfosStruct>();
-            Hashtable tmpHT = null;
-            CreateStrategyInfosStruct csIStruct;
+            Hashtable infoTable = null;
+            CreateStrategyInfosStruct infosStruct;
             for (int i = 0; i < infoArr.Count; i++)
             {
-                csIStruct = new CreateStrategyInfosStruct();
-                tmpHT = infoArr[i] as Hashtable;
-                csIStruct.CreateStrategyType = (StrategyType)(Enum.Parse(typeof(StrategyType), tmpHT["type"] as string));
+                infosStruct = new CreateStrategyInfosStruct();
+                infoTable = infoArr[i] as Hashtable;
+                infosStruct.CreateStrategyType = (StrategyType)(Enum.Parse(typeof(StrategyType), infoTable["type"] as string));
                 // The same Hashtable is stored, so the struct shares it with the options table.
-                csIStruct.StrateyInfos = tmpHT;
-                CreateStrategyInfos.Add(csIStruct);
+                infosStruct.StrategyInfos = infoTable;
+                CreateStrategyInfos.Add(infosStruct);
             }
         }
     }
