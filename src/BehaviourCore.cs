@@ -138,13 +138,13 @@ public class BehaviourNode
 	{}
 
 	// virtual 函数
-	public virtual BehaviourStatus DoAction(object contex)
+	public virtual BehaviourStatus DoAction(object context)
 	{
 		// A node without a handler reports SUCCESS but never counts it.
 		if(actionHandler == null)
 			return BehaviourStatus.SUCCESS;
 
-		BehaviourStatus ret = actionHandler.Invoke(contex, actionParams);
+		BehaviourStatus ret = actionHandler.Invoke(context, actionParams);
 		// Only SUCCESS counts toward maxCounter, while FAILED and RUNNING do not.
 		if (ret == BehaviourStatus.SUCCESS)
 			counter++;

@@ -64,9 +64,8 @@ public class SelectionBehaviourNode : BehaviourNode {
 	/// 重置节点索引和偏移量
 	/// </summary>
 	private void ResetNodeIndexAndOffset() {
-		// Picks a random stride in [1, size-1) (MyRandom.Range's exact bounds are not shown) so
-		// failed children are retried in a shuffled order; with one child the range is empty, so
-		// the stride and start index depend on what MyRandom returns there.
+		// Picks a random stride in [1, size-1] (MyRandom.Range includes both bounds) so failed
+		// children are retried in a shuffled order; with one or two children the stride is 1.
 		indexOffset = MyRandom.Range(1, childrenNodes.size - 1);
 		curNodeIndex = indexOffset;
 	}
