@@ -549,8 +549,7 @@ public class PlayerItem_Strategy : PlayerItem
     protected override bool ProcessInput(Vector3 screenPos)
     {
         WarUtils.WarPos warPos = new WarUtils.WarPos();
-        bool posValid = this.curWarScene.ConvertScreenPosToScenePos(screenPos.x, screenPos.y, ref warPos);
-        if(posValid)
+        if(this.curWarScene.ConvertScreenPosToScenePos(screenPos.x, screenPos.y, ref warPos))
         {
             int targetRow = warPos.Row;
             int targetCol = warPos.Col;
@@ -616,11 +615,11 @@ public class PlayerItem_Strategy : PlayerItem
         }
 
         // The object is placed at the clamped cell with a fixed height of 55.5.
-        trans.position = this.curWarScene.ConvertScenePosToWorldPos(targetRow, targetCol, 55.5f, false);
+        trans.position = this.curWarScene.ConvertScenePosToWorldPos(targetRow, targetCol, WarUtils.STRATEGY_WORLD_POS_Z, false);
         this.strategyObj.GetComponent<MeshFilter>().sharedMesh = MeshManager.Instance.GetMeshByType(
             strategyData.NormalMesh, strategyData.MapInfosDict[orientation].isLeftMesh);
         this.strategyObj.GetComponent<MeshRenderer>().sharedMaterial = WarMatManager.Instance.GetMatByWarMatType(
-            strategyData.NormalMaterial, 100 + this.playerId);
+            strategyData.NormalMaterial, ColorManager.COLOR_ADDITIONAL_FACTOR + this.playerId);
         trans.localScale = new Vector3(strategyData.ScaleX, strategyData.ScaleY, 1);
         trans.rotation = orientation == StrategyOrientation.LEFT ? WarUtils.GetQuaternionByEulerAngles(90) : WarUtils.GetQuaternionByEulerAngles(-90);
     }
