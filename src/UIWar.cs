@@ -110,8 +110,8 @@ public class UIWar : UIBehaviour {
         troopsManager = TroopsManager.Instance;
         scoreManager = ScoreManager.Instance;
         // ==================
-        PlayerInfos mPlayer = warManager.PlayerMgr.MyInfos;
-        mColor = ColorManager.Instance.GetColor(mPlayer.ColorIndex);
+        PlayerInfos myInfos = warManager.PlayerMgr.MyInfos;
+        mColor = ColorManager.Instance.GetColor(myInfos.ColorIndex);
         // ======================
         uiCam = UIManager.Instance.UICam;
         // ======================
@@ -310,27 +310,27 @@ public class UIWar : UIBehaviour {
             {
                 mVideoBtn = childTrans.GetComponent<UIButton>();
                 EventDelegate.Add(mVideoBtn.onClick, OnClickVideoBtn);
-                UILabel tempLabel_1 = null;
-                UILabel tempLabel_2 = null;
+                UILabel videoBtnLbl = null;
+                UILabel videoBtnLbl2 = null;
                 for (j = 0; j < childTrans.childCount; j++)
                 {
                     temTrans = childTrans.GetChild(j);
                     if (temTrans.name == "VideoBtnLbl")
                     {
-                        tempLabel_1 = temTrans.GetComponent<UILabel>();
+                        videoBtnLbl = temTrans.GetComponent<UILabel>();
                     }
                     else if (temTrans.name == "VideoBtnLbl2")
                     {
-                        tempLabel_2 = temTrans.GetComponent<UILabel>();
+                        videoBtnLbl2 = temTrans.GetComponent<UILabel>();
                         // The second line of the video button's label depends on the battle type.
                         // Any other type keeps the prefab text.
                         if (warManager.BType == BattleType.CAMPAIGN)
                         {
-                            tempLabel_2.text = "on this battle";
+                            videoBtnLbl2.text = "on this battle";
                         }
                         else if (warManager.BType == BattleType.LH_VS_RH)
                         {
-                            tempLabel_2.text = "on sandbox mode";
+                            videoBtnLbl2.text = "on sandbox mode";
                         }
                     }
                 }
@@ -474,7 +474,7 @@ public class UIWar : UIBehaviour {
         int troopsDeathCount = 0;
         GameObject troopsCountItem = null;
         Transform tempTrans = null;
-        int haveAddCount = 0;
+        int addedCount = 0;
         for (int i = 0; i < troopTypeList.size; i++)
         {
             troopType = troopTypeList[i];
@@ -491,11 +491,11 @@ public class UIWar : UIBehaviour {
             tempTrans.parent = rootTrans;
             // Each item is placed one fixed width further to the right. For example, the third
             // item listed sits at x = 2 * 188 = 376.
-            tempTrans.localPosition = new Vector3(haveAddCount * TROOPS_COUNT_ITEM_WIDTH, 0.0f, 0.0f);
+            tempTrans.localPosition = new Vector3(addedCount * TROOPS_COUNT_ITEM_WIDTH, 0.0f, 0.0f);
             tempTrans.localRotation = Quaternion.identity;
             tempTrans.localScale = Vector3.one;
             // ================================
-            haveAddCount++;
+            addedCount++;
         }
     }
 
