@@ -84,8 +84,8 @@ public class UILHvsRH : UIBehaviour
     {
         // Checks run in order player commander, player troops, enemy commander, enemy troops, and
         // only the first missing one is reported.
-        string playerBWName = rightCohorts.GetSelectedWBName();
-        if (string.IsNullOrEmpty(playerBWName))
+        string playerWBName = rightCohorts.GetSelectedWBName();
+        if (string.IsNullOrEmpty(playerWBName))
         {
             UIManager.Instance.ShowWarning("Select your commander!");
             return;
@@ -97,8 +97,8 @@ public class UILHvsRH : UIBehaviour
             return;
         }
 
-        string enemyBWName = leftCohorts.GetSelectedWBName();
-        if (string.IsNullOrEmpty(enemyBWName))
+        string enemyWBName = leftCohorts.GetSelectedWBName();
+        if (string.IsNullOrEmpty(enemyWBName))
         {
             UIManager.Instance.ShowWarning("Select enemy commander!");
             return;
@@ -115,8 +115,8 @@ public class UILHvsRH : UIBehaviour
         // Strategy names are passed as they come back, with no check, so a side may have no
         // strategy.
         LHvsRHController.Instance.TryToPlay(
-            playerTroopNames, playerBWName, rightCohorts.GetSelectedStrategyName(),
-            enemyTroopNames, enemyBWName, leftCohorts.GetSelectedStrategyName());
+            playerTroopNames, playerWBName, rightCohorts.GetSelectedStrategyName(),
+            enemyTroopNames, enemyWBName, leftCohorts.GetSelectedStrategyName());
     }
 
     void OnClickBackBtn()
