@@ -128,9 +128,7 @@ public class PlayerManager {
 	}
 	
 	public PlayerInfos CreateNewPlayer(int playerId, bool isAI, bool isControlled) {
-		PlayerInfos playerInfos = null;
-		
-		playerInfos = new PlayerInfos(playerId);
+		PlayerInfos playerInfos = new PlayerInfos(playerId);
 		playerInfos.IsAI = isAI;
 		// Computer players are never controlled unless the id is MyId, which forces control
 		// regardless of the other flags.
@@ -278,9 +276,9 @@ public class PlayerManager {
 				if (mAIDatas != null) {
 					// The file needs an "items" table holding "troops" and "strategy" arrays of
 					// enum member names; Enum.Parse throws on any name that is not a member.
-					Hashtable valuesSet = mAIDatas["items"] as Hashtable;
-					ArrayList troopsArray = valuesSet["troops"] as ArrayList;
-					ArrayList strategysArray = valuesSet["strategy"] as ArrayList;
+					Hashtable itemsSet = mAIDatas["items"] as Hashtable;
+					ArrayList troopsArray = itemsSet["troops"] as ArrayList;
+					ArrayList strategysArray = itemsSet["strategy"] as ArrayList;
 					for (int tIndex = 0; tIndex < troopsArray.Count; tIndex ++) {
 						TroopsManager.Instance.RegisterTroopType(
 							(TroopType)System.Enum.Parse(typeof(TroopType), troopsArray[tIndex] as string),
