@@ -3,7 +3,7 @@ using UnityEngine;
 public class PlayerItemBtnCtrl : MonoBehaviour 
 {
     /// <summary>
-    /// Names of ring sprites. These two fields are not used in the shown code.
+    /// Names of ring sprites. These two fields are not used.
     /// </summary>
     private static string SELECTED_ICON_NAME    = "ItemRing_Selected";
     private static string UNSELECTED_ICON_NAME  = "ItemRing_Unselected";

@@ -170,7 +170,7 @@ public class PlayerItem_Troop : PlayerItem
             { FSM_EVENT.ITEM_CMD_PROCESS, FSM_STATE.ITEM_CMD_PROCESSING },
         });
 
-        // There is no selected state here. OnCMDProcessing_Start sends ITEM_PROCESSED for this
+        // There is no selected state here. OnCMDProcessing_Start sends ITEM_CMD_PROCESSED for this
         // item after success, and OnFailed_Start gives ITEM_SELECTED only when this item is the
         // selected one.
         dicTransform.Add(FSM_STATE.ITEM_CMD_PROCESSING, new Dictionary<FSMEvent, FSMState>
