@@ -28,9 +28,9 @@ public class LobbyController : MonoBehaviour {
 		
 		// create NetController
 		if (NetController.Instance == null) {
-			GameObject netCtrlTemplate = new GameObject();
-			netCtrlTemplate.name = "NetController";
-			netCtrlTemplate.AddComponent<NetController>();
+			GameObject netCtrlObj = new GameObject();
+			netCtrlObj.name = "NetController";
+			netCtrlObj.AddComponent<NetController>();
 		}
 	}
 
@@ -72,10 +72,10 @@ public class LobbyController : MonoBehaviour {
 	private void RegisterMsg() {
 		NetDispatcher.GetInstance().RegistHandler(NetMessage.BROADCAST_PLAYER_INFOS, BroadcastPlayerInfosMsgHandler);
 		NetDispatcher.GetInstance().RegistHandler(NetMessage.CONFIRM_PLAYER_ID, ConfirmPlayerIdMsgHandler);
-		NetDispatcher.GetInstance().RegistHandler(NetMessage.BROADCAST_START_SELECT_ITEM, BroadcastStartSelectItemMasHandler);
+		NetDispatcher.GetInstance().RegistHandler(NetMessage.BROADCAST_START_SELECT_ITEM, BroadcastStartSelectItemMsgHandler);
 	}
 	private void UnregisterMsg() {
-		NetDispatcher.GetInstance().UnregistHandler(NetMessage.BROADCAST_START_SELECT_ITEM, BroadcastStartSelectItemMasHandler);
+		NetDispatcher.GetInstance().UnregistHandler(NetMessage.BROADCAST_START_SELECT_ITEM, BroadcastStartSelectItemMsgHandler);
 		NetDispatcher.GetInstance().UnregistHandler(NetMessage.CONFIRM_PLAYER_ID, ConfirmPlayerIdMsgHandler);
 		NetDispatcher.GetInstance().UnregistHandler(NetMessage.BROADCAST_PLAYER_INFOS, BroadcastPlayerInfosMsgHandler);
 	}
@@ -114,7 +114,7 @@ public class LobbyController : MonoBehaviour {
 	private void BroadcastStartSelectItemMsg(MFList<int> randomSeeds) {
 		Hashtable msg = new Hashtable();
 		// The keys "sceneName", "playerInfosList" and "randomSeeds" must match those read in
-		// BroadcastStartSelectItemMasHandler.
+		// BroadcastStartSelectItemMsgHandler.
 		msg.Add("sceneName", WarSceneName);
 
 		ArrayList playerInfosList = mPlayerManager.SerializeCurPlayerInfosToArrayList();
@@ -145,7 +145,7 @@ public class LobbyController : MonoBehaviour {
 		PlayerManager.MyId = System.Convert.ToInt32(msg["playerId"]);
 	}
 
-	private void BroadcastStartSelectItemMasHandler(object msgObj) {
+	private void BroadcastStartSelectItemMsgHandler(object msgObj) {
 		if (NetController.Instance.IsServer)	// only client can process this msg
 			return;
 
@@ -201,9 +201,9 @@ public class LobbyController : MonoBehaviour {
 
 	private void StartWarServer() {
 		// Kept across the load into ItemSelect.
-		GameObject warServerTemplate = new GameObject("WarServer");
-		WarServer warServer = warServerTemplate.AddComponent<WarServer>();
-		GameObject.DontDestroyOnLoad(warServerTemplate);
+		GameObject warServerObj = new GameObject("WarServer");
+		warServerObj.AddComponent<WarServer>();
+		GameObject.DontDestroyOnLoad(warServerObj);
 	}
 
 	// ********************************** go to warScene or itemSelectScene **********************************
