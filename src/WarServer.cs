@@ -146,11 +146,11 @@ public class WarServer: MonoBehaviour
     public const string tokenPlayerInfosList = "playerInfosList";
     private void BroadcastWarLoadMsg()
     {
-        WarInfos war = WarInfos.Instance;
+        WarInfos warInfos = WarInfos.Instance;
 
         Hashtable broadcastLoadWarTable = new Hashtable();
 
-        ArrayList broadcastPlayerInfosList = war.PlayerMgr.SerializeCurPlayerInfosToArrayList();
+        ArrayList broadcastPlayerInfosList = warInfos.PlayerMgr.SerializeCurPlayerInfosToArrayList();
         broadcastLoadWarTable.Add(tokenPlayerInfosList, broadcastPlayerInfosList);
 
         NetController.Instance.BroadcastMsg(NetMessage.BROADCAST_WAR_LOAD, broadcastLoadWarTable);
@@ -159,33 +159,33 @@ public class WarServer: MonoBehaviour
     private void NotifyPlayerSelectionsMsgHandler(object msgObj)
     {
         int lastMsgSenderId = NetController.Instance.CurNetInfos.LastMsgSenderId;
-        PlayerInfos tInfos = WarInfos.Instance.PlayerMgr.GetPlayerInfosByPlayerId(lastMsgSenderId);
+        PlayerInfos playerInfos = WarInfos.Instance.PlayerMgr.GetPlayerInfosByPlayerId(lastMsgSenderId);
 
-        if (tInfos != null && waitingPlayers != null)
+        if (playerInfos != null && waitingPlayers != null)
         {
             // A player's second selection message is ignored.
-            if (waitingPlayers.Contains(tInfos.PlayerId))
+            if (waitingPlayers.Contains(playerInfos.PlayerId))
             {
                 return;
             }
 
-            ArrayList tItems = msgObj as ArrayList;
-            if (tItems == null)
+            ArrayList itemsArray = msgObj as ArrayList;
+            if (itemsArray == null)
             {
                 return;
             }
 
-            MFList<string> _items = new MFList<string>();
-            for (int i = 0; i < tItems.Count; i++)
+            MFList<string> items = new MFList<string>();
+            for (int i = 0; i < itemsArray.Count; i++)
             {
-                _items.Add(tItems[i] as string);
+                items.Add(itemsArray[i] as string);
             }
 
-            tInfos.Items = _items;
+            playerInfos.Items = items;
             
             BroadcastPlayerSelectedItemsMsg();
 
-            waitingPlayers.Add(tInfos.PlayerId);
+            waitingPlayers.Add(playerInfos.PlayerId);
             
             PlayerManager playerMgr = WarInfos.Instance.PlayerMgr;
             // Only human players report, so the count is compared against non-AI players. AI items
@@ -221,12 +221,12 @@ public class WarServer: MonoBehaviour
     {
         PlayerManager playerMgr = WarInfos.Instance.PlayerMgr;
         int senderId = NetController.Instance.CurNetInfos.LastMsgSenderId;
-        PlayerInfos p = playerMgr.GetPlayerInfosByPlayerId(senderId);
-        if (p != null && waitingPlayers != null)
+        PlayerInfos playerInfos = playerMgr.GetPlayerInfosByPlayerId(senderId);
+        if (playerInfos != null && waitingPlayers != null)
         {
-            if (!waitingPlayers.Contains(p.PlayerId))
+            if (!waitingPlayers.Contains(playerInfos.PlayerId))
             {
-                waitingPlayers.Add(p.PlayerId);
+                waitingPlayers.Add(playerInfos.PlayerId);
             }
 
             // Once every human is ready the list is released and set to null. Later selection and
@@ -276,25 +276,25 @@ public class WarServer: MonoBehaviour
             return;
         }
         
-        TickInfos t = null;
+        TickInfos tickInfos = null;
 
         if(tickInfosDict.ContainsKey(tick))
         {
-            t = tickInfosDict[tick];
+            tickInfos = tickInfosDict[tick];
         }
         else
         {
-            t = new TickInfos();
+            tickInfos = new TickInfos();
             // Reports from several players for the same tick share one entry. Each update appends,
             // and null lists are skipped.
-            tickInfosDict.Add(tick, t);
+            tickInfosDict.Add(tick, tickInfos);
         }
 
-        t.UpdateItemInfos(infos[tokenItemInfos] as ArrayList);
+        tickInfos.UpdateItemInfos(infos[tokenItemInfos] as ArrayList);
         
-        t.UpdateStrategyCMDInfos(infos[tokenStrategyCMDInfos] as ArrayList);
+        tickInfos.UpdateStrategyCMDInfos(infos[tokenStrategyCMDInfos] as ArrayList);
 
-        t.UpdateWBMovementInfos(infos[tokenWBMovementInfos] as ArrayList);
+        tickInfos.UpdateWBMovementInfos(infos[tokenWBMovementInfos] as ArrayList);
     }
 
     private void NotifyTickInfosMsgHandler(object msgObj)
