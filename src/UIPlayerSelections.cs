@@ -146,9 +146,9 @@ public class UIPlayerSelections : UIBehaviour
 
 		// The displayed id must be a key in the dictionary. ResetPlayerSelectionsZone only sets
 		// ids it has just added.
-		Hashtable items = PlayerItemManager.Instance.GetActiveItemInfosByTypeId(mPlayerSelectionCtrlsDict[mDisplayingItemDisplayedId].ItemTypeId);
-		mItemName.text = items["name"] as string;
-		mItemDesc.text = items["desc"] as string;
+		Hashtable infos = PlayerItemManager.Instance.GetActiveItemInfosByTypeId(mPlayerSelectionCtrlsDict[mDisplayingItemDisplayedId].ItemTypeId);
+		mItemName.text = infos["name"] as string;
+		mItemDesc.text = infos["desc"] as string;
 	}
 
 	// 生成玩家选择区物体
@@ -158,10 +158,10 @@ public class UIPlayerSelections : UIBehaviour
 		Transform objTrans = obj.transform;
 		// The grid holds 5 per row in 100x100 cells. Index 7 lands in column 2 of row 1, at (200,
 		// -100).
-		int indexTag = index % MAX_PLAYER_SELECTION_COUNT_PER_ROW;
-		int indexId = index / MAX_PLAYER_SELECTION_COUNT_PER_ROW;
+		int column = index % MAX_PLAYER_SELECTION_COUNT_PER_ROW;
+		int row = index / MAX_PLAYER_SELECTION_COUNT_PER_ROW;
 		objTrans.parent = mPlayerSelectionsRoot;
-		objTrans.localPosition = new Vector3(indexTag * PLAYER_SELECTION_WIDTH, -indexId * PLAYER_SELECTION_HEIGHT, 0f);
+		objTrans.localPosition = new Vector3(column * PLAYER_SELECTION_WIDTH, -row * PLAYER_SELECTION_HEIGHT, 0f);
 		objTrans.localScale = Vector3.one;
 		objTrans.localRotation = Quaternion.identity;
 
