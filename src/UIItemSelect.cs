@@ -92,7 +92,7 @@ public class UIItemSelect : UIBehaviour
             string itemTypeId = activeItems[i];
             bool isDefaultOn = defaultItems.Contains(itemTypeId);
 
-            GameObject itemObj = GameObject.Instantiate(prefab) as GameObject;
+            GameObject itemObj = GameObject.Instantiate(prefab);
             Transform itemTrans = itemObj.transform;
 
             itemTrans.parent = mSelectionsRoot;
