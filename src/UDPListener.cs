@@ -119,18 +119,18 @@ public class UDPListener : MonoBehaviour
     void Recieved(IAsyncResult iar)
     {
         MsgRev param = iar.AsyncState as MsgRev;
-        UdpClient getUdpClient =  param.localUdpClient;
+        UdpClient udpClient =  param.localUdpClient;
         IPEndPoint remoteEnd = new IPEndPoint(IPAddress.Any, 0);
         // EndReceive fills remoteEnd with the sender, which gives the host address a client
         // connects to.
         byte[] data;
         // Closing the client ends a pending receive here with an error, or drops the client before
         // it gets here; there is nothing to read.
-        if (getUdpClient == null)
+        if (udpClient == null)
         {
             return;
         }
-        try { data = getUdpClient.EndReceive(iar, ref remoteEnd); }
+        try { data = udpClient.EndReceive(iar, ref remoteEnd); }
         catch (ObjectDisposedException) { return; }
         catch (SocketException) { return; }
         param.remoteAddress = remoteEnd.Address;
