@@ -16,11 +16,11 @@ public class UIStrategySelect : UIBehaviour
     private MFList<StrategyInfos.PlayerStrategy> playerStrategyList;
     private Transform mStrategyBtnRoot;
     private UIScrollView mScrollView;
-    private UIStrategySelect.StrategySelectBtn[] selectBtns;
+    private StrategySelectBtn[] selectBtns;
     private GameObject strategyBtnPrefab;
     private MFList<UIButton> mStrategyBtnsList;
     private MFList<UIButton> mInfosBtnsList;
-    private bool needResetScrool;
+    private bool needResetScroll;
     private CohortsCtrl cohortsCtrl;
 
     protected override void InitWnd()
@@ -56,10 +56,10 @@ public class UIStrategySelect : UIBehaviour
         base.OnDisplay_Start();
         // The flag is cleared after one reset, so repeated shows without new data keep the scroll
         // position.
-        if (this.needResetScrool)
+        if (this.needResetScroll)
         {
             this.mScrollView.ResetPosition();
-            this.needResetScrool = false;
+            this.needResetScroll = false;
         }
     }
 
@@ -90,9 +90,9 @@ public class UIStrategySelect : UIBehaviour
         {
             return;
         }
-        UIStrategyDetails uIStrategyDetails = UIManager.Instance.CreateWindow("UIStrategyDetails") as UIStrategyDetails;
-        uIStrategyDetails.ResetData(this.selectBtns[clickedStrategyBtnIndex].StrategyTypeName, this.mColor);
-        this.cohortsCtrl.PushAndShowUIInToStack(uIStrategyDetails);
+        UIStrategyDetails detailsWnd = UIManager.Instance.CreateWindow("UIStrategyDetails") as UIStrategyDetails;
+        detailsWnd.ResetData(this.selectBtns[clickedStrategyBtnIndex].StrategyTypeName, this.mColor);
+        this.cohortsCtrl.PushAndShowUIInToStack(detailsWnd);
     }
 
     /// <summary>
@@ -101,15 +101,15 @@ public class UIStrategySelect : UIBehaviour
     /// </summary>
     private void ClearBtnsEvents()
     {
-        UIButton uIButton = null;
+        UIButton btn = null;
         if (this.mStrategyBtnsList != null)
         {
             for (int i = 0; i < this.mStrategyBtnsList.size; i++)
             {
-                uIButton = this.mStrategyBtnsList[i];
-                if (uIButton != null)
+                btn = this.mStrategyBtnsList[i];
+                if (btn != null)
                 {
-                    EventDelegate.Remove(uIButton.onClick, new EventDelegate.Callback(this.OnClickStrategyBtn));
+                    EventDelegate.Remove(btn.onClick, new EventDelegate.Callback(this.OnClickStrategyBtn));
                 }
             }
             this.mStrategyBtnsList.Clear();
@@ -118,10 +118,10 @@ public class UIStrategySelect : UIBehaviour
         {
             for (int j = 0; j < this.mInfosBtnsList.size; j++)
             {
-                uIButton = this.mInfosBtnsList[j];
-                if (uIButton != null)
+                btn = this.mInfosBtnsList[j];
+                if (btn != null)
                 {
-                    EventDelegate.Remove(uIButton.onClick, new EventDelegate.Callback(this.OnClickInfosBtn));
+                    EventDelegate.Remove(btn.onClick, new EventDelegate.Callback(this.OnClickInfosBtn));
                 }
             }
             this.mInfosBtnsList.Clear();
@@ -139,68 +139,68 @@ public class UIStrategySelect : UIBehaviour
         // The strategy set depends on the troop list, so the old buttons and their click handlers
         // are removed before the grid is rebuilt.
         this.ClearBtns();
-        this.selectBtns = new UIStrategySelect.StrategySelectBtn[this.playerStrategyList.size];
+        this.selectBtns = new StrategySelectBtn[this.playerStrategyList.size];
         int playerCurBattle = GameUser.GetPlayerCurBattle();
         StrategyInfos.PlayerStrategy playerStrategy = null;
         for (int i = 0; i < this.playerStrategyList.size; i++)
         {
             playerStrategy = this.playerStrategyList[i];
-            GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.strategyBtnPrefab);
-            gameObject.name = i.ToString();
-            Transform transform = gameObject.transform;
-            transform.parent = this.mStrategyBtnRoot;
+            GameObject btnObj = UnityEngine.Object.Instantiate<GameObject>(this.strategyBtnPrefab);
+            btnObj.name = i.ToString();
+            Transform btnTrans = btnObj.transform;
+            btnTrans.parent = this.mStrategyBtnRoot;
             // Grid cell from the index: column i % 4, row i / 4, rows going down. For example, i =
             // 5 gives column 1, row 1, so (209, -210).
-            transform.localPosition = new Vector3((float)(i % 4) * 209f, (float)(-(float)(i / 4)) * 210f, 0f);
-            transform.localRotation = Quaternion.identity;
-            transform.localScale = Vector3.one;
-            UIStrategySelect.StrategySelectBtn strategySelectBtn = new UIStrategySelect.StrategySelectBtn();
+            btnTrans.localPosition = new Vector3((i % BTN_COLS) * BTN_WIDTH, -(i / BTN_COLS) * BTN_HEIGHT, 0f);
+            btnTrans.localRotation = Quaternion.identity;
+            btnTrans.localScale = Vector3.one;
+            StrategySelectBtn strategySelectBtn = new StrategySelectBtn();
             strategySelectBtn.StrategyTypeName = playerStrategy.MType.ToString();
             // Locked while the current battle count is below UnlockedWar; a locked button is
             // disabled, its icon is drawn black and the tip shows when it opens.
-            bool flag = playerCurBattle < playerStrategy.UnlockedWar;
-            Transform transform2 = null;
-            for (int j = 0; j < transform.childCount; j++)
+            bool isLocked = playerCurBattle < playerStrategy.UnlockedWar;
+            Transform child = null;
+            for (int j = 0; j < btnTrans.childCount; j++)
             {
-                transform2 = transform.GetChild(j);
-                if (transform2.name == "Bg")
+                child = btnTrans.GetChild(j);
+                if (child.name == "Bg")
                 {
-                    UIButton component = transform2.GetComponent<UIButton>();
-                    component.hover = this.mColor;
-                    EventDelegate.Add(component.onClick, new EventDelegate.Callback(this.OnClickStrategyBtn));
-                    this.mStrategyBtnsList.Add(component);
-                    component.isEnabled = !flag;
+                    UIButton bgBtn = child.GetComponent<UIButton>();
+                    bgBtn.hover = this.mColor;
+                    EventDelegate.Add(bgBtn.onClick, new EventDelegate.Callback(this.OnClickStrategyBtn));
+                    this.mStrategyBtnsList.Add(bgBtn);
+                    bgBtn.isEnabled = !isLocked;
                 }
                 else
                 {
-                    if (transform2.name == "Infos")
+                    if (child.name == "Infos")
                     {
-                        UIButton component2 = transform2.GetComponent<UIButton>();
-                        EventDelegate.Add(component2.onClick, new EventDelegate.Callback(this.OnClickInfosBtn));
-                        this.mInfosBtnsList.Add(component2);
+                        UIButton infosBtn = child.GetComponent<UIButton>();
+                        EventDelegate.Add(infosBtn.onClick, new EventDelegate.Callback(this.OnClickInfosBtn));
+                        this.mInfosBtnsList.Add(infosBtn);
                     }
                     else
                     {
-                        if (transform2.name == "Icon")
+                        if (child.name == "Icon")
                         {
-                            UISprite component3 = transform2.GetComponent<UISprite>();
-                            component3.spriteName = strategySelectBtn.StrategyTypeName;
-                            component3.color = ((!flag) ? this.mColor : Color.black);
+                            UISprite icon = child.GetComponent<UISprite>();
+                            icon.spriteName = strategySelectBtn.StrategyTypeName;
+                            icon.color = ((!isLocked) ? this.mColor : Color.black);
                         }
                         else
                         {
-                            if (transform2.name == "Tips")
+                            if (child.name == "Tips")
                             {
-                                UILabel component4 = transform2.GetComponent<UILabel>();
-                                if (flag)
+                                UILabel tipsLbl = child.GetComponent<UILabel>();
+                                if (isLocked)
                                 {
                                     // The tip shows UnlockedWar + 1 as a battle number, so
                                     // UnlockedWar 2 reads "Unlocked after battle 3".
-                                    component4.text = string.Format("Unlocked after battle {0}", (playerStrategy.UnlockedWar + 1).ToString());
+                                    tipsLbl.text = string.Format("Unlocked after battle {0}", (playerStrategy.UnlockedWar + 1).ToString());
                                 }
                                 else
                                 {
-                                    component4.text = string.Empty;
+                                    tipsLbl.text = string.Empty;
                                 }
                             }
                         }
@@ -220,12 +220,12 @@ public class UIStrategySelect : UIBehaviour
         }
         // Buttons are named by their index at creation, so the clicked child's parent name is read
         // back as the array slot; Convert.ToInt32 throws if that object's name is not a number.
-        int num = Convert.ToInt32(parent.name);
-        if (num >= this.selectBtns.Length || num < 0)
+        int btnIndex = Convert.ToInt32(parent.name);
+        if (btnIndex >= this.selectBtns.Length || btnIndex < 0)
         {
             return -1;
         }
-        return num;
+        return btnIndex;
     }
 
     public bool ResetData(CohortsCtrl cohortsCtrl, MFList<string> troopTypeNameList, Color color)
@@ -243,7 +243,7 @@ public class UIStrategySelect : UIBehaviour
         this.mColor = color;
         this.UpdateBtns();
         // The grid was rebuilt, so the scroll position is reset the next time the window shows.
-        this.needResetScrool = true;
+        this.needResetScroll = true;
         return true;
     }
 
