@@ -13,7 +13,7 @@ public class UITroopsSelect : UIBehaviour
     private string selectedName;
     private MFList<string> selectedNameList;
     private UIScrollView mTroopRootScrollView;
-    private UITroopsSelect.TroopSelectBtn[] selectBtns;
+    private TroopSelectBtn[] selectBtns;
     private bool needResetScroll;
     private CohortsCtrl cohortsCtrl;
 
@@ -21,11 +21,11 @@ public class UITroopsSelect : UIBehaviour
     {
         base.InitWnd();
         this.mWndTitle = "CHOOSE TROOP";
-        Transform transform = this.mTransRef.GetChild(0);
-        this.mTroopRootScrollView = transform.GetComponent<UIScrollView>();
+        Transform troopsRoot = this.mTransRef.GetChild(0);
+        this.mTroopRootScrollView = troopsRoot.GetComponent<UIScrollView>();
         // The buttons are made once for the window's lifetime, so the troop list is expected to
         // keep the same size and order; UpdateBtns indexes selectBtns by its own loop.
-        this.InitBtns(transform);
+        this.InitBtns(troopsRoot);
     }
 
     protected override void ClearWnd()
@@ -50,49 +50,49 @@ public class UITroopsSelect : UIBehaviour
 
     private void InitBtns(Transform troopsRoot)
     {
-        GameObject original = Resources.Load<GameObject>(TROOP_SELECT_BTN_PREFAB_PATH);
+        GameObject btnPrefab = Resources.Load<GameObject>(TROOP_SELECT_BTN_PREFAB_PATH);
         MFList<TroopInfos.PlayerTroop> playerTroopInfosList = TroopInfos.Instance.PlayerTroopInfosList;
-        this.selectBtns = new UITroopsSelect.TroopSelectBtn[playerTroopInfosList.size];
+        this.selectBtns = new TroopSelectBtn[playerTroopInfosList.size];
         for (int i = 0; i < playerTroopInfosList.size; i++)
         {
-            GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(original);
-            gameObject.name = i.ToString();
-            Transform transform = gameObject.transform;
-            transform.parent = troopsRoot;
-            transform.localPosition = new Vector3((float)(i % 4) * 209f, (float)(-(float)(i / 4)) * 210f, 0f);
-            transform.localRotation = Quaternion.identity;
-            transform.localScale = Vector3.one;
+            GameObject btnObj = UnityEngine.Object.Instantiate<GameObject>(btnPrefab);
+            btnObj.name = i.ToString();
+            Transform btnTrans = btnObj.transform;
+            btnTrans.parent = troopsRoot;
+            btnTrans.localPosition = new Vector3((i % BTN_COLS) * BTN_WIDTH, -(i / BTN_COLS) * BTN_HEIGHT, 0f);
+            btnTrans.localRotation = Quaternion.identity;
+            btnTrans.localScale = Vector3.one;
             TroopInfos.PlayerTroop playerTroop = playerTroopInfosList[i];
-            UITroopsSelect.TroopSelectBtn troopSelectBtn = new UITroopsSelect.TroopSelectBtn();
+            TroopSelectBtn troopSelectBtn = new TroopSelectBtn();
             troopSelectBtn.TroopTypeName = playerTroop.MType.ToString();
-            Transform transform2 = null;
-            for (int j = 0; j < transform.childCount; j++)
+            Transform child = null;
+            for (int j = 0; j < btnTrans.childCount; j++)
             {
-                transform2 = transform.GetChild(j);
-                if (transform2.name == "Bg")
+                child = btnTrans.GetChild(j);
+                if (child.name == "Bg")
                 {
-                    troopSelectBtn.TroopBtn = transform2.GetComponent<UIButton>();
+                    troopSelectBtn.TroopBtn = child.GetComponent<UIButton>();
                     EventDelegate.Add(troopSelectBtn.TroopBtn.onClick, new EventDelegate.Callback(this.OnClickTroopBtn));
                 }
                 else
                 {
-                    if (transform2.name == "Infos")
+                    if (child.name == "Infos")
                     {
-                        troopSelectBtn.BtnInfosBtn = transform2.GetComponent<UIButton>();
+                        troopSelectBtn.BtnInfosBtn = child.GetComponent<UIButton>();
                         EventDelegate.Add(troopSelectBtn.BtnInfosBtn.onClick, new EventDelegate.Callback(this.OnClickInfosBtn));
                     }
                     else
                     {
-                        if (transform2.name == "Icon")
+                        if (child.name == "Icon")
                         {
-                            troopSelectBtn.BtnIcon = transform2.GetComponent<UISprite>();
+                            troopSelectBtn.BtnIcon = child.GetComponent<UISprite>();
                             troopSelectBtn.BtnIcon.spriteName = troopSelectBtn.TroopTypeName;
                         }
                         else
                         {
-                            if (transform2.name == "Tips")
+                            if (child.name == "Tips")
                             {
-                                troopSelectBtn.BtnTips = transform2.GetComponent<UILabel>();
+                                troopSelectBtn.BtnTips = child.GetComponent<UILabel>();
                             }
                         }
                     }
@@ -142,12 +142,12 @@ public class UITroopsSelect : UIBehaviour
         }
         // The button's root object is named by its index, so the name is parsed back into the
         // selectBtns slot; a non-numeric name throws.
-        int num = Convert.ToInt32(parent.name);
-        if (num >= this.selectBtns.Length || num < 0)
+        int btnIndex = Convert.ToInt32(parent.name);
+        if (btnIndex >= this.selectBtns.Length || btnIndex < 0)
         {
             return -1;
         }
-        return num;
+        return btnIndex;
     }
 
     protected override void OnDisplay_Start()
@@ -185,9 +185,9 @@ public class UITroopsSelect : UIBehaviour
         {
             return;
         }
-        UITroopDetails uITroopDetails = UIManager.Instance.CreateWindow("UITroopDetails") as UITroopDetails;
-        uITroopDetails.ResetData(this.selectBtns[clickedTroopBtnIndex].TroopTypeName, this.mColor);
-        this.cohortsCtrl.PushAndShowUIInToStack(uITroopDetails);
+        UITroopDetails detailsWnd = UIManager.Instance.CreateWindow("UITroopDetails") as UITroopDetails;
+        detailsWnd.ResetData(this.selectBtns[clickedTroopBtnIndex].TroopTypeName, this.mColor);
+        this.cohortsCtrl.PushAndShowUIInToStack(detailsWnd);
     }
 
     public void ResetData(CohortsCtrl cohortsCtrl, MFList<string> selectedNameList, Color color)
