@@ -11,7 +11,7 @@ public class UIWBSelect : UIBehaviour
     private static string WB_SELECT_BTN_PREFAB_PATH = "UI/Prefabs/SelectWBBtn";
     private string selectedName;
     private UnityEngine.Color mColor;
-    private UIWBSelect.WBSelectBtn[] selectBtns;
+    private WBSelectBtn[] selectBtns;
     private CohortsCtrl cohortsCtrl;
 
     protected override void InitWnd()
@@ -41,58 +41,58 @@ public class UIWBSelect : UIBehaviour
         base.HideWnd();
     }
 
-    private void InitBtns(Transform troopsRoot)
+    private void InitBtns(Transform wbBtnsRoot)
     {
-        GameObject original = Resources.Load<GameObject>(WB_SELECT_BTN_PREFAB_PATH);
+        GameObject btnPrefab = Resources.Load<GameObject>(WB_SELECT_BTN_PREFAB_PATH);
         MFList<WarBaseInfos.PlayerWarBase> pWBInfosList = WarBaseInfos.Instance.PlayerWBInfosList;
-        this.selectBtns = new UIWBSelect.WBSelectBtn[pWBInfosList.size];
+        this.selectBtns = new WBSelectBtn[pWBInfosList.size];
         for (int i = 0; i < pWBInfosList.size; i++)
         {
-            GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(original);
-            gameObject.name = i.ToString();
-            Transform transform = gameObject.transform;
-            transform.parent = troopsRoot;
+            GameObject btnObj = UnityEngine.Object.Instantiate<GameObject>(btnPrefab);
+            btnObj.name = i.ToString();
+            Transform btnTrans = btnObj.transform;
+            btnTrans.parent = wbBtnsRoot;
             // Column i % 4, row i / 4, each 209 by 210 units; i = 6 lands at (418, -210).
-            transform.localPosition = new Vector3((float)(i % 4) * 209f, (float)(-(float)(i / 4)) * 210f, 0f);
-            transform.localRotation = Quaternion.identity;
-            transform.localScale = Vector3.one;
+            btnTrans.localPosition = new Vector3((i % BTN_COLS) * BTN_WIDTH, -(i / BTN_COLS) * BTN_HEIGHT, 0f);
+            btnTrans.localRotation = Quaternion.identity;
+            btnTrans.localScale = Vector3.one;
             WarBaseInfos.PlayerWarBase playerWarBase = pWBInfosList[i];
-            UIWBSelect.WBSelectBtn wBSelectBtn = new UIWBSelect.WBSelectBtn();
-            wBSelectBtn.WBTypeName = playerWarBase.MType.ToString();
-            Transform transform2 = null;
-            for (int j = 0; j < transform.childCount; j++)
+            WBSelectBtn wbSelectBtn = new WBSelectBtn();
+            wbSelectBtn.WBTypeName = playerWarBase.MType.ToString();
+            Transform child = null;
+            for (int j = 0; j < btnTrans.childCount; j++)
             {
-                transform2 = transform.GetChild(j);
-                if (transform2.name == "Bg")
+                child = btnTrans.GetChild(j);
+                if (child.name == "Bg")
                 {
-                    wBSelectBtn.WBBtn = transform2.GetComponent<UIButton>();
-                    EventDelegate.Add(wBSelectBtn.WBBtn.onClick, new EventDelegate.Callback(this.OnClickWBBtn));
+                    wbSelectBtn.WBBtn = child.GetComponent<UIButton>();
+                    EventDelegate.Add(wbSelectBtn.WBBtn.onClick, new EventDelegate.Callback(this.OnClickWBBtn));
                 }
                 else
                 {
-                    if (transform2.name == "Infos")
+                    if (child.name == "Infos")
                     {
-                        wBSelectBtn.InfosBtn = transform2.GetComponent<UIButton>();
-                        EventDelegate.Add(wBSelectBtn.InfosBtn.onClick, new EventDelegate.Callback(this.OnClickInfosBtn));
+                        wbSelectBtn.InfosBtn = child.GetComponent<UIButton>();
+                        EventDelegate.Add(wbSelectBtn.InfosBtn.onClick, new EventDelegate.Callback(this.OnClickInfosBtn));
                     }
                     else
                     {
-                        if (transform2.name == "Icon")
+                        if (child.name == "Icon")
                         {
-                            wBSelectBtn.BtnIcon = transform2.GetComponent<UISprite>();
-                            wBSelectBtn.BtnIcon.spriteName = wBSelectBtn.WBTypeName;
+                            wbSelectBtn.BtnIcon = child.GetComponent<UISprite>();
+                            wbSelectBtn.BtnIcon.spriteName = wbSelectBtn.WBTypeName;
                         }
                         else
                         {
-                            if (transform2.name == "Tips")
+                            if (child.name == "Tips")
                             {
-                                wBSelectBtn.BtnTips = transform2.GetComponent<UILabel>();
+                                wbSelectBtn.BtnTips = child.GetComponent<UILabel>();
                             }
                         }
                     }
                 }
             }
-            this.selectBtns[i] = wBSelectBtn;
+            this.selectBtns[i] = wbSelectBtn;
         }
     }
 
@@ -130,12 +130,12 @@ public class UIWBSelect : UIBehaviour
         }
         // The button's root is named by its index, so the name maps back to the selectBtns slot; a
         // non-numeric name throws.
-        int num = Convert.ToInt32(parent.name);
-        if (num >= this.selectBtns.Length || num < 0)
+        int btnIndex = Convert.ToInt32(parent.name);
+        if (btnIndex >= this.selectBtns.Length || btnIndex < 0)
         {
             return -1;
         }
-        return num;
+        return btnIndex;
     }
 
     /// <summary>
@@ -166,9 +166,9 @@ public class UIWBSelect : UIBehaviour
         {
             return;
         }
-        UIWBDetails uIWBDetails = UIManager.Instance.CreateWindow("UIWBDetails") as UIWBDetails;
-        uIWBDetails.ResetData(this.selectBtns[clickedWBBtnIndex].WBTypeName);
-        this.cohortsCtrl.PushAndShowUIInToStack(uIWBDetails);
+        UIWBDetails detailsWnd = UIManager.Instance.CreateWindow("UIWBDetails") as UIWBDetails;
+        detailsWnd.ResetData(this.selectBtns[clickedWBBtnIndex].WBTypeName);
+        this.cohortsCtrl.PushAndShowUIInToStack(detailsWnd);
     }
 
     public void ResetData(CohortsCtrl cohortsCtrl, UnityEngine.Color color)
