@@ -20,63 +20,63 @@ public class UITroopDetails : UIBehaviour
     protected override void InitWnd()
     {
         base.InitWnd();
-        Transform transform = null;
+        Transform child = null;
         // Only the names matched here are picked up; a renamed child leaves its field null and
         // ResetData throws when it reaches that field.
         for (int i = 0; i < this.mTransRef.childCount; i++)
         {
-            transform = this.mTransRef.GetChild(i);
-            if (transform.name == "Icon")
+            child = this.mTransRef.GetChild(i);
+            if (child.name == "Icon")
             {
-                this.mIcon = transform.GetComponent<UISprite>();
+                this.mIcon = child.GetComponent<UISprite>();
             }
             else
             {
-                if (transform.name == "ValuesObj")
+                if (child.name == "ValuesObj")
                 {
-                    Transform transform2 = null;
-                    for (int j = 0; j < transform.childCount; j++)
+                    Transform valueChild = null;
+                    for (int j = 0; j < child.childCount; j++)
                     {
-                        transform2 = transform.GetChild(j);
-                        if (transform2.name == "HitpointsValue")
+                        valueChild = child.GetChild(j);
+                        if (valueChild.name == "HitpointsValue")
                         {
-                            this.mHpSlider = transform2.GetComponent<UISlider>();
+                            this.mHpSlider = valueChild.GetComponent<UISlider>();
                         }
                         else
                         {
-                            if (transform2.name == "AttackValue")
+                            if (valueChild.name == "AttackValue")
                             {
-                                this.mAttackSlider = transform2.GetComponent<UISlider>();
+                                this.mAttackSlider = valueChild.GetComponent<UISlider>();
                             }
                             else
                             {
-                                if (transform2.name == "DamageValue")
+                                if (valueChild.name == "DamageValue")
                                 {
-                                    this.mDamageSlider = transform2.GetComponent<UISlider>();
+                                    this.mDamageSlider = valueChild.GetComponent<UISlider>();
                                 }
                                 else
                                 {
-                                    if (transform2.name == "StrongValue")
+                                    if (valueChild.name == "StrongValue")
                                     {
-                                        this.mStrongSlider = transform2.GetComponent<UISlider>();
+                                        this.mStrongSlider = valueChild.GetComponent<UISlider>();
                                     }
                                     else
                                     {
-                                        if (transform2.name == "HitSpeedValue")
+                                        if (valueChild.name == "HitSpeedValue")
                                         {
-                                            this.mHitSpeedSlider = transform2.GetComponent<UISlider>();
+                                            this.mHitSpeedSlider = valueChild.GetComponent<UISlider>();
                                         }
                                         else
                                         {
-                                            if (transform2.name == "MovementSpeedValue")
+                                            if (valueChild.name == "MovementSpeedValue")
                                             {
-                                                this.mMovementSpeedSlider = transform2.GetComponent<UISlider>();
+                                                this.mMovementSpeedSlider = valueChild.GetComponent<UISlider>();
                                             }
                                             else
                                             {
-                                                if (transform2.name == "Range")
+                                                if (valueChild.name == "Range")
                                                 {
-                                                    this.mRangeLbl = transform2.GetComponent<UILabel>();
+                                                    this.mRangeLbl = valueChild.GetComponent<UILabel>();
                                                 }
                                             }
                                         }
@@ -88,15 +88,15 @@ public class UITroopDetails : UIBehaviour
                 }
                 else
                 {
-                    if (transform.name == "UnitCost")
+                    if (child.name == "UnitCost")
                     {
-                        this.mUnitCost = transform.GetComponent<UILabel>();
+                        this.mUnitCost = child.GetComponent<UILabel>();
                     }
                     else
                     {
-                        if (transform.name == "DescLbl")
+                        if (child.name == "DescLbl")
                         {
-                            this.mDescLbl = transform.GetComponent<UILabel>();
+                            this.mDescLbl = child.GetComponent<UILabel>();
                         }
                     }
                 }
@@ -127,8 +127,7 @@ public class UITroopDetails : UIBehaviour
         {
             return;
         }
-        string value = troopInfos["name"] as string;
-        this.mWndTitle = value;
+        this.mWndTitle = troopInfos["name"] as string;
         this.mIcon.spriteName = troopTypeName;
         this.mIcon.color = color;
         // Each bar is the raw stat divided by a fixed maximum: hp and hit speed by 10, attack,

@@ -20,70 +20,70 @@ public class UIWBDetails : UIBehaviour
     protected override void InitWnd()
     {
         base.InitWnd();
-        Transform transform = null;
+        Transform child = null;
         
         // Fields stay null for any child whose name does not match; ResetData then throws when it
         // reaches that field.
         for (int i = 0; i < this.mTransRef.childCount; i++)
         {
-            transform = this.mTransRef.GetChild(i);
-            if (transform.name == "Icon")
+            child = this.mTransRef.GetChild(i);
+            if (child.name == "Icon")
             {
-                this.mIcon = transform.GetComponent<UISprite>();
+                this.mIcon = child.GetComponent<UISprite>();
             }
             else
             {
-                if (transform.name == "ValuesObj")
+                if (child.name == "ValuesObj")
                 {
-                    Transform transform2 = null;
-                    for (int j = 0; j < transform.childCount; j++)
+                    Transform valueChild = null;
+                    for (int j = 0; j < child.childCount; j++)
                     {
-                        transform2 = transform.GetChild(j);
-                        if (transform2.name == "HitpointsValue")
+                        valueChild = child.GetChild(j);
+                        if (valueChild.name == "HitpointsValue")
                         {
-                            this.mHpSlider = transform2.GetComponent<UISlider>();
+                            this.mHpSlider = valueChild.GetComponent<UISlider>();
                         }
                         else
                         {
-                            if (transform2.name == "AttackValue")
+                            if (valueChild.name == "AttackValue")
                             {
-                                this.mAttackSlider = transform2.GetComponent<UISlider>();
+                                this.mAttackSlider = valueChild.GetComponent<UISlider>();
                             }
                             else
                             {
-                                if (transform2.name == "DamageValue")
+                                if (valueChild.name == "DamageValue")
                                 {
-                                    this.mDamageSlider = transform2.GetComponent<UISlider>();
+                                    this.mDamageSlider = valueChild.GetComponent<UISlider>();
                                 }
                                 else
                                 {
-                                    if (transform2.name == "DefenceValue")
+                                    if (valueChild.name == "DefenceValue")
                                     {
-                                        this.mDefenceSlider = transform2.GetComponent<UISlider>();
+                                        this.mDefenceSlider = valueChild.GetComponent<UISlider>();
                                     }
                                     else
                                     {
-                                        if (transform2.name == "StrongValue")
+                                        if (valueChild.name == "StrongValue")
                                         {
-                                            this.mStrongSlider = transform2.GetComponent<UISlider>();
+                                            this.mStrongSlider = valueChild.GetComponent<UISlider>();
                                         }
                                         else
                                         {
-                                            if (transform2.name == "HitSpeedValue")
+                                            if (valueChild.name == "HitSpeedValue")
                                             {
-                                                this.mHitSpeedSlider = transform2.GetComponent<UISlider>();
+                                                this.mHitSpeedSlider = valueChild.GetComponent<UISlider>();
                                             }
                                             else
                                             {
-                                                if (transform2.name == "MovementSpeedValue")
+                                                if (valueChild.name == "MovementSpeedValue")
                                                 {
-                                                    this.mMovementSpeedSlider = transform2.GetComponent<UISlider>();
+                                                    this.mMovementSpeedSlider = valueChild.GetComponent<UISlider>();
                                                 }
                                                 else
                                                 {
-                                                    if (transform2.name == "Range")
+                                                    if (valueChild.name == "Range")
                                                     {
-                                                        this.mRangeLbl = transform2.GetComponent<UILabel>();
+                                                        this.mRangeLbl = valueChild.GetComponent<UILabel>();
                                                     }
                                                 }
                                             }
@@ -96,9 +96,9 @@ public class UIWBDetails : UIBehaviour
                 }
                 else
                 {
-                    if (transform.name == "DescLbl")
+                    if (child.name == "DescLbl")
                     {
-                        this.mDescLbl = transform.GetComponent<UILabel>();
+                        this.mDescLbl = child.GetComponent<UILabel>();
                     }
                 }
             }
@@ -128,8 +128,7 @@ public class UIWBDetails : UIBehaviour
         {
             return;
         }
-        string value = warBaseInfos["name"] as string;
-        this.mWndTitle = value;
+        this.mWndTitle = warBaseInfos["name"] as string;
         // No tint is set here, unlike the troop panel; the icon keeps whatever color it already
         // had.
         this.mIcon.spriteName = wbTypeName;
