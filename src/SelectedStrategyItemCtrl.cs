@@ -64,11 +64,10 @@ public class SelectedStrategyItemCtrl : MonoBehaviour
 
     public void OnClickIconBgBtn()
     {
-        UIWarSceneSelect uiWSS = UIManager.Instance.GetWindow("UIWarSceneSelect") as UIWarSceneSelect;
-        UIStrategyDetails uiD = UIManager.Instance.CreateWindow("UIStrategyDetails") as UIStrategyDetails;
-        uiD.ResetData(mStrategyTypeName, mColor);
+        UIStrategyDetails detailsWnd = UIManager.Instance.CreateWindow("UIStrategyDetails") as UIStrategyDetails;
+        detailsWnd.ResetData(mStrategyTypeName, mColor);
 
-        cohortsCtrl.PushAndShowUIInToStack(uiD);
+        cohortsCtrl.PushAndShowUIInToStack(detailsWnd);
     }
 
     private void OnClickDeleteBtn()

@@ -59,10 +59,10 @@ public class SelectedTroopItemCtrl : MonoBehaviour
 
     public void OnClickIconBgBtn()
     {
-        UITroopDetails uiD = UIManager.Instance.CreateWindow("UITroopDetails") as UITroopDetails;
-        uiD.ResetData(mTroopTypeName, mColor);
+        UITroopDetails detailsWnd = UIManager.Instance.CreateWindow("UITroopDetails") as UITroopDetails;
+        detailsWnd.ResetData(mTroopTypeName, mColor);
 
-        cohortsCtrl.PushAndShowUIInToStack(uiD);
+        cohortsCtrl.PushAndShowUIInToStack(detailsWnd);
     }
 
     private void OnClickDeleteBtn()

@@ -103,8 +103,7 @@ public class UIStrategyDetails : UIBehaviour
 			return;
 		}
 
-		string name = infosHt["name"] as string;
-		mWndTitle = name;
+		mWndTitle = infosHt["name"] as string;
 
 		// The sprite name equals the strategy type name, so the atlas needs a sprite with that
 		// exact name.
