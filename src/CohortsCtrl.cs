@@ -8,10 +8,9 @@ public class CohortsCtrl : MonoBehaviour {
 	private static string SELECTED_STRATEGY_ITEM_PREF_PATH = "UI/Prefabs/SelectedStrategyItem";
 
 	/// <summary>
-	/// NGUI color markup that wraps the count in red when a row is full; the name does not match
-	/// the color.
+	/// NGUI color markup that wraps the count in red when a row is full.
 	/// </summary>
-	private static string WHITE_FRONT_COLOR_STR_FORMAT = "[ff0000]{0}[-]";
+	private static string RED_FONT_COLOR_STR_FORMAT = "[ff0000]{0}[-]";
 
 	private const int ITEM_WIDTH = 105;
 
@@ -169,7 +168,7 @@ public class CohortsCtrl : MonoBehaviour {
 		// reaches the limit, e.g. limit 3 with 4 children gives a red "3".
 		string titleNumStr = mTroopsItemRoot.childCount <= totalTroopsCount ? 
 			(mTroopsItemRoot.childCount - 1).ToString() : 
-				string.Format(WHITE_FRONT_COLOR_STR_FORMAT, (mTroopsItemRoot.childCount - 1).ToString());
+				string.Format(RED_FONT_COLOR_STR_FORMAT, (mTroopsItemRoot.childCount - 1).ToString());
 		mTroopsTitleLbl.text = string.Format("[D38A09]TROOPS({0}/{1}):[-]", titleNumStr, totalTroopsCount.ToString());
 	}
 
@@ -232,7 +231,7 @@ public class CohortsCtrl : MonoBehaviour {
 		// once it reaches totalStrategyCount.
 		string titleNumStr = mStrategyItemRoot.childCount <= totalStrategyCount ? 
 			(mStrategyItemRoot.childCount - 1).ToString() : 
-				string.Format(WHITE_FRONT_COLOR_STR_FORMAT, (mStrategyItemRoot.childCount - 1).ToString());
+				string.Format(RED_FONT_COLOR_STR_FORMAT, (mStrategyItemRoot.childCount - 1).ToString());
 		mStrategyTitleLbl.text = string.Format("[D38A09]FORMATIONS({0}/{1}):[-]", titleNumStr, totalStrategyCount.ToString());
 	}
 
