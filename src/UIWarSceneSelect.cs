@@ -201,18 +201,18 @@ public class UIWarSceneSelect : UIBehaviour {
 	private void InitCohortsItem() {
 		// The cohorts prefab is created once per InitWnd and reused for every battle through
 		// ResetDatas.
-		GameObject temp = Instantiate(Resources.Load<GameObject>(COHORTS_ITEM_PATH)) as GameObject;
+		GameObject cohortsItemObj = Instantiate(Resources.Load<GameObject>(COHORTS_ITEM_PATH)) as GameObject;
 
-		Transform temp_Trans = temp.transform;
+		Transform cohortsItemTrans = cohortsItemObj.transform;
 		// Reset local transform after parenting so the item sits at the zone's origin at unit
 		// scale.
-		temp_Trans.parent = mCohortsItemZone;
+		cohortsItemTrans.parent = mCohortsItemZone;
 
-		temp_Trans.localPosition = Vector3.zero;
-		temp_Trans.localRotation = Quaternion.identity;
-		temp_Trans.localScale = Vector3.one;
+		cohortsItemTrans.localPosition = Vector3.zero;
+		cohortsItemTrans.localRotation = Quaternion.identity;
+		cohortsItemTrans.localScale = Vector3.one;
 		
-		mCohortsCtrl = temp.GetComponent<CohortsCtrl>();
+		mCohortsCtrl = cohortsItemObj.GetComponent<CohortsCtrl>();
 	}
 	
 	/// <summary>

@@ -145,14 +145,14 @@ public class WarSceneSelectController : MonoBehaviour
         float colWidth = BgRoot.GetChild(0).localScale.x;
 
         float overscan = colWidth / 2;
-        float rowHeight = BgRoot.childCount * colWidth;
+        float rowLength = BgRoot.childCount * colWidth;
 
         float halfCamWidth = sceneCam.orthographicSize * sceneCam.aspect;
         float camY = sceneCam.transform.position.y;
 
         // setup cam bd
         CamCtrl.Boundary = new Vector4(-overscan + halfCamWidth,
-                               rowHeight - overscan - halfCamWidth,
+                               rowLength - overscan - halfCamWidth,
                                camY,
                                camY);
 
