@@ -23,10 +23,10 @@ public class EditMapController : MonoBehaviour
         {
             EnvType = EnvironmentType.NORMAL;
             Obj = new GameObject();
-            Transform objTans = Obj.transform;
-            objTans.position = pos;
-            objTans.rotation = Quaternion.identity;
-            objTans.localScale = new Vector3(1.6f, 1.6f, 1.6f);
+            Transform objTrans = Obj.transform;
+            objTrans.position = pos;
+            objTrans.rotation = Quaternion.identity;
+            objTrans.localScale = new Vector3(1.6f, 1.6f, 1.6f);
             Obj.AddComponent<MeshFilter>().sharedMesh = MeshManager.Instance.GetMeshByType(WarMeshType.PLANE_MESH_ONE_ONE);
             meshRenderer = Obj.AddComponent<MeshRenderer>();
             meshRenderer.enabled = false;
@@ -176,14 +176,14 @@ public class EditMapController : MonoBehaviour
         instance = null;
     }
 
-    private Material CreateMat(Material source, int unIndex)
+    private Material CreateMat(Material source, int cellIndex)
     {
         Material newMat = GameObject.Instantiate(source);
         float cellSize = 1f / BACKGROUND_TEX_COLS;
 
         // Selects one cell of the 8-column background atlas counted from the top-left. Example:
         // index 10 gives (0.25, 0.75) with size 0.125.
-        newMat.SetVector("_Range", new Vector4(unIndex % BACKGROUND_TEX_COLS * cellSize, 1 - (unIndex / BACKGROUND_TEX_COLS + 1) * cellSize, cellSize, cellSize));
+        newMat.SetVector("_Range", new Vector4(cellIndex % BACKGROUND_TEX_COLS * cellSize, 1 - (cellIndex / BACKGROUND_TEX_COLS + 1) * cellSize, cellSize, cellSize));
 
         return newMat;
     }
@@ -195,19 +195,19 @@ public class EditMapController : MonoBehaviour
         Material rawMat = Resources.Load<Material>(BACKGROUND_MAT_PATH);
 
         ArrayList allInfos = MiniJSON.JsonDecode(Resources.Load<TextAsset>(ENVIRONMENT_MAT_DATA_PATH).text) as ArrayList;
-        Hashtable sinfo = null;
+        Hashtable matInfos = null;
         MFList<Material> list = null;
         ArrayList mats = null;
 
         for (int i = 0; i < allInfos.Count; i++)
         {
-            sinfo = allInfos[i] as Hashtable;
+            matInfos = allInfos[i] as Hashtable;
             list = new MFList<Material>();
             // Every "type" string must parse as an EnvironmentType, and types must not repeat, or
             // Add throws.
-            mapMatDict.Add((EnvironmentType)System.Enum.Parse(typeof(EnvironmentType), sinfo["type"] as string), list);
+            mapMatDict.Add((EnvironmentType)System.Enum.Parse(typeof(EnvironmentType), matInfos["type"] as string), list);
 
-            mats = sinfo["mats"] as ArrayList;
+            mats = matInfos["mats"] as ArrayList;
             for (int j = 0; j < mats.Count; j++)
             {
                 list.Add(CreateMat(rawMat, System.Convert.ToInt32(mats[j])));
@@ -256,7 +256,7 @@ public class EditMapController : MonoBehaviour
         ArrayList rowDatas = null;
         MFList<PosInfos> rowItem = null;
         PosInfos item = null;
-        EnvironmentType envIndex;
+        EnvironmentType envType;
 
 
         for (int i = 0; i < envItems.Count; i++)
@@ -265,11 +265,11 @@ public class EditMapController : MonoBehaviour
             rowItem = new MFList<PosInfos>();
             for (int j = 0; j < rowDatas.Count; j++)
             {
-                envIndex = (EnvironmentType)System.Convert.ToInt32(rowDatas[j]);
+                envType = (EnvironmentType)System.Convert.ToInt32(rowDatas[j]);
 
                 // Indices are (row i, column j) and match the later envMap[Row][Col] lookups.
                 item = new PosInfos(curWarScene.ConvertScenePosToWorldPos(i, j, 60f, false));
-                item.UpdateEnvMat(GetMapMatByEnvType(envIndex), envIndex);
+                item.UpdateEnvMat(GetMapMatByEnvType(envType), envType);
 
                 rowItem.Add(item);
             }
