@@ -72,14 +72,14 @@ public class UIMapCollection : UIBehaviour
                 mEditBtn = tempTrans.GetComponent<UIButton>();
                 EventDelegate.Add(mEditBtn.onClick, new EventDelegate.Callback(OnClickEditBtn));
 
-                Transform tempTrans2 = null;
+                Transform editBtnChild = null;
 
                 for (int j = 0; j < tempTrans.childCount; j++)
                 {
-                    tempTrans2 = tempTrans.GetChild(j);
-                    if (tempTrans2.name == "EditBtnLbl")
+                    editBtnChild = tempTrans.GetChild(j);
+                    if (editBtnChild.name == "EditBtnLbl")
                     {
-                        mEditBtnLbl = tempTrans2.GetComponent<UILabel>();
+                        mEditBtnLbl = editBtnChild.GetComponent<UILabel>();
                         // Only direct children of EditBtn are searched for its label.
                         mEditBtnLbl.color = ColorManager.WBColor;
                     }
@@ -151,7 +151,7 @@ public class UIMapCollection : UIBehaviour
             else if (tempTrans.name == "MapNameInput")
             {
                 mMapNameInput = tempTrans.GetComponent<UIInput>();
-                mMapNameInput.onValidate = MyOnValidate;
+                mMapNameInput.onValidate = ValidateMapNameChar;
             }
             else if (tempTrans.name == "MapInfosExitBtn")
             {
@@ -301,7 +301,7 @@ public class UIMapCollection : UIBehaviour
     /// Map names may only use ASCII letters, digits, space, apostrophe, dot and hyphen; returning
     /// char 0 makes NGUI reject the typed character.
     /// </summary>
-    char MyOnValidate(string text, int charIndex, char addedChar)
+    char ValidateMapNameChar(string text, int charIndex, char addedChar)
     {
         if (addedChar >= 'A' && addedChar <= 'Z')
         {
