@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Xml.Schema;
 using System.Collections.Generic;
 
 /// <summary>
