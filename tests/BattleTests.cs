@@ -265,8 +265,10 @@ public class BattleTests
 			Assert.Equal(TickManager.Instance.CurTick / 8 + " / 20 Days", Text("ClockRoot/ClockLbl"));
 			Assert.InRange(Driver.Find("ProgressBar").GetComponent<UISlider>().value, 0.2f, 0.5f);
 
-			Assert.True(WaitForResult(run, 40));
+			// The warning comes when the days run out and the result 6 s later, when a later warning may have taken its place.
+			for (int s = 0; s < 40 && !run.Show().Contains("TIMES UP!"); s += 2) run.Do("wait 2");
 			Assert.Contains("TIMES UP!", run.Show());
+			Assert.True(WaitForResult(run, 40));
 			Assert.Equal("VICTORY", Text("WarResultLabel"));
 
 			run.Do("click VideoBtn", "click FeedbackBtn");
