@@ -443,7 +443,7 @@ public class Troop : IAttackableItem
 
         Vector3 particalWorldPos = moveCtrl.CurPos;
         particalWorldPos.z = WarUtils.PARTICLE_WORLD_POS_Z;
-        warParticleManager.CreateParticle(particalWorldPos, WarParticleType.TROOPS_PARTICLE_SEND_INTO_WAR, -2);
+        warParticleManager.CreateParticle(particalWorldPos, WarParticleType.TROOPS_PARTICLE_SEND_INTO_WAR, ColorManager.COLOR_ID_BLACK);
 
         if (HasBookingPos)
         {
@@ -621,7 +621,7 @@ public class Troop : IAttackableItem
     {
         Vector3 particalWorldPos = moveCtrl.CurPos;
         particalWorldPos.z = WarUtils.TROOP_ENTER_WAR_PARTICLE_WORLD_POS_Z;
-        warParticleManager.CreateParticle(particalWorldPos, WarParticleType.TROOPS_PARTICLE_SEND_INTO_WAR, -2);
+        warParticleManager.CreateParticle(particalWorldPos, WarParticleType.TROOPS_PARTICLE_SEND_INTO_WAR, ColorManager.COLOR_ID_BLACK);
     }
 
     private void ShowAttackParticles()
@@ -632,7 +632,7 @@ public class Troop : IAttackableItem
         {
             Vector3 particalWorldPos = moveCtrl.CurPos;
             particalWorldPos.z = WarUtils.PARTICLE_WORLD_POS_Z;
-            warParticleManager.CreateParticle(particalWorldPos, attackParticleType, -2, 2.8f, 2.8f);
+            warParticleManager.CreateParticle(particalWorldPos, attackParticleType, ColorManager.COLOR_ID_BLACK, 2.8f, 2.8f);
         }
     }
 
@@ -642,7 +642,7 @@ public class Troop : IAttackableItem
         if (MyRandom.GetValue() > DISPLAY_PARTICLE_RAND)
         {
             particalWorldPos.z = WarUtils.PARTICLE_WORLD_POS_Z;
-            warParticleManager.CreateParticle(particalWorldPos, beAttackedParticleType, -2, 2.8f, 2.8f);
+            warParticleManager.CreateParticle(particalWorldPos, beAttackedParticleType, ColorManager.COLOR_ID_BLACK, 2.8f, 2.8f);
         }
         // The hurt effect always plays. Its z is slightly behind the random effect at 20.
         particalWorldPos.z = WarUtils.TROOPS_HURTED_PARTICLES_POS_Z;
@@ -655,7 +655,7 @@ public class Troop : IAttackableItem
         {
             Vector3 particalWorldPos = moveCtrl.CurPos;
             particalWorldPos.z = WarUtils.PARTICLE_WORLD_POS_Z;
-            warParticleManager.CreateParticle(particalWorldPos, retreatParticleType, -2, 2.8f, 2.8f);
+            warParticleManager.CreateParticle(particalWorldPos, retreatParticleType, ColorManager.COLOR_ID_BLACK, 2.8f, 2.8f);
         }
     }
     #endregion

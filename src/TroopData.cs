@@ -122,8 +122,8 @@ public class TroopData
 			if (UseDefaultBgColor)
 			{
 				MFList<int> defaultColorIds = new MFList<int>();
-				defaultColorIds.Add(-1);
-				defaultColorIds.Add(-2);
+				defaultColorIds.Add(ColorManager.COLOR_ID_WB);
+				defaultColorIds.Add(ColorManager.COLOR_ID_BLACK);
 				warMatManager.RegisterCurWarMatType(BgHighlightMatType, defaultColorIds);
 			}
 			else

@@ -49,18 +49,18 @@ public class TroopLiveBarController
 	{
 		if (curLivebarLevel == 0)
 		{
-			return matManager.GetMatByWarMatType(WarMatType.LIVEBAR_TROOP_LEVEL_0, -2);
+			return matManager.GetMatByWarMatType(WarMatType.LIVEBAR_TROOP_LEVEL_0, ColorManager.COLOR_ID_BLACK);
 		}
 		if (curLivebarLevel == 1)
 		{
-			return matManager.GetMatByWarMatType(WarMatType.LIVEBAR_TROOP_LEVEL_1, -2);
+			return matManager.GetMatByWarMatType(WarMatType.LIVEBAR_TROOP_LEVEL_1, ColorManager.COLOR_ID_BLACK);
 		}
 		if (curLivebarLevel == 2)
 		{
-			return matManager.GetMatByWarMatType(WarMatType.LIVEBAR_TROOP_LEVEL_2, -2);
+			return matManager.GetMatByWarMatType(WarMatType.LIVEBAR_TROOP_LEVEL_2, ColorManager.COLOR_ID_BLACK);
 		}
 		// Every level other than 0 to 2 falls back to the level 3 material.
-		return matManager.GetMatByWarMatType(WarMatType.LIVEBAR_TROOP_LEVEL_3, -2);
+		return matManager.GetMatByWarMatType(WarMatType.LIVEBAR_TROOP_LEVEL_3, ColorManager.COLOR_ID_BLACK);
 	}
 
 	/// <summary>

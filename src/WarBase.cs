@@ -600,7 +600,7 @@ public class WarBase : IAttackableItem {
 		this.isDying = true;
 		Vector3 toPos = this.moveCtrl.CurPos;
 		toPos.z = WarUtils.PARTICLE_WORLD_POS_Z;
-		this.warParticleManager.CreateParticle(toPos, WarParticleType.TROOPS_PARTICLE_SEND_INTO_WAR, -2);
+		this.warParticleManager.CreateParticle(toPos, WarParticleType.TROOPS_PARTICLE_SEND_INTO_WAR, ColorManager.COLOR_ID_BLACK);
 		this.RemoveSelfFromScene();
 	}
 
